@@ -24,6 +24,7 @@ namespace ImportadorBD.Presentacion
         public MostrarMensaje showMsg;
         public Toast toast;
         public ConexionServidor conexionServidor;
+        public Importaciones importaciones;
 
         private FlowLayoutPanel NavegacionPanel;
         private Label MensajeLabel;
@@ -86,6 +87,22 @@ namespace ImportadorBD.Presentacion
             ocultarMensajeTimer = new Timer();
             ocultarMensajeTimer.Interval = 6000;
             ocultarMensajeTimer.Tick += (s, e) => { ocultarMensajeTimer.Stop(); MensajeLabel.Text = ""; MensajeLabel.BackColor = SystemColors.Control; };
+
+            // Navegación: Inicio
+
+            // Navegación: Servidores
+
+            // Navegación: Conexiones
+
+            // Navegación: Programación
+
+            // Navegación: Ejecuciones
+
+            // Navegación: Logs de errores
+
+            // Navegación: Carga Sage
+
+            // Navegación: Optimizar anchos
 
             AnadirBotonNavegacion("Desconectar", Desconectar);
         }
