@@ -205,4 +205,17 @@ CREATE TABLE IF NOT EXISTS importaciones (
   FOREIGN KEY (id_volcado) REFERENCES volcados (id_volcado)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
+-- ===== Logs de errores =====
+-- Log central: cada entrada de ImportadorLogger (nivel INFO/WARN/ERROR) de cada equipo.
+CREATE TABLE IF NOT EXISTS log_errores (
+  id_log BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  fh DATETIME NOT NULL,
+  nivel VARCHAR(10) NOT NULL,
+  mensaje TEXT NOT NULL,
+  detalle TEXT NULL,
+  host_name VARCHAR(100) NOT NULL,
+  KEY ix_log_fh (fh),
+  KEY ix_log_host (host_name, fh)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
 SET FOREIGN_KEY_CHECKS = 1;

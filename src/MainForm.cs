@@ -98,7 +98,7 @@ namespace ImportadorBD.Presentacion
 
             // Navegación: Ejecuciones
 
-            // Navegación: Logs de errores
+            AnadirBotonNavegacion("Logs de errores", () => new LogsErroresUserControl(this));
 
             // Navegación: Carga Sage
 

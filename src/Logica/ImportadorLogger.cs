@@ -1,12 +1,13 @@
 using System;
 using System.IO;
+using System.Threading;
 using ImportadorBD.Presentacion;
 
 namespace ImportadorBD.Logica
 {
     /// <summary>
     /// Log del programa: cada entrada va al fichero del día (servicio_yyyyMMdd.log) en
-    /// Program.AppLogDir.
+    /// Program.AppLogDir y, con la BBDD central conectada, a su tabla log_errores.
     /// </summary>
     public static class ImportadorLogger
     {
@@ -22,7 +23,7 @@ namespace ImportadorBD.Logica
 
         public static void Warning(string mensaje)
         {
-            Escribir("WARNING", mensaje, null);
+            Escribir("WARN", mensaje, null);
         }
 
         public static void Error(string mensaje, Exception ex = null)
@@ -32,19 +33,45 @@ namespace ImportadorBD.Logica
 
         private static void Escribir(string nivel, string mensaje, Exception ex)
         {
+            DateTime ahora = DateTime.Now;
             try
             {
-                string linea = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " [" + nivel + "] " + mensaje
+                string linea = ahora.ToString("yyyy-MM-dd HH:mm:ss") + " [" + nivel + "] " + mensaje
                     + (ex != null ? Environment.NewLine + ex : "");
                 lock (bloqueo)
                 {
                     Directory.CreateDirectory(Program.AppLogDir);
-                    File.AppendAllText(Path.Combine(Program.AppLogDir, "servicio_" + DateTime.Now.ToString("yyyyMMdd") + ".log"), linea + Environment.NewLine);
+                    File.AppendAllText(Path.Combine(Program.AppLogDir, "servicio_" + ahora.ToString("yyyyMMdd") + ".log"), linea + Environment.NewLine);
                 }
             }
             catch
             {
                 // El log nunca interrumpe al programa.
+            }
+            EscribirCentral(Conexion, ahora, nivel, mensaje, ex);
+        }
+
+        // En segundo plano: una BBDD central caída no detiene al que escribe en el log.
+        private static void EscribirCentral(ConexionServidor conexion, DateTime fh, string nivel, string mensaje, Exception ex)
+        {
+            if (conexion == null) return;
+            try
+            {
+                ThreadPool.QueueUserWorkItem(_ =>
+                {
+                    try
+                    {
+                        conexion.Ejecutar("INSERT INTO log_errores (fh, nivel, mensaje, detalle, host_name) VALUES (@p0, @p1, @p2, @p3, @p4)",
+                            fh, nivel, mensaje ?? "", ex == null ? null : ex.ToString(), Environment.MachineName);
+                    }
+                    catch
+                    {
+                        // Sin BBDD central la entrada queda sólo en el fichero local.
+                    }
+                });
+            }
+            catch
+            {
             }
         }
     }
