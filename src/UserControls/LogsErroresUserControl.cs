@@ -40,6 +40,7 @@ namespace ImportadorBD.Presentacion.UserControls
             FlowLayoutPanel barra = new FlowLayoutPanel();
             barra.Dock = DockStyle.Top;
             barra.Height = 40;
+            barra.AutoSize = true;
             barra.FlowDirection = FlowDirection.LeftToRight;
             barra.WrapContents = true;
             barra.Padding = new Padding(6, 6, 6, 0);
@@ -111,7 +112,7 @@ namespace ImportadorBD.Presentacion.UserControls
 
             // El grid (Fill) va primero para que el dock de la barra (Top) lo reparta bien.
             this.Controls.Add(grid);
-            // Added after the grid so that the Top-docked bar keeps its 40 px and the Fill-docked
+            // Added after the grid so that the Top-docked bar keeps its height and the Fill-docked
             // grid takes only the space that remains.
             this.Controls.Add(barra);
         }

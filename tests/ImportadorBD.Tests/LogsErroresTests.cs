@@ -4,10 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Xunit;
 using ImportadorBD.Logica;
 using ImportadorBD.Presentacion;
 using ImportadorBD.Presentacion.UserControls;
-using Xunit;
 using static ImportadorBD.Tests.Entorno;
 
 namespace ImportadorBD.Tests
