@@ -51,7 +51,6 @@ namespace ImportadorBD.Presentacion
             MainSplitContainer.Name = "MainSplitContainer";
             MainSplitContainer.Dock = DockStyle.Fill;
             MainSplitContainer.FixedPanel = FixedPanel.Panel1;
-            MainSplitContainer.SplitterDistance = 190;
 
             NavegacionPanel = new FlowLayoutPanel();
             NavegacionPanel.Name = "NavegacionPanel";
@@ -83,6 +82,7 @@ namespace ImportadorBD.Presentacion
             MainSplitContainer.Panel2.Controls.Add(MainPanel_);
             MainSplitContainer.Panel2.Controls.Add(MensajeLabel);
             this.Controls.Add(MainSplitContainer);
+            MainSplitContainer.SplitterDistance = 190;
 
             ocultarMensajeTimer = new Timer();
             ocultarMensajeTimer.Interval = 6000;
