@@ -102,7 +102,7 @@ namespace ImportadorBD.Presentacion
 
             // Navegación: Carga Sage
 
-            // Navegación: Optimizar anchos
+            AnadirBotonNavegacion("Optimizar anchos", () => new OptimizarAnchosForm(this).ShowDialog(this));
 
             AnadirBotonNavegacion("Desconectar", Desconectar);
         }
