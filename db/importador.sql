@@ -136,10 +136,11 @@ CREATE TABLE IF NOT EXISTS periodicidad (
 INSERT IGNORE INTO periodicidad (id_periodicidad, nombre) VALUES
   (1, 'Intradiaria'), (2, 'Diaria'), (3, 'Semanal'), (4, 'Mensual');
 
+-- Las marcas son TINYINT (no TINYINT(1)): la pantalla las lee como texto "1" / "0".
 CREATE TABLE IF NOT EXISTS programas (
   id_programa INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
   nombre VARCHAR(200) NOT NULL,
-  habilitado TINYINT(1) NOT NULL DEFAULT 1,
+  habilitado TINYINT NOT NULL DEFAULT 1,
   fh_inicio DATETIME NOT NULL,
   fh_fin DATETIME NULL,
   id_conexion INT NOT NULL,
@@ -149,10 +150,10 @@ CREATE TABLE IF NOT EXISTS programas (
   intradiario_hora_desde TIME NULL,
   intradiario_hora_hasta TIME NULL,
   procedimiento VARCHAR(500) NULL,
-  ejecutar_proc_siempre TINYINT(1) NOT NULL DEFAULT 0,
-  is_verificacion TINYINT(1) NOT NULL DEFAULT 0,
-  continuar_si_error TINYINT(1) NOT NULL DEFAULT 0,
-  forzar_borrado_previo TINYINT(1) NOT NULL DEFAULT 0,
+  ejecutar_proc_siempre TINYINT NOT NULL DEFAULT 0,
+  is_verificacion TINYINT NOT NULL DEFAULT 0,
+  continuar_si_error TINYINT NOT NULL DEFAULT 1,
+  forzar_borrado_previo TINYINT NOT NULL DEFAULT 0,
   FOREIGN KEY (id_conexion) REFERENCES conexiones (id_conexion),
   FOREIGN KEY (id_servidor_ejecucion) REFERENCES servidores (id_servidor),
   FOREIGN KEY (id_periodicidad) REFERENCES periodicidad (id_periodicidad)

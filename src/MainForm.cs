@@ -94,9 +94,9 @@ namespace ImportadorBD.Presentacion
 
             // Navegación: Conexiones
 
-            // Navegación: Programación
+            AnadirBotonNavegacion("Programación", () => new ProgramacionUserControl(this));
 
-            // Navegación: Ejecuciones
+            AnadirBotonNavegacion("Ejecuciones", () => new EjecucionesUserControl(this));
 
             // Navegación: Logs de errores
 
@@ -194,6 +194,29 @@ namespace ImportadorBD.Presentacion
             }
             string servicio = "no instalado";
             VersionesLabel.Text = "Programa v" + Program.GetVersionApp() + "\r\nServicio: " + servicio;
+        }
+
+        /// <summary>
+        /// Ejecuta en segundo plano, uno tras otro y como ejecución manual, los programas
+        /// {id_programa, id_conexion} de la lista; forzar = borrado previo en todos sus volcados.
+        /// </summary>
+        public void EjecutarProgramas(List<int[]> programas, bool forzar)
+        {
+            ConexionServidor cs = conexionServidor;
+            showMsg("Ejecutando " + programas.Count + " programa(s)...", (int)tiposMsg.Neutro, false);
+            System.Threading.Thread hilo = new System.Threading.Thread(() =>
+            {
+                foreach (int[] p in programas)
+                {
+                    string error;
+                    try { error = new Importaciones(cs, p[1]).EjecutarPrograma(p[0], forzar, true); }
+                    catch (Exception ex) { error = ex.Message; }
+                    if (error == null) showMsg("Programa " + p[0] + " ejecutado correctamente", (int)tiposMsg.Informacion, true);
+                    else showMsg("Programa " + p[0] + " con errores: " + error, (int)tiposMsg.Error, false);
+                }
+            });
+            hilo.IsBackground = true;
+            hilo.Start();
         }
     }
 
