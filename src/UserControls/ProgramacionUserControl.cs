@@ -339,9 +339,9 @@ namespace ImportadorBD.Presentacion.UserControls
                     FinCheckBox.Checked = false;
                 }
                 string k = "id_periodicidad";
-                ConexionComboBox.SelectedValue = dt.Rows[0]["id_conexion"].ToString();
-                combo_servidores.SelectedValue = dt.Rows[0]["id_servidor_ejecucion"].ToString();
-                PeriocidadComboBox.SelectedValue = dt.Rows[0][k].ToString();
+                ConexionComboBox.SelectedValue = dt.Rows[0]["id_conexion"];
+                combo_servidores.SelectedValue = dt.Rows[0]["id_servidor_ejecucion"];
+                PeriocidadComboBox.SelectedValue = dt.Rows[0][k];
                 // Periodicity "1" is the only value that shows the intraday panel and saves the
                 // interval and hours. The same test appears in
                 // PeriocidadComboBox_SelectedValueChanged and AddUpdateButton_Click, so all of
