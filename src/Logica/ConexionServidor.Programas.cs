@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 
 namespace ImportadorBD.Logica
 {
@@ -32,40 +33,43 @@ namespace ImportadorBD.Logica
                 "WHERE (@p0 IS NULL OR @p0 = 'TODOS' OR s.nombre = @p0) ORDER BY p.nombre", servidor);
         }
 
+        private static readonly string[] ColumnasPrograma = { "nombre", "fh_inicio", "habilitado", "id_conexion", "id_periodicidad",
+            "ejecutar_proc_siempre", "id_servidor_ejecucion", "is_verificacion", "procedimiento", "fh_fin", "intradiario_intervalo_minutos",
+            "intradiario_hora_desde", "intradiario_hora_hasta" };
+
         public bool addPrograma(string nombre, DateTime fh_inicio, bool habilitado, int id_conexion, int id_periodicidad,
             bool ejecutar_proc_siempre, int id_servidor_ejecucion, bool is_verificacion, string procedimiento, DateTime? fh_fin,
             int? intradiario_intervalo_minutos, TimeSpan? intradiario_hora_desde, TimeSpan? intradiario_hora_hasta, int? id_programa)
         {
             // Un id tecleado se usa como id del nuevo programa; sin él, el autonumérico.
-            return Ejecutar(
-                "INSERT INTO programas (id_programa, nombre, fh_inicio, habilitado, id_conexion, id_periodicidad, ejecutar_proc_siempre, " +
-                "id_servidor_ejecucion, is_verificacion, procedimiento, fh_fin, intradiario_intervalo_minutos, intradiario_hora_desde, " +
-                "intradiario_hora_hasta) VALUES (@p13, @p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12)",
-                ValoresPrograma(nombre, fh_inicio, habilitado, id_conexion, id_periodicidad, ejecutar_proc_siempre, id_servidor_ejecucion,
-                    is_verificacion, procedimiento, fh_fin, intradiario_intervalo_minutos, intradiario_hora_desde, intradiario_hora_hasta, id_programa)) == 1;
+            return GuardarPrograma("INSERT INTO programas ({0}, id_programa) VALUES ({1}, @p13)", nombre, fh_inicio, habilitado, id_conexion,
+                id_periodicidad, ejecutar_proc_siempre, id_servidor_ejecucion, is_verificacion, procedimiento, fh_fin,
+                intradiario_intervalo_minutos, intradiario_hora_desde, intradiario_hora_hasta, id_programa);
         }
 
-        /// <summary>Guarda el programa id_programa (el id tecleado, id_programa_texto, no lo cambia).</summary>
+        /// <summary>Guarda el programa id_programa; el id tecleado (id_programa_texto) no lo cambia.</summary>
         public bool updatePrograma(int id_programa, string nombre, DateTime fh_inicio, bool habilitado, int id_conexion, int id_periodicidad,
             bool ejecutar_proc_siempre, int id_servidor_ejecucion, bool is_verificacion, string procedimiento, DateTime? fh_fin,
             int? intradiario_intervalo_minutos, TimeSpan? intradiario_hora_desde, TimeSpan? intradiario_hora_hasta, int? id_programa_texto)
         {
-            return Ejecutar(
-                "UPDATE programas SET nombre = @p0, fh_inicio = @p1, habilitado = @p2, id_conexion = @p3, id_periodicidad = @p4, " +
-                "ejecutar_proc_siempre = @p5, id_servidor_ejecucion = @p6, is_verificacion = @p7, procedimiento = @p8, fh_fin = @p9, " +
-                "intradiario_intervalo_minutos = @p10, intradiario_hora_desde = @p11, intradiario_hora_hasta = @p12 WHERE id_programa = @p13",
-                ValoresPrograma(nombre, fh_inicio, habilitado, id_conexion, id_periodicidad, ejecutar_proc_siempre, id_servidor_ejecucion,
-                    is_verificacion, procedimiento, fh_fin, intradiario_intervalo_minutos, intradiario_hora_desde, intradiario_hora_hasta, id_programa)) == 1;
+            return GuardarPrograma("UPDATE programas SET {2} WHERE id_programa = @p13", nombre, fh_inicio, habilitado, id_conexion, id_periodicidad,
+                ejecutar_proc_siempre, id_servidor_ejecucion, is_verificacion, procedimiento, fh_fin, intradiario_intervalo_minutos,
+                intradiario_hora_desde, intradiario_hora_hasta, id_programa);
         }
 
-        private static object[] ValoresPrograma(string nombre, DateTime fh_inicio, bool habilitado, int id_conexion, int id_periodicidad,
-            bool ejecutar_proc_siempre, int id_servidor_ejecucion, bool is_verificacion, string procedimiento, DateTime? fh_fin,
-            int? intervalo, TimeSpan? desde, TimeSpan? hasta, int? id_programa)
+        /// <summary>
+        /// Ejecuta la plantilla ({0} columnas, {1} sus parámetros, {2} columna = parámetro) con los
+        /// valores en el orden de ColumnasPrograma más el id (@p13).
+        /// </summary>
+        private bool GuardarPrograma(string plantilla, params object[] v)
         {
-            // Servidor 0 = sin servidor de ejecución; procedimiento vacío = sin procedimiento.
-            return new object[] { nombre, fh_inicio, habilitado ? 1 : 0, id_conexion, id_periodicidad, ejecutar_proc_siempre ? 1 : 0,
-                id_servidor_ejecucion == 0 ? (object)null : id_servidor_ejecucion, is_verificacion ? 1 : 0,
-                string.IsNullOrWhiteSpace(procedimiento) ? null : procedimiento.Trim(), fh_fin, intervalo, desde, hasta, id_programa };
+            // Marcas como 1/0; servidor 0 = sin servidor de ejecución; procedimiento vacío = sin procedimiento.
+            foreach (int i in new[] { 2, 5, 7 }) v[i] = (bool)v[i] ? 1 : 0;
+            if ((int)v[6] == 0) v[6] = null;
+            if (string.IsNullOrWhiteSpace((string)v[8])) v[8] = null;
+            return Ejecutar(string.Format(plantilla, string.Join(", ", ColumnasPrograma),
+                string.Join(", ", ColumnasPrograma.Select((c, i) => "@p" + i)),
+                string.Join(", ", ColumnasPrograma.Select((c, i) => c + " = @p" + i))), v) == 1;
         }
 
         /// <summary>Borra el programa con sus volcados asociados y el historial de sus ejecuciones.</summary>

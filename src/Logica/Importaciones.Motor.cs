@@ -32,9 +32,9 @@ namespace ImportadorBD.Logica
         }
 
         /// <summary>
-        /// Ejecuta el programa completo: conecta, ejecuta sus volcados en orden, su procedimiento y
-        /// registra el resultado. forzar = borrado previo en todos los volcados. Devuelve null si
-        /// todo fue bien, si no el resumen de los errores.
+        /// Ejecuta el programa completo: conecta, ejecuta sus volcados en orden (o los verifica, si es
+        /// de verificación), su procedimiento y registra el resultado. forzar = borrado previo en
+        /// todos los volcados. Devuelve null si todo fue bien, si no el resumen de los errores.
         /// </summary>
         internal string EjecutarPrograma(int id_programa, bool forzar, bool manual)
         {
@@ -51,7 +51,7 @@ namespace ImportadorBD.Logica
             }
             try
             {
-                return Recorrer(p, manual, false, forzar || EsVerdadero(p["forzar_borrado_previo"]), errorConexion);
+                return Recorrer(p, manual, EsVerdadero(p["is_verificacion"]), forzar || EsVerdadero(p["forzar_borrado_previo"]), errorConexion);
             }
             finally
             {

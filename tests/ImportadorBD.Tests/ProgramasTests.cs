@@ -43,8 +43,9 @@ namespace ImportadorBD.Tests
 
         static DataGridViewRow Fila(DataGridView g, string col, object valor)
         {
-            Assert.True(Esperar(() => g.Rows.Cast<DataGridViewRow>().Any(r => Equals(r.Cells[col].Value?.ToString(), valor.ToString()))), "falta " + valor);
-            return g.Rows.Cast<DataGridViewRow>().First(r => r.Cells[col].Value?.ToString() == valor.ToString());
+            DataGridViewRow r = null;
+            Assert.True(Esperar(() => (r = g.Rows.Cast<DataGridViewRow>().FirstOrDefault(x => $"{x.Cells[col].Value}" == $"{valor}")) != null), "falta " + valor);
+            return r;
         }
 
         /// <summary>Selecciona el programa en la lista y hace doble clic, como el usuario.</summary>
@@ -66,14 +67,18 @@ namespace ImportadorBD.Tests
             Fila(g, "Id", id).Selected = true;
             ConfirmarMensaje(f);
             PorTexto<Button>(pc, boton).PerformClick();
-            Assert.True(Esperar(() => N("SELECT COUNT(*) FROM import_programa_ejecucion WHERE id_programa = @p0 AND fh_fin IS NOT NULL", id) == ejecuciones, 60000));
+            EsperarEjecuciones(id, ejecuciones);
         }
 
         static void EsperarEjecuciones(int id, int n) =>
             Assert.True(Esperar(() => N("SELECT COUNT(*) FROM import_programa_ejecucion WHERE id_programa = @p0 AND fh_fin IS NOT NULL", id) == n, 60000));
 
-        static string Espejo(string tabla, string columnas) =>
-            string.Join(";", Sql("SELECT " + columnas + " FROM espejo_motor." + tabla + " ORDER BY 1").Rows.Cast<System.Data.DataRow>().Select(r => string.Join(",", r.ItemArray)));
+        static string Lista(string sql, params object[] v) => string.Join(";", Sql(sql, v).Rows.Cast<System.Data.DataRow>().Select(r => string.Join(",", r.ItemArray)));
+
+        static string Importaciones(int programa, string expr) => Lista("SELECT " + expr + " FROM importaciones i JOIN import_programa_ejecucion e " +
+            "ON e.id_programa_ejecucion = i.id_programa_ejecucion WHERE e.id_programa = @p0 ORDER BY i.id_importacion", programa);
+
+        static string Espejo(string tabla, string columnas) => Lista("SELECT " + columnas + " FROM espejo_motor." + tabla + " ORDER BY 1");
 
         [Fact]
         public void Programacion_alta_con_validaciones_edicion_borrado_y_atras()
@@ -182,8 +187,7 @@ namespace ImportadorBD.Tests
                 Assert.Equal("1,10.5000000000;2,99.0000000000", Espejo("pedidos", "id, importe"));
                 var ej = Sql("SELECT * FROM import_programa_ejecucion WHERE id_programa = @p0", id).Rows[0];
                 Assert.Equal("3|1|" + Environment.MachineName, ej["id_estado"] + "|" + Convert.ToInt32(ej["manual"]) + "|" + ej["host_name"]);
-                Assert.Equal("3:2;3:2", string.Join(";", Sql("SELECT CONCAT(id_estado, ':', filas) FROM importaciones WHERE id_programa_ejecucion = @p0 ORDER BY id_importacion",
-                    ej["id_programa_ejecucion"]).Rows.Cast<System.Data.DataRow>().Select(r => r[0])));
+                Assert.Equal("3:2;3:2", Importaciones(id, "CONCAT(i.id_estado, ':', i.filas)"));
 
                 // Incremental: pedidos nuevos por encima del máximo; clientes sustituidos por clave
                 // (un nombre que ya no cabe en VARCHAR(10) ensancha la columna).
@@ -196,7 +200,7 @@ namespace ImportadorBD.Tests
                 Pg("DELETE FROM ventas.clientes WHERE id = 2");
                 Ejecutar(f, pc, id, "Ejecutar programa (borrado previo)", 3);
                 Assert.Equal("1;3", Espejo("clientes", "id"));
-                Assert.Equal("Programa " + id + " ejecutado correctamente", Mensaje(f));
+                Assert.True(Esperar(() => Mensaje(f) == "Programa " + id + " ejecutado correctamente"));
             }
         }
 
@@ -212,9 +216,7 @@ namespace ImportadorBD.Tests
             {
                 f.EjecutarProgramas(new List<int[]> { new[] { parar, IdConexion }, new[] { seguir, IdConexion } }, false);
                 EsperarEjecuciones(seguir, 1);
-                string Estados(int p) => string.Join(";", Sql("SELECT CONCAT(i.id_estado, IF(i.motivo LIKE '%no_existe%', ' no_existe', '')) FROM importaciones i " +
-                    "JOIN import_programa_ejecucion e ON e.id_programa_ejecucion = i.id_programa_ejecucion WHERE e.id_programa = @p0 ORDER BY i.id_importacion", p)
-                    .Rows.Cast<System.Data.DataRow>().Select(r => r[0]));
+                string Estados(int p) => Importaciones(p, "CONCAT(i.id_estado, IF(i.motivo LIKE '%no_existe%', ' no_existe', ''))");
                 Assert.Equal("4 no_existe;5", Estados(parar));
                 Assert.Equal("4 no_existe;3", Estados(seguir));
                 // El procedimiento solo se ejecuta con errores si el programa lo pide siempre.
@@ -266,9 +268,7 @@ namespace ImportadorBD.Tests
                 ejecutar.PerformClick();
                 Assert.Equal("Iniciando verificación ", Mensaje(f));
                 EsperarEjecuciones(verif, 1);
-                Assert.Equal("6 Diferencias: origen 3 filas, espejo 2 filas;3 ", string.Join(";", Sql("SELECT CONCAT(i.id_estado, ' ', IFNULL(i.motivo, '')) FROM importaciones i " +
-                    "JOIN import_programa_ejecucion e ON e.id_programa_ejecucion = i.id_programa_ejecucion WHERE e.id_programa = @p0 ORDER BY i.id_importacion", verif)
-                    .Rows.Cast<System.Data.DataRow>().Select(r => r[0])));
+                Assert.Equal("6 Diferencias: origen 3 filas, espejo 2 filas;3 ", Importaciones(verif, "CONCAT(i.id_estado, ' ', IFNULL(i.motivo, ''))"));
                 Assert.Equal(4L, N("SELECT id_estado FROM import_programa_ejecucion WHERE id_programa = @p0", verif));
             }
         }
