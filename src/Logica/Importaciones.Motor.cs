@@ -185,8 +185,9 @@ namespace ImportadorBD.Logica
             }
             else if (!completo && bak != "")
             {
-                // Sin importación correcta anterior no hay desde cuándo buscar cambios: recarga completa.
-                desde = cs.Escalar("SELECT MAX(fh_inicio) FROM importaciones WHERE id_volcado = @p0 AND id_estado = 3", v["id_volcado"]);
+                // Desde la última importación correcta (no de verificación); sin ella, recarga completa.
+                desde = cs.Escalar("SELECT MAX(i.fh_inicio) FROM importaciones i JOIN import_programa_ejecucion e ON e.id_programa_ejecucion = i.id_programa_ejecucion " +
+                    "JOIN programas p ON p.id_programa = e.id_programa WHERE i.id_volcado = @p0 AND i.id_estado = 3 AND p.is_verificacion = 0", v["id_volcado"]);
                 completo = desde == null;
             }
             bool porBak = !completo && incremental == "" && bak != "";
