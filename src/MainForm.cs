@@ -25,6 +25,7 @@ namespace ImportadorBD.Presentacion
         public Toast toast;
         public ConexionServidor conexionServidor;
         public Importaciones importaciones;
+        public OperacionesWindows operacionesWindows = new OperacionesWindows();
 
         private FlowLayoutPanel NavegacionPanel;
         private Label MensajeLabel;
@@ -88,7 +89,7 @@ namespace ImportadorBD.Presentacion
             ocultarMensajeTimer.Interval = 6000;
             ocultarMensajeTimer.Tick += (s, e) => { ocultarMensajeTimer.Stop(); MensajeLabel.Text = ""; MensajeLabel.BackColor = SystemColors.Control; };
 
-            // Navegación: Inicio
+            AnadirBotonNavegacion("Inicio", () => new MainUserControl(this));
 
             // Navegación: Servidores
 
@@ -169,7 +170,7 @@ namespace ImportadorBD.Presentacion
 
         private void MostrarInicio()
         {
-            MainPanel_.Controls.Clear();
+            new MainUserControl(this);
         }
 
         private void Desconectar()
@@ -193,6 +194,8 @@ namespace ImportadorBD.Presentacion
                 return;
             }
             string servicio = "no instalado";
+            string exe = OperacionesWindows.GetRutaEjecutableServicio();
+            if (File.Exists(exe)) servicio = "v" + FileVersionInfo.GetVersionInfo(exe).FileVersion;
             VersionesLabel.Text = "Programa v" + Program.GetVersionApp() + "\r\nServicio: " + servicio;
         }
     }

@@ -31,5 +31,23 @@ namespace ImportadorBD.Presentacion.Properties
             get { return (string)this["servicio_version_desplegada"]; }
             set { this["servicio_version_desplegada"] = value; }
         }
+
+        /// <summary>URL del paquete del servicio (Servicio.zip) cuando el programa no se lanzó por ClickOnce.</summary>
+        [UserScopedSetting]
+        [DefaultSettingValue("https://apps.updates.example/bbdd_sync/Servicio.zip")]
+        public string servicio_paquete_url
+        {
+            get { return (string)this["servicio_paquete_url"]; }
+            set { this["servicio_paquete_url"] = value; }
+        }
+
+        /// <summary>Carpeta donde se instala el ejecutable del servicio.</summary>
+        [UserScopedSetting]
+        [DefaultSettingValue(@"C:\BBDD_Sync\Servicio")]
+        public string servicio_carpeta
+        {
+            get { return (string)this["servicio_carpeta"]; }
+            set { this["servicio_carpeta"] = value; }
+        }
     }
 }

@@ -91,8 +91,8 @@ namespace ImportadorBD.Presentacion.UserControls
         // ClickOnce más 'Servicio.zip' si está disponible; si no, la URL por defecto.
         private string GetServicioPackageUrl()
         {
-            // Any failure, or a launch not made through ClickOnce, falls back to the fixed URL
-            // below.
+            // Any failure, or a launch not made through ClickOnce, falls back to the URL of the
+            // servicio_paquete_url setting.
             try
             {
                 if (System.Deployment.Application.ApplicationDeployment.IsNetworkDeployed)
@@ -109,7 +109,7 @@ namespace ImportadorBD.Presentacion.UserControls
                 }
             }
             catch { }
-            return @"https://apps.updates.example/bbdd_sync/Servicio.zip";
+            return Properties.Settings.Default.servicio_paquete_url;
         }
 
         // Si el host objetivo es local y el servicio no está instalado, ofrece instalarlo
