@@ -195,7 +195,7 @@ namespace ImportadorBD.Presentacion
             }
             string servicio = "no instalado";
             string exe = OperacionesWindows.GetRutaEjecutableServicio();
-            if (File.Exists(exe)) servicio = "v" + FileVersionInfo.GetVersionInfo(exe).FileVersion;
+            if (File.Exists(exe) && new OperacionesWindows().existeServicio("")) servicio = "v" + FileVersionInfo.GetVersionInfo(exe).FileVersion;
             VersionesLabel.Text = "Programa v" + Program.GetVersionApp() + "\r\nServicio: " + servicio;
         }
     }
