@@ -27,6 +27,7 @@ namespace ImportadorBD.Tests
 
         readonly string dir = Path.Combine(Path.GetTempPath(), "inicio_w9_" + Guid.NewGuid().ToString("N"));
         readonly Dictionary<string, object> originales = new Dictionary<string, object>();
+        readonly string scEstado = Environment.GetEnvironmentVariable("SC_ESTADO");
         readonly Timer vigilante = new Timer { Interval = 100 };
         readonly List<string> avisos = new List<string>();
         DialogResult respuesta = DialogResult.OK;
@@ -57,7 +58,7 @@ namespace ImportadorBD.Tests
             vigilante.Dispose();
             foreach (var o in originales) Ajuste(o.Key, o.Value);
             Ajustes.GetType().GetMethod("Save").Invoke(Ajustes, null);
-            Environment.SetEnvironmentVariable("SC_ESTADO", null);
+            Environment.SetEnvironmentVariable("SC_ESTADO", scEstado);
             LimpiarDatos();
             try { Directory.Delete(dir, true); } catch { }
         }
