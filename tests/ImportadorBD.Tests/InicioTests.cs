@@ -146,7 +146,7 @@ namespace ImportadorBD.Tests
                 var conexion = Control<DataGridView>(f, "ConexionesCuentaDataGridView").Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["Conexión"].Value == "inicio_w9 conexión");
                 Assert.Equal("inicio_w9 destino", conexion.Cells["Destino"].Value);
                 Assert.Equal(1L, Convert.ToInt64(conexion.Cells["Volcados"].Value));
-                Assert.Contains("inicio_w9_clientes", Celdas(f, "UltimasImportacionesDataGridView"));
+                Assert.Contains("inicio_w9.inicio_w9_clientes", Celdas(f, "UltimasImportacionesDataGridView"));
                 Assert.True(Control<DataGridView>(f, "UltimasImportacionesDataGridView").Rows.Count <= 10);
 
                 Sql(@"UPDATE programas SET habilitado = 1 WHERE nombre = 'inicio_w9 deshabilitado';
@@ -157,7 +157,7 @@ namespace ImportadorBD.Tests
                 Pulsar(f, "UltimasImportacionesRefreshButton");
                 Assert.Contains("inicio_w9 deshabilitado", Celdas(f, "ProgramasActivosDataGridView"));
                 Assert.Contains("inicio_w9 conexión 2", Celdas(f, "ConexionesCuentaDataGridView"));
-                Assert.Contains("inicio_w9_clientes2", Celdas(f, "UltimasImportacionesDataGridView"));
+                Assert.Contains("inicio_w9.inicio_w9_clientes2", Celdas(f, "UltimasImportacionesDataGridView"));
             }
         }
 
