@@ -115,7 +115,7 @@ CREATE TABLE IF NOT EXISTS volcados_campos (
   nombre_destino VARCHAR(200) NOT NULL,
   es_clave TINYINT(1) NOT NULL DEFAULT 0,
   PRIMARY KEY (id_volcado, id_campo),
-  FOREIGN KEY (id_volcado) REFERENCES volcados (id_volcado),
+  FOREIGN KEY (id_volcado) REFERENCES volcados (id_volcado) ON DELETE CASCADE,
   FOREIGN KEY (id_campo) REFERENCES campos (id_campo)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
