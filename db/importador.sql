@@ -115,7 +115,7 @@ CREATE TABLE IF NOT EXISTS volcados_campos (
   nombre_destino VARCHAR(200) NOT NULL,
   es_clave TINYINT(1) NOT NULL DEFAULT 0,
   PRIMARY KEY (id_volcado, id_campo),
-  FOREIGN KEY (id_volcado) REFERENCES volcados (id_volcado) ON DELETE CASCADE,
+  FOREIGN KEY (id_volcado) REFERENCES volcados (id_volcado),
   FOREIGN KEY (id_campo) REFERENCES campos (id_campo)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
@@ -124,7 +124,7 @@ CREATE TABLE IF NOT EXISTS variables (
   id_variable INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
   nombre VARCHAR(100) NOT NULL UNIQUE,
   valor TEXT NULL,
-  is_sql TINYINT(1) NOT NULL DEFAULT 0
+  is_sql TINYINT NOT NULL DEFAULT 0
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
 -- ===== Programas y ejecuciones =====
@@ -204,5 +204,9 @@ CREATE TABLE IF NOT EXISTS importaciones (
   KEY ix_imp_ejecucion (id_programa_ejecucion),
   FOREIGN KEY (id_volcado) REFERENCES volcados (id_volcado)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+-- ===== Volcados =====
+-- is_sql como entero (EditarCondicionForm lo lee con int.Parse): también en BBDD ya creadas.
+ALTER TABLE variables MODIFY is_sql TINYINT NOT NULL DEFAULT 0;
 
 SET FOREIGN_KEY_CHECKS = 1;

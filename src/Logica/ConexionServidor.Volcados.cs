@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using MySqlConnector;
 
 namespace ImportadorBD.Logica
 {
@@ -72,7 +73,16 @@ namespace ImportadorBD.Logica
         {
             try
             {
-                Ejecutar("DELETE FROM volcados WHERE id_volcado = @p0", id_volcado);
+                // En una transacción: si el volcado no se puede borrar (programas, ejecuciones) conserva sus campos.
+                using (MySqlConnection c = Abrir())
+                using (MySqlTransaction t = c.BeginTransaction())
+                using (MySqlCommand cmd = Comando(c, "DELETE FROM volcados_campos WHERE id_volcado = @p0; DELETE FROM volcados WHERE id_volcado = @p0",
+                    new object[] { id_volcado }))
+                {
+                    cmd.Transaction = t;
+                    cmd.ExecuteNonQuery();
+                    t.Commit();
+                }
                 return null;
             }
             catch (Exception ex)
