@@ -70,8 +70,10 @@ CREATE TABLE IF NOT EXISTS tablas (
   id_tabla INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
   id_esquema INT NOT NULL,
   nombre VARCHAR(200) NOT NULL,
+  -- Esquema SQL dentro de la base de datos (SQL Server: dbo…); vacío si el esquema ya lo es.
+  esquema_sql VARCHAR(200) NOT NULL DEFAULT '',
   es_vista TINYINT(1) NOT NULL DEFAULT 0,
-  UNIQUE KEY uq_tabla (id_esquema, nombre),
+  UNIQUE KEY uq_tabla (id_esquema, esquema_sql, nombre),
   FOREIGN KEY (id_esquema) REFERENCES esquemas (id_esquema)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
@@ -80,12 +82,31 @@ CREATE TABLE IF NOT EXISTS campos (
   id_tabla INT NOT NULL,
   nombre VARCHAR(200) NOT NULL,
   tipo VARCHAR(100) NULL,
-  longitud INT NULL,
+  longitud BIGINT NULL,
   precision_numerica INT NULL,
   escala INT NULL,
   nullable TINYINT(1) NOT NULL DEFAULT 1,
   posicion INT NULL,
   UNIQUE KEY uq_campo (id_tabla, nombre),
+  FOREIGN KEY (id_tabla) REFERENCES tablas (id_tabla)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+-- Caché de metadatos de cada tabla del origen (panel de metadatos del descubrimiento).
+-- Las FK se guardan como "columna->tabla.columna;…".
+CREATE TABLE IF NOT EXISTS metadatos_tablas (
+  id_tabla INT NOT NULL PRIMARY KEY,
+  n_filas BIGINT NULL,
+  n_campos INT NULL,
+  campos_tipo VARCHAR(1000) NULL,
+  pks VARCHAR(1000) NULL,
+  uniques TEXT NULL,
+  campos_identity VARCHAR(1000) NULL,
+  campos_fecha TEXT NULL,
+  campos_now VARCHAR(1000) NULL,
+  tiene_trigger TINYINT(1) NOT NULL DEFAULT 0,
+  fks_salientes TEXT NULL,
+  fks_entrantes TEXT NULL,
+  fh_calculo DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
   FOREIGN KEY (id_tabla) REFERENCES tablas (id_tabla)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
