@@ -45,7 +45,7 @@ INSERT INTO ventas.pedidos (id_cliente, importe, fecha) VALUES (1, 10.5, '2024-0
             My = Conexion("Origen descubrimiento MariaDB", 2, Servidor, Puerto, BaseMy);
         }
 
-        static void PgEjecutar(string bbdd, params string[] sentencias)
+        public static void PgEjecutar(string bbdd, params string[] sentencias)
         {
             var b = new NpgsqlConnectionStringBuilder { Host = PgHost, Port = 5432, Username = Usuario, Password = Password, Database = bbdd, Pooling = false };
             using (var c = new NpgsqlConnection(b.ConnectionString))
@@ -57,18 +57,21 @@ INSERT INTO ventas.pedidos (id_cliente, importe, fecha) VALUES (1, 10.5, '2024-0
 
         static int Id(string insert, params object[] valores) => Convert.ToInt32(Sql(insert + "; SELECT LAST_INSERT_ID()", valores).Rows[0][0]);
 
-        public int Conexion(string nombre, int driver, string server, int puerto, string bbdd, string pwd = null)
+        public int Conexion(string nombre, int driver, string server, int puerto, string bbdd, string uid = null, string pwd = null)
         {
             int id = Id("INSERT INTO conexiones (nombre, id_servidor_destino, id_driver) VALUES (@p0, @p1, @p2)", nombre, IdServidor, driver);
             Sql("INSERT INTO conexiones_parametros_valores (id_conexion, id_parametro, valor) VALUES (@p0, 1, @p1), (@p0, 2, @p2), (@p0, 3, @p3), (@p0, 4, @p4), (@p0, 5, @p5)",
-                id, server, puerto.ToString(), bbdd, Usuario, pwd ?? Password);
+                id, server, puerto.ToString(), bbdd, uid ?? Usuario, pwd ?? Password);
             return id;
         }
 
-        /// <summary>Otra conexión al mismo origen con la contraseña errónea.</summary>
+        /// <summary>
+        /// Otra conexión al mismo origen con credenciales erróneas: contraseña mala en MariaDB; en
+        /// PostgreSQL (que aquí autentica con trust y no mira la contraseña) un usuario que no existe.
+        /// </summary>
         public int ConexionMala(int driver) => driver == 1
-            ? Conexion("Origen descubrimiento PG mala", 1, PgHost, 5432, BasePg, "mala")
-            : Conexion("Origen descubrimiento MariaDB mala", 2, Servidor, Puerto, BaseMy, "mala");
+            ? Conexion("Origen descubrimiento PG mala", 1, PgHost, 5432, BasePg, "usuario_malo", "mala")
+            : Conexion("Origen descubrimiento MariaDB mala", 2, Servidor, Puerto, BaseMy, null, "mala");
 
         public static long Cuenta(string tabla, int id_conexion) => Convert.ToInt64(Sql(
             "SELECT COUNT(*) FROM " + tabla + (tabla == "esquemas" ? " x" : tabla == "tablas" ? " x JOIN esquemas e ON e.id_esquema = x.id_esquema"
