@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.Odbc;
 using System.Text;
 using System.Text.RegularExpressions;
 using MySqlConnector;
@@ -36,16 +35,16 @@ namespace ImportadorBD.Logica
             List<ClaveVolcado> claves = origen ? ClavesOrigen(esquema, tabla) : ClavesDestino(esquema, tabla);
             DataTable mapeo = MapeoVolcado(id_volcado, v);
 
-            string driver = origen ? Driver() : "MySQL";
-            bool sqlServer = driver.IndexOf("SQL Server", StringComparison.OrdinalIgnoreCase) >= 0;
+            bool sqlServer = origen && Driver().IndexOf("SQL Server", StringComparison.OrdinalIgnoreCase) >= 0;
+            Func<string, string> citar = n => origen ? Qo(n) : Qd(n);
             StringBuilder sql = new StringBuilder("SELECT COUNT(*)");
             foreach (DataRow c in columnas.Rows)
             {
-                string col = CitarVolcado(driver, c[0].ToString());
+                string col = citar(c[0].ToString());
                 sql.Append(", COUNT(" + col + ")");
                 sql.Append(EsTextoVolcado(c[1]) ? ", MAX(" + (sqlServer ? "LEN(" : "CHAR_LENGTH(") + col + "))" : ", NULL");
             }
-            sql.Append(" FROM " + CitarVolcado(driver, esquema) + "." + CitarVolcado(driver, tabla));
+            sql.Append(" FROM " + citar(esquema) + "." + citar(tabla));
             DataRow datos = ConsultarVolcado(origen, sql.ToString()).Rows[0];
 
             DataTable r = new DataTable();
@@ -121,7 +120,7 @@ namespace ImportadorBD.Logica
         /// <summary>Crea en la tabla destino la clave que falta; null si va bien, si no el error.</summary>
         public string CrearClaveEnDestino(ComparacionClave c)
         {
-            string[] columnas = Array.ConvertAll(c.Columnas.Split(new[] { ", " }, StringSplitOptions.None), n => CitarVolcado("MySQL", n));
+            string[] columnas = Array.ConvertAll(c.Columnas.Split(new[] { ", " }, StringSplitOptions.None), Qd);
             return AlterarDestinoVolcado(c.EsquemaDestino, c.TablaDestino, "ADD " + (c.Tipo == "PRIMARY" ? "PRIMARY KEY" : c.Tipo == "UNIQUE" ? "UNIQUE KEY" : "INDEX")
                 + " (" + string.Join(", ", columnas) + ")");
         }
@@ -129,7 +128,7 @@ namespace ImportadorBD.Logica
         /// <summary>Quita de la tabla destino la clave que sobra; null si va bien, si no el error.</summary>
         public string QuitarClaveEnDestino(ComparacionClave c)
         {
-            return AlterarDestinoVolcado(c.EsquemaDestino, c.TablaDestino, c.Tipo == "PRIMARY" ? "DROP PRIMARY KEY" : "DROP INDEX " + CitarVolcado("MySQL", c.IndexDestino));
+            return AlterarDestinoVolcado(c.EsquemaDestino, c.TablaDestino, c.Tipo == "PRIMARY" ? "DROP PRIMARY KEY" : "DROP INDEX " + Qd(c.IndexDestino));
         }
 
         /// <summary>DROP COLUMN en la tabla destino de los campos dados del volcado; devuelve cuántas se eliminaron.</summary>
@@ -140,7 +139,7 @@ namespace ImportadorBD.Logica
             foreach (DataRow m in MapeoVolcado(id_volcado, v).Rows)
             {
                 if (m["nombre_destino"] != DBNull.Value && columnas.Contains(Convert.ToInt32(m["id_campo"]))
-                    && AlterarDestinoVolcado(v["esquema_destino"].ToString(), v["tabla_destino"].ToString(), "DROP COLUMN " + CitarVolcado("MySQL", m["nombre_destino"].ToString())) == null)
+                    && AlterarDestinoVolcado(v["esquema_destino"].ToString(), v["tabla_destino"].ToString(), "DROP COLUMN " + Qd(m["nombre_destino"].ToString())) == null)
                 {
                     n++;
                 }
@@ -156,7 +155,8 @@ namespace ImportadorBD.Logica
         {
             DataRow v = DatosVolcado(id_volcado);
             DataTable col = ConsultarVolcado(true,
-                "SELECT column_name, data_type, character_maximum_length, numeric_precision, numeric_scale, is_nullable, ordinal_position " +
+                "SELECT column_name, data_type AS tipo, character_maximum_length AS longitud, numeric_precision AS precision_numerica, " +
+                "numeric_scale AS escala, is_nullable, ordinal_position " +
                 "FROM information_schema.columns WHERE table_schema = ? AND table_name = ? AND column_name = ?",
                 v["esquema_origen"], v["tabla_origen"], origen);
             if (col.Rows.Count == 0) return "no existe en el origen.";
@@ -167,7 +167,7 @@ namespace ImportadorBD.Logica
             cs.Ejecutar("INSERT IGNORE INTO volcados_campos (id_volcado, id_campo, nombre_destino) VALUES (@p0, @p1, @p2)", id_volcado, id_campo, destino);
             DataTable enDestino = ColumnasVolcado(false, v["esquema_destino"].ToString(), v["tabla_destino"].ToString());
             if (enDestino.Rows.Count == 0 || enDestino.Select("column_name = '" + destino.Replace("'", "''") + "'").Length > 0) return null;
-            return AlterarDestinoVolcado(v["esquema_destino"].ToString(), v["tabla_destino"].ToString(), "ADD COLUMN " + CitarVolcado("MySQL", destino) + " " + TipoMySqlVolcado(c) + " NULL");
+            return AlterarDestinoVolcado(v["esquema_destino"].ToString(), v["tabla_destino"].ToString(), "ADD COLUMN " + Qd(destino) + " " + TipoMySql(c) + " NULL");
         }
 
         /// <summary>
@@ -195,10 +195,10 @@ namespace ImportadorBD.Logica
             return "Modelo _Bak: incremental desde " + gemela.Rows[0][0] + (pk == null ? " (la tabla no tiene clave primaria)" : " con clave " + string.Join(", ", pk.Columnas)) + ".";
         }
 
-        /// <summary>Volcado con esquema_origen, tabla_origen y los datos del destino.</summary>
+        /// <summary>Volcado con esquema_origen (el esquema SQL en SQL Server), tabla_origen y los datos del destino.</summary>
         private DataRow DatosVolcado(int id_volcado)
         {
-            DataTable dt = cs.Consultar("SELECT v.*, e.nombre AS esquema_origen, t.nombre AS tabla_origen FROM volcados v " +
+            DataTable dt = cs.Consultar("SELECT v.*, COALESCE(NULLIF(t.esquema_sql, ''), e.nombre) AS esquema_origen, t.nombre AS tabla_origen FROM volcados v " +
                 "JOIN tablas t ON t.id_tabla = v.id_tabla JOIN esquemas e ON e.id_esquema = t.id_esquema WHERE v.id_volcado = @p0", id_volcado);
             if (dt.Rows.Count == 0) throw new InvalidOperationException("No existe el volcado " + id_volcado + ".");
             return dt.Rows[0];
@@ -251,7 +251,7 @@ namespace ImportadorBD.Logica
         {
             try
             {
-                ConsultarVolcado(false, "ALTER TABLE " + CitarVolcado("MySQL", esquema) + "." + CitarVolcado("MySQL", tabla) + " " + cambio);
+                ConsultarVolcado(false, "ALTER TABLE " + Qd(esquema) + "." + Qd(tabla) + " " + cambio);
                 return null;
             }
             catch (Exception ex)
@@ -266,17 +266,12 @@ namespace ImportadorBD.Logica
         /// </summary>
         private DataTable ConsultarVolcado(bool origen, string sql, params object[] valores)
         {
-            DataTable dt = new DataTable();
             if (origen)
             {
                 if (!isConnectedODBC && !ConectarODBC()) throw new InvalidOperationException("No se pudo conectar con el origen.");
-                using (OdbcCommand cmd = new OdbcCommand(sql, Odbc))
-                {
-                    foreach (object valor in valores) cmd.Parameters.AddWithValue("p" + cmd.Parameters.Count, valor);
-                    using (OdbcDataReader r = cmd.ExecuteReader()) dt.Load(r);
-                }
-                return dt;
+                return ConsultarOrigen(sql, valores);
             }
+            DataTable dt = new DataTable();
             if (Destino == null || Destino.State != ConnectionState.Open) ConectarDestino();
             int i = 0;
             using (MySqlCommand cmd = ConexionServidor.Comando(Destino, Regex.Replace(sql, @"\?", m => "@p" + i++), valores))
@@ -284,38 +279,10 @@ namespace ImportadorBD.Logica
             return dt;
         }
 
-        /// <summary>Nombre entre comillas según el driver (el del origen, o "MySQL" para el destino).</summary>
-        private static string CitarVolcado(string driver, string nombre)
-        {
-            if (driver.IndexOf("SQL Server", StringComparison.OrdinalIgnoreCase) >= 0) return "[" + nombre.Replace("]", "]]") + "]";
-            if (driver.IndexOf("MySQL", StringComparison.OrdinalIgnoreCase) >= 0 || driver.IndexOf("MariaDB", StringComparison.OrdinalIgnoreCase) >= 0)
-                return "`" + nombre.Replace("`", "``") + "`";
-            return "\"" + nombre.Replace("\"", "\"\"") + "\"";
-        }
-
         private static bool EsTextoVolcado(object tipo)
         {
             string t = tipo.ToString().ToLowerInvariant();
             return t.Contains("char") || t.Contains("text");
-        }
-
-        /// <summary>Tipo MySQL para una columna del origen (fila de information_schema.columns).</summary>
-        private static string TipoMySqlVolcado(DataRow c)
-        {
-            string t = c[1].ToString().ToLowerInvariant();
-            long largo = c[2] == DBNull.Value ? 0 : Convert.ToInt64(c[2]);
-            if (EsTextoVolcado(t)) return largo > 0 && largo <= 16000 ? "VARCHAR(" + largo + ")" : "LONGTEXT";
-            if (t == "bigint") return "BIGINT";
-            if (t.EndsWith("int") || t == "integer") return "INT";
-            if (t == "numeric" || t == "decimal" || t.Contains("money"))
-                return c[3] == DBNull.Value ? "DECIMAL(38,10)" : "DECIMAL(" + c[3] + "," + (c[4] == DBNull.Value ? 0 : c[4]) + ")";
-            if (t.Contains("double") || t.Contains("float") || t == "real") return "DOUBLE";
-            if (t.StartsWith("bool") || t == "bit") return "TINYINT(1)";
-            if (t.StartsWith("timestamp") || t.StartsWith("datetime")) return "DATETIME";
-            if (t == "date") return "DATE";
-            if (t.StartsWith("time")) return "TIME";
-            if (t.Contains("binary") || t == "bytea" || t == "image") return "LONGBLOB";
-            return "LONGTEXT";
         }
     }
 }

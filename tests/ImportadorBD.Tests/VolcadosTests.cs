@@ -250,13 +250,13 @@ namespace ImportadorBD.Tests
                     Assert.Equal("Se debe definir un nombre para la variable", Mensaje(f));
 
                     nombre.Text = "cod_volcados";
-                    valor.Text = "'C1'";
+                    valor.Text = "SELECT 'C1'";
                     Clic(c, "AgregarGuardarVariableButton");
-                    Assert.Equal("'C1'", Sql("SELECT valor FROM variables WHERE nombre = 'cod_volcados'").Rows[0][0]);
-                    valor.Text = "'C2'";
+                    Assert.Equal("SELECT 'C1'", Sql("SELECT valor FROM variables WHERE nombre = 'cod_volcados'").Rows[0][0]);
+                    valor.Text = "SELECT 'C2'";
                     Clic(c, "AgregarGuardarVariableButton");
                     Assert.Equal("Variable guardada correctamente", Mensaje(f));
-                    Assert.Equal("'C2'", Sql("SELECT valor FROM variables WHERE nombre = 'cod_volcados'").Rows[0][0]);
+                    Assert.Equal("SELECT 'C2'", Sql("SELECT valor FROM variables WHERE nombre = 'cod_volcados'").Rows[0][0]);
                     Clic(c, "InsertarVariableButton");
                     Clic(c, "EliminarVariableButton");
                     Assert.Equal(0L, Sql("SELECT COUNT(*) FROM variables WHERE nombre = 'cod_volcados'").Rows[0][0]);
