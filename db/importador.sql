@@ -36,10 +36,11 @@ CREATE TABLE IF NOT EXISTS parametros (
 CREATE TABLE IF NOT EXISTS conexiones (
   id_conexion INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
   nombre VARCHAR(100) NOT NULL,
-  id_servidor_destino INT NOT NULL,
+  id_servidor_destino INT NULL,
   id_driver INT NOT NULL,
   modelo_bak TINYINT(1) NOT NULL DEFAULT 0,
-  FOREIGN KEY (id_servidor_destino) REFERENCES servidores (id_servidor),
+  -- Al eliminar un servidor, sus conexiones quedan sin servidor destino.
+  FOREIGN KEY (id_servidor_destino) REFERENCES servidores (id_servidor) ON DELETE SET NULL ON UPDATE CASCADE,
   FOREIGN KEY (id_driver) REFERENCES drivers (id_driver)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
@@ -48,7 +49,8 @@ CREATE TABLE IF NOT EXISTS conexiones_parametros_valores (
   id_parametro INT NOT NULL,
   valor VARCHAR(500) NULL,
   PRIMARY KEY (id_conexion, id_parametro),
-  FOREIGN KEY (id_conexion) REFERENCES conexiones (id_conexion),
+  -- Los valores siguen a su conexión (cambio de id y borrado).
+  FOREIGN KEY (id_conexion) REFERENCES conexiones (id_conexion) ON DELETE CASCADE ON UPDATE CASCADE,
   FOREIGN KEY (id_parametro) REFERENCES parametros (id_parametro)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 

@@ -90,9 +90,9 @@ namespace ImportadorBD.Presentacion
 
             // Navegación: Inicio
 
-            // Navegación: Servidores
+            AnadirBotonNavegacion("Servidores", () => new ServidoresUserControl(this));
 
-            // Navegación: Conexiones
+            AnadirBotonNavegacion("Conexiones", () => new ConexionesUserControl(this));
 
             // Navegación: Programación
 

@@ -14,6 +14,8 @@ namespace ImportadorBD.Presentacion.UserControls
         int? lastRowSelected = null;
         // Flag para que la carga inicial del checkbox _Bak no dispare el CheckedChanged.
         bool _cargandoConexion = false;
+        // Flag para que el relleno de la rejilla de parámetros no dispare CellValueChanged (Mono lo lanza en Rows.Add).
+        bool _cargandoParametros = false;
         /// <summary>Check "Modelo cambios _Bak": el origen es SAGE/Gestoría y sus tablas se replican con una
         /// tabla gemela X_Bak de detección de cambios (columnas lsysDate/User Insert/Update/Delete).
         /// Al crear un volcado se autoconfigura el incremental usando su X_Bak.</summary>
@@ -38,6 +40,13 @@ namespace ImportadorBD.Presentacion.UserControls
 
             refreshTable();
             loadControlsValues();
+            // Mono borra la fila con Supr sin lanzar UserDeletingRow: se lanza aquí, y Handled evita que .NET la borre otra vez.
+            ParametrosDataGridView.KeyDown += (s, e) =>
+            {
+                if (e.KeyCode != Keys.Delete || ParametrosDataGridView.CurrentRow == null || ParametrosDataGridView.CurrentRow.IsNewRow) return;
+                ParametrosDataGridView_UserDeletingRow(s, new DataGridViewRowCancelEventArgs(ParametrosDataGridView.CurrentRow));
+                e.Handled = true;
+            };
             ConfigurarTooltips();
             AnadirBotonComprobarNativo();
             // This must run after ConfigurarTooltips, because its tooltip is only set when
@@ -180,6 +189,7 @@ namespace ImportadorBD.Presentacion.UserControls
                     try { parametros.PrimaryKey = new[] { parametros.Columns[0] }; } catch { }
                 }
                 ParametrosDataGridView.Rows.Clear();
+                _cargandoParametros = true;
                 foreach (DataRow row in paramsValoresByConexion.Rows)
                 {
                     // Only values whose id_parametro is in the catalog reach the grid. Any other
@@ -196,6 +206,7 @@ namespace ImportadorBD.Presentacion.UserControls
                         MainF.conexionServidor.deleteParametroValor(idc, int.Parse(row["id_parametro"].ToString()));
                     }
                 }
+                _cargandoParametros = false;
             });
         }
 
@@ -313,13 +324,15 @@ namespace ImportadorBD.Presentacion.UserControls
                     if (MainF.conexionServidor.addConexion(NombreTextBox.Text, int.Parse(ServidorComboBox.SelectedValue.ToString()), int.Parse(DriverComboBox.SelectedValue.ToString()), nullId))
                     {
                         MainF.showMsg("Conexión agregada correctamente", (int)MainForm.tiposMsg.Informacion);
-                        refreshTable();
+                        // La lista se carga aquí sin esperar, para encontrar en ella la conexión nueva.
+                        DataGridView.DataSource = MainF.conexionServidor.getAllConexionesView();
                         for (int i = 0; i < DataGridView.RowCount; i++)
                         {
                             if (DataGridView.Rows[i].Cells["Nombre"].Value.ToString() == NombreTextBox.Text)
                             {
                                 DataGridView.Rows[i].Selected = true;
                                 lastIDUpdate = int.Parse(DataGridView.Rows[i].Cells["Id"].Value.ToString());
+                                showEditByIdConexion(lastIDUpdate.Value);
                                 break;
                             }
                         }
@@ -468,6 +481,7 @@ namespace ImportadorBD.Presentacion.UserControls
         /// </summary>
         private void ParametrosDataGridView_CellValueChanged(object sender, DataGridViewCellEventArgs e)
         {
+            if (_cargandoParametros) return;
             if (ParametrosDataGridView.Rows[e.RowIndex].Cells["Parametro"].Value != null && ParametrosDataGridView.Rows[e.RowIndex].Cells["Valor"].Value != null)
             {
                 int parametro = int.Parse(ParametrosDataGridView.Rows[e.RowIndex].Cells["Parametro"].Value.ToString());
@@ -533,8 +547,8 @@ namespace ImportadorBD.Presentacion.UserControls
             {
                 IDTextBox.Text = res.Rows[0]["id_conexion"].ToString();
                 NombreTextBox.Text = res.Rows[0]["nombre"].ToString();
-                ServidorComboBox.SelectedValue = res.Rows[0]["id_servidor_destino"].ToString();
-                DriverComboBox.SelectedValue = res.Rows[0]["id_driver"].ToString();
+                ServidorComboBox.SelectedValue = res.Rows[0]["id_servidor_destino"];
+                DriverComboBox.SelectedValue = res.Rows[0]["id_driver"];
                 lastIDUpdate = int.Parse(res.Rows[0]["id_conexion"].ToString());
                 // This assumes one selected row. The only caller is the double-click handler,
                 // which checks for exactly that.

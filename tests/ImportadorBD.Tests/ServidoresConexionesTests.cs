@@ -1,0 +1,343 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using ImportadorBD.Presentacion;
+using ImportadorBD.Presentacion.UserControls;
+using Xunit;
+using static ImportadorBD.Tests.Entorno;
+
+namespace ImportadorBD.Tests
+{
+    /// <summary>
+    /// Pantallas Servidores y Conexiones. Los servidores y conexiones de estas pruebas se
+    /// llaman "catalogo3 …" y se borran antes y después de cada una.
+    /// </summary>
+    public class ServidoresConexionesTests : IDisposable
+    {
+        const string Mias = "(SELECT id_conexion FROM conexiones WHERE nombre LIKE 'catalogo3%')";
+
+        public ServidoresConexionesTests() { Limpiar(); }
+        public void Dispose() { Limpiar(); }
+
+        static void Limpiar()
+        {
+            Sql("DELETE FROM programas WHERE id_conexion IN " + Mias + " OR nombre LIKE 'catalogo3%'");
+            Sql("DELETE FROM esquemas WHERE id_conexion IN " + Mias);
+            Sql("DELETE FROM conexiones WHERE nombre LIKE 'catalogo3%'");
+            Sql("DELETE FROM servidores WHERE nombre LIKE 'catalogo3%'");
+        }
+
+        static int Insertar(string sql, params object[] v) => Convert.ToInt32(Sql(sql + "; SELECT LAST_INSERT_ID()", v).Rows[0][0]);
+        static int Servidor(string nombre) => Insertar("INSERT INTO servidores (nombre, ip, puerto, usuario) VALUES (@p0, '127.0.0.1', 3306, 'importador')", nombre);
+        static int Conexion(string nombre, int servidor) => Insertar("INSERT INTO conexiones (nombre, id_servidor_destino, id_driver) VALUES (@p0, @p1, 2)", nombre, servidor);
+        static object Valor(string sql, params object[] v) { var t = Sql(sql, v); return t.Rows.Count == 0 ? null : t.Rows[0][0]; }
+
+        /// <summary>Login y la pantalla abierta desde su botón de navegación.</summary>
+        static MainForm Abrir(string pantalla)
+        {
+            var f = Conectado();
+            Control<Button>(f, "Nav" + pantalla + "Button").PerformClick();
+            Eventos();
+            return f;
+        }
+
+        static DataGridView Lista(MainForm f) => Control<DataGridView>(f.MainPanel_, "DataGridView");
+
+        static DataGridViewRow Fila(MainForm f, string nombre)
+        {
+            Func<DataGridViewRow> buscar = () => Lista(f).Rows.Cast<DataGridViewRow>().FirstOrDefault(r => Convert.ToString(r.Cells["Nombre"].Value) == nombre);
+            Assert.True(Esperar(() => buscar() != null), "no aparece " + nombre);
+            return buscar();
+        }
+
+        /// <summary>Doble clic en la fila de ese nombre, como el usuario para editarla.</summary>
+        static void Editar(MainForm f, string nombre)
+        {
+            var fila = Fila(f, nombre);
+            Lista(f).ClearSelection();
+            fila.Selected = true;
+            typeof(DataGridView).GetMethod("OnCellDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(Lista(f), new object[] { new DataGridViewCellEventArgs(0, fila.Index) });
+            Eventos();
+        }
+
+        static void Clic(MainForm f, string boton) { Control<Button>(f.MainPanel_, boton).PerformClick(); Eventos(); }
+        static void Escribir(MainForm f, string caja, string texto) => Control<TextBox>(f.MainPanel_, caja).Text = texto;
+        static T Campo<T>(object o, string nombre) => (T)o.GetType().GetField(nombre, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+
+        /// <summary>Contesta al primer MessageBox que se abra; en la lista queda su texto.</summary>
+        static List<string> Responder(DialogResult respuesta)
+        {
+            var textos = new List<string>();
+            var t = new Timer { Interval = 100 };
+            t.Tick += (s, e) =>
+            {
+                var d = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Modal);
+                if (d == null) return;
+                t.Stop();
+                textos.Add(Campo<string>(d, "msgbox_text"));
+                d.DialogResult = respuesta;
+            };
+            t.Start();
+            return textos;
+        }
+
+        // ----- Servidores -----------------------------------------------
+
+        [Fact]
+        public void Servidores_lista_con_sus_programas_y_conexiones()
+        {
+            int s = Servidor("catalogo3 lista");
+            int c = Conexion("catalogo3 con lista", s);
+            Sql("INSERT INTO programas (nombre, fh_inicio, id_conexion, id_servidor_ejecucion, id_periodicidad) VALUES ('catalogo3 prog', NOW(), @p0, @p1, 2)", c, s);
+            using (var f = Abrir("Servidores"))
+            {
+                var fila = Fila(f, "catalogo3 lista");
+                Assert.Equal(s, Convert.ToInt32(fila.Cells["Id"].Value));
+                Assert.Equal("catalogo3 prog", fila.Cells["Programas (ejecucion)"].Value);
+                Assert.Equal("catalogo3 con lista", fila.Cells["Conexiones (destino)"].Value);
+            }
+        }
+
+        [Fact]
+        public void Servidores_nuevo_y_agregar_guarda_el_servidor()
+        {
+            using (var f = Abrir("Servidores"))
+            {
+                Clic(f, "NewButton");
+                Escribir(f, "NombreTextBox", "catalogo3 nuevo");
+                Escribir(f, "IpTextBox", "127.0.0.1");
+                Control<NumericUpDown>(f.MainPanel_, "PuertoNumericUpDown").Value = 3307;
+                Escribir(f, "UsuarioTextBox", "espejo");
+                Escribir(f, "PasswordTextBox", "clave");
+                Escribir(f, "host_name_textbox", "equipo3");
+                Clic(f, "AddUpdateButton");
+                Assert.Equal("Servidor agregado correctamente", Mensaje(f));
+                var r = Sql("SELECT ip, puerto, usuario, password, host_name FROM servidores WHERE nombre = 'catalogo3 nuevo'").Rows[0];
+                Assert.Equal(new object[] { "127.0.0.1", 3307, "espejo", "clave", "equipo3" }, r.ItemArray);
+                Fila(f, "catalogo3 nuevo");
+            }
+        }
+
+        [Fact]
+        public void Servidores_editar_y_guardar_con_PRE_y_nuevo_id()
+        {
+            int s = Servidor("catalogo3 editar");
+            int c = Conexion("catalogo3 con editar", s);
+            int nuevoId = s + 1000;
+            using (var f = Abrir("Servidores"))
+            {
+                Editar(f, "catalogo3 editar");
+                var uc = f.MainPanel_.Controls.OfType<ServidoresUserControl>().Single();
+                Assert.Equal("Guardar", Control<Button>(f.MainPanel_, "AddUpdateButton").Text);
+                Escribir(f, "IDTextBox", nuevoId.ToString());
+                Escribir(f, "NombreTextBox", "catalogo3 editado");
+                Campo<TextBox>(uc, "IpPreTextBox").Text = "127.0.0.2";
+                Campo<TextBox>(uc, "PuertoPreTextBox").Text = "3310";
+                Clic(f, "AddUpdateButton");
+                Assert.Equal("Servidor guardado correctamente", Mensaje(f));
+                Assert.Equal(new object[] { "catalogo3 editado", "127.0.0.2", 3310 },
+                    Sql("SELECT nombre, ip_pre, puerto_pre FROM servidores WHERE id_servidor = @p0", nuevoId).Rows[0].ItemArray);
+                // La conexión sigue a su servidor con el id nuevo.
+                Assert.Equal(nuevoId, Valor("SELECT id_servidor_destino FROM conexiones WHERE id_conexion = @p0", c));
+
+                // PRE vacío: sin IP PRE y con el puerto de producción (NULL).
+                Campo<TextBox>(uc, "IpPreTextBox").Text = "";
+                Campo<TextBox>(uc, "PuertoPreTextBox").Text = "";
+                Clic(f, "AddUpdateButton");
+                Assert.Equal(new object[] { DBNull.Value, DBNull.Value },
+                    Sql("SELECT ip_pre, puerto_pre FROM servidores WHERE id_servidor = @p0", nuevoId).Rows[0].ItemArray);
+            }
+        }
+
+        [Fact]
+        public void Servidores_guardar_con_ID_no_numerico_da_error()
+        {
+            Servidor("catalogo3 id");
+            using (var f = Abrir("Servidores"))
+            {
+                Editar(f, "catalogo3 id");
+                Escribir(f, "IDTextBox", "x1");
+                Escribir(f, "NombreTextBox", "catalogo3 id cambiado");
+                Clic(f, "AddUpdateButton");
+                Assert.Equal("Error al indentificar el ID de servidor", Mensaje(f));
+                Assert.Null(Valor("SELECT 1 FROM servidores WHERE nombre = 'catalogo3 id cambiado'"));
+            }
+        }
+
+        [Fact]
+        public void Servidores_eliminar_deja_sus_conexiones_sin_servidor()
+        {
+            int s = Servidor("catalogo3 eliminar");
+            int c = Conexion("catalogo3 con huerfana", s);
+            using (var f = Abrir("Servidores"))
+            {
+                Editar(f, "catalogo3 eliminar");
+                Clic(f, "DeleteButton");
+                Assert.Equal("Servidor eliminado correctamente", Mensaje(f));
+                Assert.Null(Valor("SELECT 1 FROM servidores WHERE id_servidor = @p0", s));
+                Assert.Equal(DBNull.Value, Valor("SELECT id_servidor_destino FROM conexiones WHERE id_conexion = @p0", c));
+                Assert.True(Control<SplitContainer>(f.MainPanel_, "SplitContainer").Panel2Collapsed);
+            }
+        }
+
+        // ----- Conexiones -----------------------------------------------
+
+        [Fact]
+        public void Conexiones_lista_con_servidor_y_driver()
+        {
+            int c = Conexion("catalogo3 con lista", Servidor("catalogo3 destino"));
+            using (var f = Abrir("Conexiones"))
+            {
+                var fila = Fila(f, "catalogo3 con lista");
+                Assert.Equal(c, Convert.ToInt32(fila.Cells["Id"].Value));
+                Assert.Equal("catalogo3 destino", fila.Cells["Servidor destino"].Value);
+                Assert.Equal("MariaDB Unicode", fila.Cells["Driver"].Value);
+            }
+        }
+
+        [Fact]
+        public void Conexiones_agregar_guarda_la_conexion_y_la_deja_en_edicion()
+        {
+            int s = Servidor("catalogo3 destino");
+            using (var f = Abrir("Conexiones"))
+            {
+                Clic(f, "NewButton");
+                Escribir(f, "NombreTextBox", "catalogo3 nueva");
+                Control<ComboBox>(f.MainPanel_, "ServidorComboBox").SelectedValue = s;
+                Control<ComboBox>(f.MainPanel_, "DriverComboBox").SelectedValue = 1;
+                Clic(f, "AddUpdateButton");
+                Assert.Equal("Conexión agregada correctamente", Mensaje(f));
+                var id = Valor("SELECT id_conexion FROM conexiones WHERE nombre = 'catalogo3 nueva' AND id_servidor_destino = @p0 AND id_driver = 1", s);
+                Assert.NotNull(id);
+                Assert.Equal("Guardar", Control<Button>(f.MainPanel_, "AddUpdateButton").Text);
+                Assert.Equal(id.ToString(), Control<TextBox>(f.MainPanel_, "IDTextBox").Text);
+            }
+        }
+
+        [Fact]
+        public void Conexiones_sin_driver_faltan_campos()
+        {
+            int s = Servidor("catalogo3 destino");
+            using (var f = Abrir("Conexiones"))
+            {
+                Clic(f, "NewButton");
+                Escribir(f, "NombreTextBox", "catalogo3 incompleta");
+                Control<ComboBox>(f.MainPanel_, "ServidorComboBox").SelectedValue = s;
+                Clic(f, "AddUpdateButton");
+                Assert.Equal("Faltan campos por completar", Mensaje(f));
+                Assert.Null(Valor("SELECT 1 FROM conexiones WHERE nombre = 'catalogo3 incompleta'"));
+            }
+        }
+
+        [Fact]
+        public void Conexiones_editar_y_guardar()
+        {
+            int s = Servidor("catalogo3 destino");
+            int s2 = Servidor("catalogo3 destino 2");
+            int c = Conexion("catalogo3 editar", s);
+            using (var f = Abrir("Conexiones"))
+            {
+                Editar(f, "catalogo3 editar");
+                Assert.Equal(s, Convert.ToInt32(Control<ComboBox>(f.MainPanel_, "ServidorComboBox").SelectedValue));
+                Escribir(f, "NombreTextBox", "catalogo3 editada");
+                Control<ComboBox>(f.MainPanel_, "ServidorComboBox").SelectedValue = s2;
+                Control<ComboBox>(f.MainPanel_, "DriverComboBox").SelectedValue = 1;
+                Clic(f, "AddUpdateButton");
+                Assert.Equal("Conexión guardada correctamente", Mensaje(f));
+                Assert.Equal(new object[] { "catalogo3 editada", s2, 1 },
+                    Sql("SELECT nombre, id_servidor_destino, id_driver FROM conexiones WHERE id_conexion = @p0", c).Rows[0].ItemArray);
+            }
+        }
+
+        [Fact]
+        public void Conexiones_parametros_agregar_cambiar_y_eliminar()
+        {
+            int c = Conexion("catalogo3 parametros", Servidor("catalogo3 destino"));
+            Func<object> valor = () => Valor("SELECT valor FROM conexiones_parametros_valores WHERE id_conexion = @p0 AND id_parametro = 3", c);
+            using (var f = Abrir("Conexiones"))
+            {
+                Editar(f, "catalogo3 parametros");
+                var grid = Control<DataGridView>(f.MainPanel_, "ParametrosDataGridView");
+                int i = grid.Rows.Add();
+                grid.Rows[i].Cells["Parametro"].Value = 3;
+                grid.Rows[i].Cells["Valor"].Value = "ventas";
+                Assert.Equal("ventas", valor());
+                Assert.True(Esperar(() => grid.Rows.Cast<DataGridViewRow>().Any(r => Convert.ToString(r.Cells["Valor"].Value) == "ventas")));
+
+                var fila = grid.Rows.Cast<DataGridViewRow>().First(r => Convert.ToString(r.Cells["Valor"].Value) == "ventas");
+                fila.Cells["Valor"].Value = "compras";
+                Assert.Equal("compras", valor());
+
+                Assert.True(Esperar(() => grid.Rows.Cast<DataGridViewRow>().Any(r => Convert.ToString(r.Cells["Valor"].Value) == "compras")));
+                fila = grid.Rows.Cast<DataGridViewRow>().First(r => Convert.ToString(r.Cells["Valor"].Value) == "compras");
+                grid.ClearSelection();
+                fila.Selected = true;
+                grid.CurrentCell = fila.Cells[0];
+                // Tecla Supr sobre la fila.
+                typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { new KeyEventArgs(Keys.Delete) });
+                Eventos();
+                Assert.Null(valor());
+                Assert.Equal("Parámetro eliminado correctamente", Mensaje(f));
+            }
+        }
+
+        [Fact]
+        public void Conexiones_modelo_Bak_se_guarda_al_marcar_y_desmarcar()
+        {
+            int c = Conexion("catalogo3 bak", Servidor("catalogo3 destino"));
+            using (var f = Abrir("Conexiones"))
+            {
+                Editar(f, "catalogo3 bak");
+                var uc = f.MainPanel_.Controls.OfType<ConexionesUserControl>().Single();
+                var check = Campo<CheckBox>(uc, "ModeloBakCheck");
+                Assert.True(check.Visible);
+                check.Checked = true;
+                Assert.Equal(true, Valor("SELECT modelo_bak FROM conexiones WHERE id_conexion = @p0", c));
+                check.Checked = false;
+                Assert.Equal(false, Valor("SELECT modelo_bak FROM conexiones WHERE id_conexion = @p0", c));
+            }
+        }
+
+        [Fact]
+        public void Conexiones_eliminar_en_uso_se_rechaza_con_la_lista()
+        {
+            int s = Servidor("catalogo3 destino");
+            int c = Conexion("catalogo3 en uso", s);
+            Sql("INSERT INTO esquemas (id_conexion, nombre) VALUES (@p0, 'catalogo3_esq')", c);
+            Sql("INSERT INTO programas (nombre, fh_inicio, id_conexion, id_periodicidad) VALUES ('catalogo3 prog', NOW(), @p0, 2)", c);
+            Sql("INSERT INTO conexiones_parametros_valores VALUES (@p0, 1, '127.0.0.1')", c);
+            using (var f = Abrir("Conexiones"))
+            {
+                Editar(f, "catalogo3 en uso");
+                var textos = Responder(DialogResult.OK);
+                Clic(f, "DeleteButton");
+                Assert.Single(textos);
+                Assert.Contains("EN USO", textos[0]);
+                Assert.Contains("esquemas: 1 registro(s)", textos[0]);
+                Assert.Contains("programas: 1 registro(s)", textos[0]);
+                Assert.Contains("conexiones_parametros_valores: 1 registro(s)", textos[0]);
+                Assert.NotNull(Valor("SELECT 1 FROM conexiones WHERE id_conexion = @p0", c));
+            }
+        }
+
+        [Fact]
+        public void Conexiones_eliminar_confirmada_borra_tambien_sus_parametros()
+        {
+            int c = Conexion("catalogo3 sin uso", Servidor("catalogo3 destino"));
+            Sql("INSERT INTO conexiones_parametros_valores VALUES (@p0, 1, '127.0.0.1'), (@p0, 3, 'ventas')", c);
+            using (var f = Abrir("Conexiones"))
+            {
+                Editar(f, "catalogo3 sin uso");
+                var textos = Responder(DialogResult.Yes);
+                Clic(f, "DeleteButton");
+                Assert.Contains("solo tiene sus parámetros", textos.Single());
+                Assert.Equal("Conexión eliminada correctamente", Mensaje(f));
+                Assert.Null(Valor("SELECT 1 FROM conexiones WHERE id_conexion = @p0", c));
+                Assert.Null(Valor("SELECT 1 FROM conexiones_parametros_valores WHERE id_conexion = @p0", c));
+            }
+        }
+    }
+}
