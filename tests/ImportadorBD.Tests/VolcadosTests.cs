@@ -97,26 +97,28 @@ namespace ImportadorBD.Tests
         static void Evento(Control c, string metodo, object args) =>
             c.GetType().GetMethod(metodo, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new[] { args });
 
-        /// <summary>Abre Volcados como el botón de Conexiones (que queda debajo, aquí un panel).</summary>
-        static VolcadosUserControl Abrir(MainForm f, int conexion, out Panel conexiones)
+        /// <summary>Conexiones (navegación) → doble clic en la conexión → botón Volcados.</summary>
+        static VolcadosUserControl Abrir(MainForm f, int conexion, out ConexionesUserControl conexiones)
         {
-            conexiones = new Panel();
-            f.MainPanel_.Controls.Add(conexiones);
-            f.importaciones = new Importaciones(f.conexionServidor, conexion);
-            var v = new VolcadosUserControl(f, conexion);
+            Control<Button>(f, "NavConexionesButton").PerformClick();
+            conexiones = f.MainPanel_.Controls.OfType<ConexionesUserControl>().Single();
+            DobleClic(Control<DataGridView>(conexiones, "DataGridView"), conexion);
+            Clic(conexiones, "VolcadosButton");
+            var v = f.MainPanel_.Controls.OfType<VolcadosUserControl>().Single();
             Assert.True(Esperar(() => Control<DataGridView>(v, "DataGridView").DataSource != null));
             return v;
         }
 
-        /// <summary>Doble clic en la fila del volcado de la rejilla.</summary>
-        static void Editar(VolcadosUserControl v, int id)
+        /// <summary>Doble clic en la fila de la rejilla con ese Id.</summary>
+        static void DobleClic(DataGridView grid, int id)
         {
-            var grid = Control<DataGridView>(v, "DataGridView");
-            Assert.True(Esperar(() => grid.Rows.Cast<DataGridViewRow>().Any(r => (int)r.Cells["Id"].Value == id)));
-            var fila = grid.Rows.Cast<DataGridViewRow>().First(r => (int)r.Cells["Id"].Value == id);
-            fila.Selected = true;
-            Evento(grid, "OnCellDoubleClick", new DataGridViewCellEventArgs(0, fila.Index));
+            Func<DataGridViewRow> fila = () => grid.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => Convert.ToInt32(r.Cells["Id"].Value) == id);
+            Assert.True(Esperar(() => fila() != null));
+            fila().Selected = true;
+            Evento(grid, "OnCellDoubleClick", new DataGridViewCellEventArgs(0, fila().Index));
         }
+
+        static void Editar(VolcadosUserControl v, int id) => DobleClic(Control<DataGridView>(v, "DataGridView"), id);
 
         /// <summary>Lanza abrir y, cuando se muestra el diálogo T, hace accion en él (los fallos salen después).</summary>
         static void ConDialogo<T>(Action abrir, Action<T> accion) where T : Form
@@ -196,7 +198,6 @@ namespace ImportadorBD.Tests
                 Assert.Equal("espejo_volcados.clientes", fila["esquema_destino"] + "." + fila["tabla_destino"]);
                 Assert.True((bool)fila["borrado_previo"]);
                 Assert.Equal(new[] { "codigo", "id", "nombre" }, Campos(id));
-                v.Dispose();
 
                 // Listado y edición al volver a entrar.
                 v = Abrir(f, d.Conexion, out conexiones);
