@@ -36,10 +36,11 @@ CREATE TABLE IF NOT EXISTS parametros (
 CREATE TABLE IF NOT EXISTS conexiones (
   id_conexion INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
   nombre VARCHAR(100) NOT NULL,
-  id_servidor_destino INT NOT NULL,
+  id_servidor_destino INT NULL,
   id_driver INT NOT NULL,
   modelo_bak TINYINT(1) NOT NULL DEFAULT 0,
-  FOREIGN KEY (id_servidor_destino) REFERENCES servidores (id_servidor),
+  -- Al eliminar un servidor, sus conexiones quedan sin servidor destino.
+  FOREIGN KEY (id_servidor_destino) REFERENCES servidores (id_servidor) ON DELETE SET NULL ON UPDATE CASCADE,
   FOREIGN KEY (id_driver) REFERENCES drivers (id_driver)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
@@ -48,7 +49,8 @@ CREATE TABLE IF NOT EXISTS conexiones_parametros_valores (
   id_parametro INT NOT NULL,
   valor VARCHAR(500) NULL,
   PRIMARY KEY (id_conexion, id_parametro),
-  FOREIGN KEY (id_conexion) REFERENCES conexiones (id_conexion),
+  -- Los valores siguen a su conexión (cambio de id y borrado).
+  FOREIGN KEY (id_conexion) REFERENCES conexiones (id_conexion) ON DELETE CASCADE ON UPDATE CASCADE,
   FOREIGN KEY (id_parametro) REFERENCES parametros (id_parametro)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
@@ -70,8 +72,10 @@ CREATE TABLE IF NOT EXISTS tablas (
   id_tabla INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
   id_esquema INT NOT NULL,
   nombre VARCHAR(200) NOT NULL,
+  -- Esquema SQL dentro de la base de datos (SQL Server: dbo…); vacío si el esquema ya lo es.
+  esquema_sql VARCHAR(200) NOT NULL DEFAULT '',
   es_vista TINYINT(1) NOT NULL DEFAULT 0,
-  UNIQUE KEY uq_tabla (id_esquema, nombre),
+  UNIQUE KEY uq_tabla (id_esquema, esquema_sql, nombre),
   FOREIGN KEY (id_esquema) REFERENCES esquemas (id_esquema)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
@@ -80,12 +84,31 @@ CREATE TABLE IF NOT EXISTS campos (
   id_tabla INT NOT NULL,
   nombre VARCHAR(200) NOT NULL,
   tipo VARCHAR(100) NULL,
-  longitud INT NULL,
+  longitud BIGINT NULL,
   precision_numerica INT NULL,
   escala INT NULL,
   nullable TINYINT(1) NOT NULL DEFAULT 1,
   posicion INT NULL,
   UNIQUE KEY uq_campo (id_tabla, nombre),
+  FOREIGN KEY (id_tabla) REFERENCES tablas (id_tabla)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+-- Caché de metadatos de cada tabla del origen (panel de metadatos del descubrimiento).
+-- Las FK se guardan como "columna->tabla.columna;…".
+CREATE TABLE IF NOT EXISTS metadatos_tablas (
+  id_tabla INT NOT NULL PRIMARY KEY,
+  n_filas BIGINT NULL,
+  n_campos INT NULL,
+  campos_tipo VARCHAR(1000) NULL,
+  pks VARCHAR(1000) NULL,
+  uniques TEXT NULL,
+  campos_identity VARCHAR(1000) NULL,
+  campos_fecha TEXT NULL,
+  campos_now VARCHAR(1000) NULL,
+  tiene_trigger TINYINT(1) NOT NULL DEFAULT 0,
+  fks_salientes TEXT NULL,
+  fks_entrantes TEXT NULL,
+  fh_calculo DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
   FOREIGN KEY (id_tabla) REFERENCES tablas (id_tabla)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
@@ -124,7 +147,7 @@ CREATE TABLE IF NOT EXISTS variables (
   id_variable INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
   nombre VARCHAR(100) NOT NULL UNIQUE,
   valor TEXT NULL,
-  is_sql TINYINT(1) NOT NULL DEFAULT 0
+  is_sql TINYINT NOT NULL DEFAULT 0
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
 -- ===== Programas y ejecuciones =====
@@ -218,5 +241,9 @@ CREATE TABLE IF NOT EXISTS log_errores (
   KEY ix_log_fh (fh),
   KEY ix_log_host (host_name, fh)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+-- ===== Volcados =====
+-- is_sql como entero (EditarCondicionForm lo lee con int.Parse): también en BBDD ya creadas.
+ALTER TABLE variables MODIFY is_sql TINYINT NOT NULL DEFAULT 0;
 
 SET FOREIGN_KEY_CHECKS = 1;

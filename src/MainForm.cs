@@ -91,9 +91,9 @@ namespace ImportadorBD.Presentacion
 
             AnadirBotonNavegacion("Inicio", () => new MainUserControl(this));
 
-            // Navegación: Servidores
+            AnadirBotonNavegacion("Servidores", () => new ServidoresUserControl(this));
 
-            // Navegación: Conexiones
+            AnadirBotonNavegacion("Conexiones", () => new ConexionesUserControl(this));
 
             AnadirBotonNavegacion("Programación", () => new ProgramacionUserControl(this));
 
