@@ -205,4 +205,45 @@ CREATE TABLE IF NOT EXISTS importaciones (
   FOREIGN KEY (id_volcado) REFERENCES volcados (id_volcado)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
+-- ===== Carga analítica =====
+-- Conexión ODBC (conexiones) a la contabilidad (Sage) en la que la carga analítica escribe.
+INSERT IGNORE INTO config_app (clave, valor) VALUES ('carga_analitica_id_conexion', '1');
+
+-- Equivalencias de asuntos analíticos (ids de intranet.asuntos): lo imputado al analítico
+-- id_asunto se imputa a id_asunto_equiv. ear: también en la carga de EPIs/Consumibles.
+CREATE TABLE IF NOT EXISTS analitica_equivalencias (
+  id_asunto INT NOT NULL PRIMARY KEY,
+  id_asunto_equiv INT NOT NULL,
+  ear TINYINT(1) NOT NULL DEFAULT 1,
+  usuario VARCHAR(100) NULL,
+  fh DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+-- Log de la carga analítica: un asiento cargado en Sage por fila (tipo EAR o PERDIDAS), con sus
+-- dos apuntes: cargo al proyecto destino y abono (contrapartida) al proyecto origen. De cada
+-- apunte: proyecto, comentario, importe, la sentencia ejecutada (? = UID) y su UID en Sage
+-- (AnalitPosicion).
+CREATE TABLE IF NOT EXISTS carga_analitica_log (
+  id BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  tipo VARCHAR(10) NOT NULL,
+  ejercicio INT NOT NULL,
+  periodo INT NOT NULL,
+  asiento INT NOT NULL,
+  cod_albaran VARCHAR(20) NOT NULL,
+  proyecto_cargo VARCHAR(20) NOT NULL,
+  comentario_cargo VARCHAR(100) NOT NULL,
+  importe_cargo DECIMAL(14, 2) NOT NULL,
+  sq_cargo TEXT NULL,
+  uid_cargo VARCHAR(36) NULL,
+  proyecto_abono VARCHAR(20) NOT NULL,
+  comentario_abono VARCHAR(100) NOT NULL,
+  importe_abono DECIMAL(14, 2) NOT NULL,
+  sq_abono TEXT NULL,
+  uid_abono VARCHAR(36) NULL,
+  usuario VARCHAR(100) NULL,
+  fh_carga DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+  KEY ix_cal_periodo (tipo, ejercicio, periodo),
+  KEY ix_cal_albaran (cod_albaran, tipo)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
 SET FOREIGN_KEY_CHECKS = 1;

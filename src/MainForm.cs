@@ -100,7 +100,7 @@ namespace ImportadorBD.Presentacion
 
             // Navegación: Logs de errores
 
-            // Navegación: Carga Sage
+            AnadirBotonNavegacion("Carga Sage", () => new CargaSageUserControl(this));
 
             // Navegación: Optimizar anchos
 

@@ -1,0 +1,60 @@
+using System;
+using System.Data;
+using System.Data.Odbc;
+
+namespace ImportadorBD.Logica
+{
+    /// <summary>
+    /// Contabilidad (Sage) por la conexión ODBC: proyectos y apuntes analíticos de la carga
+    /// analítica. SQL con parámetros ?, válida en SQL Server y en su sustituto.
+    /// </summary>
+    public partial class Importaciones
+    {
+        internal OdbcCommand ComandoSage(string sql, OdbcTransaction tx, params object[] valores)
+        {
+            OdbcCommand cmd = new OdbcCommand(sql, Odbc, tx);
+            foreach (object v in valores) cmd.Parameters.AddWithValue("?", v ?? DBNull.Value);
+            return cmd;
+        }
+
+        internal DataTable ConsultarSage(string sql, params object[] valores)
+        {
+            using (OdbcCommand cmd = ComandoSage(sql, null, valores))
+            using (OdbcDataReader r = cmd.ExecuteReader())
+            {
+                DataTable dt = new DataTable();
+                dt.Load(r);
+                return dt;
+            }
+        }
+
+        /// <summary>Ejecuta la sentencia de un apunte (su único ? es el UID) y devuelve el UID.</summary>
+        internal string InsertarApunteSage(string sql, OdbcTransaction tx)
+        {
+            string uid = Guid.NewGuid().ToString().ToUpperInvariant();
+            using (OdbcCommand cmd = ComandoSage(sql, tx, uid)) cmd.ExecuteNonQuery();
+            return uid;
+        }
+
+        /// <summary>Proyectos de la empresa; la primera columna es el código.</summary>
+        public DataTable getProyectosSage(int empresa)
+        {
+            return ConsultarSage("SELECT codigoproyecto, proyecto FROM dbo.proyectos WHERE codigoempresa = ? ORDER BY codigoproyecto", empresa);
+        }
+
+        /// <summary>
+        /// Crea el proyecto en la empresa. real = false: lo inserta en una transacción que deshace
+        /// (simulación). Devuelve las filas insertadas.
+        /// </summary>
+        public int crearProyectoSage(int empresa, string codigo, string descripcion, bool real)
+        {
+            using (OdbcTransaction tx = Odbc.BeginTransaction())
+            using (OdbcCommand cmd = ComandoSage("INSERT INTO dbo.proyectos (codigoempresa, codigoproyecto, proyecto) VALUES (?, ?, ?)", tx, empresa, codigo, descripcion))
+            {
+                int filas = cmd.ExecuteNonQuery();
+                if (real) tx.Commit(); else tx.Rollback();
+                return filas;
+            }
+        }
+    }
+}
