@@ -25,8 +25,8 @@ if [ "$1" != espejo ]; then
       SELECT 'Contabilidad (sustituto)', '127.0.0.1', 3306, '$U', '$P' FROM DUAL
       WHERE NOT EXISTS (SELECT 1 FROM servidores WHERE nombre = 'Contabilidad (sustituto)');
     INSERT INTO conexiones (nombre, id_servidor_destino, id_driver)
-      SELECT 'Contabilidad Sage (sustituto)', MIN(id_servidor), 1 FROM servidores WHERE nombre = 'Contabilidad (sustituto)'
-      AND NOT EXISTS (SELECT 1 FROM conexiones WHERE nombre = 'Contabilidad Sage (sustituto)');
+      SELECT 'Contabilidad Sage (sustituto)', id_servidor, 1 FROM servidores WHERE nombre = 'Contabilidad (sustituto)'
+      AND NOT EXISTS (SELECT 1 FROM conexiones WHERE nombre = 'Contabilidad Sage (sustituto)') LIMIT 1;
     SET @c = (SELECT MIN(id_conexion) FROM conexiones WHERE nombre = 'Contabilidad Sage (sustituto)');
     REPLACE INTO conexiones_parametros_valores (id_conexion, id_parametro, valor) VALUES
       (@c, 1, '127.0.0.1'), (@c, 2, '5432'), (@c, 3, 'contabilidad_stub'), (@c, 4, '$U'), (@c, 5, '$P');

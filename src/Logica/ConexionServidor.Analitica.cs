@@ -88,7 +88,7 @@ namespace ImportadorBD.Logica
             return Consultar(
                 "SELECT CASE WHEN l.cod_producto LIKE 'EPI%' THEN 'EPIs' WHEN l.cod_producto LIKE 'CON%' THEN 'Consumibles' ELSE 'Otros' END AS Tipo, SUM(l.importe) AS Importe " +
                 "FROM intranet.albaranes a JOIN intranet.albaranes_lineas l ON l.cod_albaran = a.cod_albaran " +
-                "WHERE a.tipo = 'GRANEL' AND YEAR(a.fecha) = @p0 AND MONTH(a.fecha) = @p1 GROUP BY Tipo", ejercicio, mes);
+                "WHERE a.tipo = 'GRANEL' AND YEAR(a.fecha) = @p0 AND MONTH(a.fecha) = @p1 GROUP BY 1", ejercicio, mes);
         }
 
         /// <summary>Asuntos a los que mapear un analítico (solo los analíticos, o también las obras).</summary>

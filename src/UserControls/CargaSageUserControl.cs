@@ -323,7 +323,7 @@ namespace ImportadorBD.Presentacion.UserControls
             bAnalizar.Click += delegate { analizar(); };
 
             // The default month is analysed as the dialog opens, without waiting for a click.
-            analizar();   // analiza el mes por defecto al abrir
+            dlg.Shown += delegate { analizar(); };   // analiza el mes por defecto al abrir
 
             // The using block disposes the dialog once the modal loop ends, which is what the
             // IsDisposed checks in the continuations detect.

@@ -1,0 +1,182 @@
+using System;
+using System.Data;
+using System.Data.Odbc;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using ImportadorBD.Presentacion;
+using ImportadorBD.Presentacion.UserControls;
+using Xunit;
+using static ImportadorBD.Tests.Entorno;
+
+namespace ImportadorBD.Tests
+{
+    /// <summary>
+    /// Carga analítica (Carga Sage) contra los sustitutos de stubs/contabilidad.sh: la intranet del
+    /// mes anterior (E001..E005 granel, P001..P003 pérdida/avería; OB103 sin analítico, OB104 con
+    /// un analítico fuera del catálogo) y la contabilidad sin el proyecto GE400.
+    /// </summary>
+    public class CargaSageTests
+    {
+        static string Raiz()
+        {
+            string d = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(d, "stubs", "contabilidad.sh"))) d = Path.GetDirectoryName(d);
+            return d;
+        }
+
+        /// <summary>Ejecuta stubs/contabilidad.sh (sin argumento: todo desde cero; "espejo": el espejo de Sage).</summary>
+        internal static void Stub(string arg = "")
+        {
+            var p = Process.Start(new ProcessStartInfo("bash", "stubs/contabilidad.sh " + arg) { WorkingDirectory = Raiz(), UseShellExecute = false });
+            p.WaitForExit();
+            Assert.Equal(0, p.ExitCode);
+        }
+
+        /// <summary>Sustitutos desde cero, log y equivalencias vacíos, y la pantalla abierta como desde la navegación.</summary>
+        internal static CargaSageUserControl Abrir(MainForm f)
+        {
+            Sql("DELETE FROM carga_analitica_log; DELETE FROM analitica_equivalencias");
+            Stub();
+            Control<Button>(f, "NavCargaSageButton").PerformClick();
+            var c = f.MainPanel_.Controls.OfType<CargaSageUserControl>().Single();
+            Assert.True(Esperar(() => Grid(c, 0).Rows.Count > 0), "sin previsualización");
+            return c;
+        }
+
+        internal static DataGridView Grid(Control c, int pestana) =>
+            Todos(c).OfType<TabControl>().First().TabPages[pestana].Controls.OfType<DataGridView>().First();
+
+        internal static T Boton<T>(Control raiz, string texto) where T : Control =>
+            Todos(raiz).OfType<T>().First(b => b.Text.StartsWith(texto));
+
+        internal static System.Collections.Generic.IEnumerable<Control> Todos(Control c) =>
+            c.Controls.Cast<Control>().SelectMany(h => new[] { h }.Concat(Todos(h)));
+
+        /// <summary>Cuando se abra un formulario cuyo título empiece por titulo, le aplica accion.</summary>
+        internal static void AlAbrir(string titulo, Action<Form> accion)
+        {
+            var t = new Timer { Interval = 100 };
+            t.Tick += (s, e) =>
+            {
+                var d = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Visible && x.Text.StartsWith(titulo));
+                if (d == null) return;
+                t.Stop();
+                accion(d);
+            };
+            t.Start();
+        }
+
+        /// <summary>Responde Sí/Aceptar al siguiente cuadro de mensaje con ese título.</summary>
+        internal static void Si(string titulo) =>
+            AlAbrir(titulo, d => Todos(d).OfType<Button>().First(b => new[] { "Yes", "Sí", "OK", "Aceptar" }.Contains(b.Text.Replace("&", ""))).PerformClick());
+
+        internal static OdbcConnection Sage()
+        {
+            var c = new OdbcConnection("Driver={PostgreSQL Unicode};SERVER=127.0.0.1;PORT=5432;DATABASE=contabilidad_stub;UID=importador;PWD=importador;");
+            c.Open();
+            return c;
+        }
+
+        /// <summary>Primera columna de la primera fila de una consulta a la contabilidad sustituta.</summary>
+        internal static decimal EnSage(string sql)
+        {
+            using (var c = Sage()) return Convert.ToDecimal(new OdbcCommand(sql, c).ExecuteScalar());
+        }
+
+        static decimal Proyectos(string codigo) => EnSage("SELECT COUNT(*) FROM dbo.proyectos WHERE codigoempresa = 1001 AND codigoproyecto = '" + codigo + "'");
+
+        /// <summary>Texto de un cuadro de mensaje (en Mono se pinta, no es un control).</summary>
+        internal static string Texto(Form m) =>
+            string.Join(" ", m.GetType().GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Where(x => x.FieldType == typeof(string)).Select(x => (string)x.GetValue(m)));
+
+        static DataGridView GridCon(Control raiz, string columna) =>
+            Todos(raiz).OfType<DataGridView>().First(g => g.Columns.Contains(columna));
+
+        static void Fila(DataGridView g, string columna, string valor)
+        {
+            var r = g.Rows.Cast<DataGridViewRow>().First(x => Convert.ToString(x.Cells[columna].Value) == valor);
+            g.CurrentCell = r.Cells[columna];
+        }
+
+        [Fact]
+        public void Previsualizacion_subtotales_filas_sin_asunto_y_depurar()
+        {
+            using (var f = Conectado())
+            {
+                var c = Abrir(f);
+                var g = Grid(c, 0);
+                Assert.Equal(5, g.Rows.Count);
+                Assert.Equal(2, g.Rows.Cast<DataGridViewRow>().Count(r => r.DefaultCellStyle.BackColor == System.Drawing.Color.MistyRose));
+                string total = Boton<Label>(c, "Total:").Text;
+                Assert.Contains("Total: 247.50", total);
+                Assert.Contains("EPIs: 137.00", total);
+                var subs = (DataTable)GridCon(c, "Apuntes").DataSource;
+                Assert.Equal(110m, subs.Select("CodigoProyecto = 'GE300'")[0]["Importe"]);
+
+                DataTable diag = null;
+                AlAbrir("Depurar asuntos", d =>
+                {
+                    Assert.True(Esperar(() => d.Text.Contains("con problemas")), d.Text + " | " + Mensaje(f));
+                    diag = (DataTable)GridCon(d, "Genera SQL").DataSource;
+                    d.Close();
+                });
+                Boton<Button>(c, "Depurar asuntos").PerformClick();
+                Assert.Equal(new[] { "E002", "E003", "E004" }, diag.Rows.Cast<DataRow>().Select(r => (string)r["Albarán"]));
+                Assert.Contains("'GE400' NO existe en Sage", (string)diag.Rows[0]["Motivo (requisito no cumplido)"]);
+                Assert.Contains("DESTINO 'OB103' SIN asunto analítico", (string)diag.Rows[1]["Motivo (requisito no cumplido)"]);
+                Assert.Contains("'GE777' NO existe en el catálogo", (string)diag.Rows[2]["Motivo (requisito no cumplido)"]);
+
+                Todos(c).OfType<TabControl>().First().SelectedIndex = 1;
+                Assert.True(Esperar(() => Grid(c, 1).Rows.Count == 3));
+                Assert.Equal(1, Grid(c, 1).Rows.Cast<DataGridViewRow>().Count(r => r.DefaultCellStyle.BackColor == System.Drawing.Color.MistyRose));
+                Assert.Contains("Total: 255.00", Todos(c).OfType<Label>().Where(l => l.Text.StartsWith("Total:")).ElementAt(1).Text);
+            }
+        }
+
+        [Fact]
+        public void Gestionar_asuntos_mapea_a_existente_y_crea_en_Sage()
+        {
+            using (var f = Conectado())
+            {
+                var c = Abrir(f);
+                string confirmacion = null;
+                decimal enSageAlSimular = -1;
+                AlAbrir("Asuntos analíticos", d =>
+                {
+                    Assert.True(Esperar(() => Todos(d).OfType<DataGridView>().Any(x => x.Columns.Contains("ExisteSage"))));
+                    var req = GridCon(d, "ExisteSage");
+                    Assert.True(Esperar(() => req.Rows.Count == 2), Mensaje(f));
+                    Fila(req, "Analitico", "GE400");
+                    Assert.Equal("NO", req.CurrentRow.Cells["ExisteSage"].Value);
+                    Todos(d).OfType<ComboBox>().First(x => x.ValueMember == "id_asunto").SelectedValue = 5;   // GE200
+                    Si("Mapear a existente");
+                    Boton<Button>(d, "Mapear seleccionado").PerformClick();
+                    Assert.True(Esperar(() => req.Rows.Count == 1));
+
+                    Fila(req, "Analitico", "GE777");
+                    Si("Crear proyecto en Sage");
+                    AlAbrir("Confirmar creación REAL", m =>
+                    {
+                        confirmacion = Texto(m);
+                        enSageAlSimular = Proyectos("GE777");
+                        Si("Confirmar creación REAL");
+                    });
+                    Boton<Button>(d, "Crear en Sage").PerformClick();
+                    Assert.True(Esperar(() => req.Rows.Count == 0));
+                    d.Close();
+                });
+                Boton<Button>(c, "Gestionar asuntos").PerformClick();
+                Assert.Equal(1L, Sql("SELECT COUNT(*) FROM analitica_equivalencias WHERE id_asunto = 3 AND id_asunto_equiv = 5 AND ear = 1").Rows[0][0]);
+                Assert.Contains("insertaría 1 fila", confirmacion);
+                Assert.Equal(0, enSageAlSimular);
+                Assert.Equal(1, Proyectos("GE777"));
+                // La previsualización ya imputa E002 a GE200.
+                Boton<Button>(c, "Refrescar pendiente").PerformClick();
+                Assert.True(Esperar(() => Grid(c, 0).Rows.Cast<DataGridViewRow>().Any(r => Convert.ToString(r.Cells["CodigoProyecto"].Value) == "GE200")));
+            }
+        }
+    }
+}
