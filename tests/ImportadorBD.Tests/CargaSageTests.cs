@@ -178,5 +178,78 @@ namespace ImportadorBD.Tests
                 Assert.True(Esperar(() => Grid(c, 0).Rows.Cast<DataGridViewRow>().Any(r => Convert.ToString(r.Cells["CodigoProyecto"].Value) == "GE200")));
             }
         }
+
+        internal static string Log(Control c) => Todos(c).OfType<TextBox>().First(t => t.Multiline).Text;
+
+        [Fact]
+        public void Cargar_se_bloquea_en_el_paso_2_se_crea_el_proyecto_y_carga_y_verifica()
+        {
+            using (var f = Conectado())
+            {
+                var c = Abrir(f);
+                var cargar = Control<Button>(c, "iniciar_carga");
+                var pasos = Control<CheckedListBox>(c, "pasos");
+                DataTable faltan = null;
+                AlAbrir("Pre-check", d =>
+                {
+                    var g = GridCon(d, "proyecto");
+                    faltan = (DataTable)g.DataSource;
+                    Fila(g, "proyecto", "GE400");
+                    Si("Crear proyecto");
+                    Boton<Button>(d, "Crear en SAGE").PerformClick();
+                    d.Close();
+                });
+                cargar.PerformClick();
+                Assert.True(Esperar(() => faltan != null && cargar.Enabled, 30000), Mensaje(f));
+                Assert.Equal(new[] { "GE400" }, faltan.Rows.Cast<DataRow>().Select(r => (string)r["proyecto"]));
+                Assert.Equal(2, pasos.CheckedItems.Count);
+                Assert.Equal(1, Proyectos("GE400"));
+                Assert.Equal(0m, EnSage("SELECT COUNT(*) FROM dbo.asientosanaliticos"));
+
+                cargar.PerformClick();
+                Assert.True(Esperar(() => Mensaje(f).StartsWith("Carga analítica:"), 30000), Mensaje(f));
+                Assert.Equal(4, pasos.CheckedItems.Count);
+                Assert.Contains("6 de 6 apuntes en SAGE por su UID", Log(c));
+                var log = Sql("SELECT cod_albaran, asiento, importe_cargo, uid_cargo, uid_abono FROM carga_analitica_log ORDER BY cod_albaran");
+                Assert.Equal(new[] { "E001", "E002", "E005" }, log.Rows.Cast<DataRow>().Select(r => (string)r["cod_albaran"]));
+                Assert.Equal(new[] { 501, 502, 503 }, log.Rows.Cast<DataRow>().Select(r => (int)r["asiento"]));
+                string uids = string.Join(",", log.Rows.Cast<DataRow>().SelectMany(r => new[] { r["uid_cargo"], r["uid_abono"] }).Select(u => "'" + u + "'"));
+                Assert.Equal(6m, EnSage("SELECT COUNT(*) FROM dbo.asientosanaliticos WHERE analitposicion IN (" + uids + ")"));
+                Assert.Equal(205.5m, EnSage("SELECT SUM(importeasiento) FROM dbo.asientosanaliticos WHERE importeasiento > 0"));
+                Assert.Equal(0m, EnSage("SELECT SUM(importeasiento) FROM dbo.asientosanaliticos"));
+                Assert.Equal(503m, EnSage("SELECT valor FROM dbo.contadores"));
+
+                // Lo cargado ya no está pendiente: otra carga no duplica.
+                cargar.PerformClick();
+                Assert.True(Esperar(() => Mensaje(f).StartsWith("Nada pendiente"), 30000), Mensaje(f));
+                Assert.Equal(6m, EnSage("SELECT COUNT(*) FROM dbo.asientosanaliticos"));
+            }
+        }
+
+        [Fact]
+        public void Cancelar_en_el_paso_3_deja_Sage_intacto()
+        {
+            using (var f = Conectado())
+            {
+                var c = Abrir(f);
+                using (var s = Sage())
+                {
+                    new OdbcCommand("INSERT INTO dbo.proyectos VALUES (1001, 'GE400', 'Seguridad y salud')", s).ExecuteNonQuery();
+                    // Sage lento: otro usuario tiene bloqueado el contador mientras se cancela.
+                    var tx = s.BeginTransaction();
+                    new OdbcCommand("SELECT valor FROM dbo.contadores FOR UPDATE", s, tx).ExecuteNonQuery();
+                    Control<Button>(c, "iniciar_carga").PerformClick();
+                    Assert.True(Esperar(() => Log(c).Contains("Paso 3")));
+                    Si("Cancelar");
+                    Boton<Button>(c, "Cancelar").PerformClick();
+                    tx.Rollback();
+                }
+                Assert.True(Esperar(() => Mensaje(f).Contains("CANCELADA"), 30000), Mensaje(f));
+                Assert.Contains("rollback total", Log(c));
+                Assert.Equal(0m, EnSage("SELECT COUNT(*) FROM dbo.asientosanaliticos"));
+                Assert.Equal(500m, EnSage("SELECT valor FROM dbo.contadores"));
+                Assert.Equal(0L, Sql("SELECT COUNT(*) FROM carga_analitica_log").Rows[0][0]);
+            }
+        }
     }
 }
