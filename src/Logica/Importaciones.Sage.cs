@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.Odbc;
 
@@ -54,6 +55,31 @@ namespace ImportadorBD.Logica
                 int filas = cmd.ExecuteNonQuery();
                 if (real) tx.Commit(); else tx.Rollback();
                 return filas;
+            }
+        }
+
+        /// <summary>Apuntes en Sage con la identidad de un apunte del log (evita duplicarlo al imputarlo).</summary>
+        public int contarApunteSage(int empresa, int ejercicio, int periodo, string proyecto, string comentario, long asiento, bool usaAsiento, bool usaProyecto)
+        {
+            string sql = "SELECT COUNT(*) FROM dbo.asientosanaliticos WHERE codigoempresa = ? AND ejercicio = ? AND numeroperiodo = ? AND comentario = ?";
+            List<object> valores = new List<object> { empresa, ejercicio, periodo, comentario };
+            if (usaAsiento) { sql += " AND asiento = ?"; valores.Add((int)asiento); }
+            if (usaProyecto) { sql += " AND codigoproyecto = ?"; valores.Add(proyecto); }
+            using (OdbcCommand cmd = ComandoSage(sql, null, valores.ToArray()))
+                return Convert.ToInt32(cmd.ExecuteScalar());
+        }
+
+        /// <summary>
+        /// Vuelve a ejecutar la sentencia guardada de un apunte. real = false: en una transacción que
+        /// deshace (simulación). Devuelve el UID del apunte.
+        /// </summary>
+        public string reimputarApunteSage(string sql, bool real)
+        {
+            using (OdbcTransaction tx = Odbc.BeginTransaction())
+            {
+                string uid = InsertarApunteSage(sql, tx);
+                if (real) tx.Commit(); else tx.Rollback();
+                return uid;
             }
         }
     }

@@ -251,5 +251,116 @@ namespace ImportadorBD.Tests
                 Assert.Equal(0L, Sql("SELECT COUNT(*) FROM carga_analitica_log").Rows[0][0]);
             }
         }
+
+        // ===== Histórico (verificar, casar, reconciliar, cotejo) =====
+
+        /// <summary>
+        /// Carga EAR del mes anterior y del previo, y en Sage borra el cargo de E001 y cambia el de
+        /// E005 a 50; luego refresca el espejo de Sage. Devuelve la pestaña del histórico EAR.
+        /// </summary>
+        static TabPage CargadoYTocadoEnSage(MainForm f, CargaSageUserControl c)
+        {
+            EnSage("INSERT INTO dbo.proyectos VALUES (1001, 'GE400', 'Seguridad y salud')");
+            var imp = new ImportadorBD.Logica.Importaciones(f.conexionServidor, f.conexionServidor.getConfigAppInt("carga_analitica_id_conexion", 1));
+            Assert.True(imp.ConectarODBC());
+            int ej, per;
+            ImportadorBD.Logica.CargaAnaliticaMotor.MesAnterior(out ej, out per);
+            var ant = new DateTime(ej, per, 1).AddMonths(-1);
+            var m = new ImportadorBD.Logica.CargaAnaliticaMotor(f.conexionServidor, imp);
+            Assert.True(m.Cargar("EAR", ej, per, false, (i, n) => { }, x => { }).Ok);
+            Assert.True(m.Cargar("EAR", ant.Year, ant.Month, false, (i, n) => { }, x => { }).Ok);
+            imp.DesconectarTodo();
+            EnSage("DELETE FROM dbo.asientosanaliticos WHERE comentario = 'EAR E001 OB101'");
+            EnSage("UPDATE dbo.asientosanaliticos SET importeasiento = 50 WHERE comentario = 'EAR E005 TA01'");
+            Stub("espejo");
+            var tabs = Todos(c).OfType<TabControl>().First();
+            tabs.SelectedIndex = 2;
+            return tabs.TabPages[2];
+        }
+
+        [Fact]
+        public void Verificar_por_alcance_y_reparar_casamiento()
+        {
+            using (var f = Conectado())
+            {
+                var c = Abrir(f);
+                var tab = CargadoYTocadoEnSage(f, c);
+                var g = Grid(c, 2);
+                Sql("UPDATE carga_analitica_log SET uid_cargo = NULL WHERE cod_albaran = 'E002'");
+
+                Boton<Button>(tab, "Verificar").PerformClick();
+                Assert.True(Esperar(() => Mensaje(f).StartsWith("Verificación completada: 1")), Mensaje(f));
+                var r = ((DataTable)g.DataSource).Rows[0];
+                Assert.Equal(new object[] { 3L, 6L, 5L, 1L, 4L, 2L }, new[] { "Asientos", "Apuntes", "En Sage", "Faltan", "Con UID", "Sin UID" }.Select(x => r[x]));
+
+                Todos(tab).OfType<ComboBox>().First().SelectedIndex = 4;   // a origen
+                Boton<Button>(tab, "Verificar").PerformClick();
+                Assert.True(Esperar(() => Mensaje(f).StartsWith("Verificación completada: 2")), Mensaje(f));
+
+                // El resultado del casamiento se ve un instante antes de la nueva verificación.
+                var mensajes = new System.Collections.Generic.List<string>();
+                var mostrar = f.showMsg;
+                f.showMsg = (m, t, o) => { mensajes.Add(m); mostrar(m, t, o); };
+                Si("Reparar casamiento");
+                Boton<Button>(tab, "Reparar casamiento").PerformClick();
+                Assert.True(Esperar(() => Mensaje(f).StartsWith("Verificación completada")), Mensaje(f));
+                Assert.Contains("Casamiento EAR: 1 de 1 apunte(s) sin UID casados.", mensajes);
+                string uid = (string)Sql("SELECT uid_cargo FROM carga_analitica_log WHERE cod_albaran = 'E002'").Rows[0][0];
+                Assert.Equal(1m, EnSage("SELECT COUNT(*) FROM dbo.asientosanaliticos WHERE comentario = 'EAR E002 OB102' AND analitposicion = '" + uid + "'"));
+                Assert.Equal(5L, ((DataTable)g.DataSource).Rows[0]["Con UID"]);
+            }
+        }
+
+        [Fact]
+        public void Reconciliar_lista_falta_y_editado_y_el_cotejo_los_resuelve()
+        {
+            using (var f = Conectado())
+            {
+                var c = Abrir(f);
+                var tab = CargadoYTocadoEnSage(f, c);
+                var g = Grid(c, 2);
+                Boton<Button>(tab, "Reconciliar").PerformClick();
+                Assert.True(Esperar(() => Mensaje(f).StartsWith("Reconciliación:")), Mensaje(f));
+                Assert.Equal("Reconciliación: 1 faltan, 1 editados.", Mensaje(f));
+                Assert.Contains("Granel: 1 faltan, 1 editados", Log(c));
+                Assert.Contains("Granel contrap.: 0 faltan, 0 editados", Log(c));
+                var filas = ((DataTable)g.DataSource).Rows.Cast<DataRow>().ToList();
+                Assert.Equal(new[] { "EAR E001 OB101:Falta", "EAR E005 TA01:Editado" }, filas.Select(x => x["Comentario"] + ":" + x["Estado"]));
+
+                // Falta: Prevalece Doraemon lo imputa en Sage (simulación y real) y guarda su UID.
+                Action<int, Action<Form>> cotejar = (fila, accion) =>
+                {
+                    AlAbrir("Cotejo apunte", accion);
+                    typeof(DataGridView).GetMethod("OnCellDoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                        .Invoke(g, new object[] { new DataGridViewCellEventArgs(0, fila) });
+                };
+                string simulado = null;
+                Si("Prevalece Doraemon");
+                AlAbrir("Confirmar imputación REAL", m => { simulado = Texto(m); Si("Confirmar imputación REAL"); });
+                cotejar(0, d => Boton<Button>(d, "Prevalece Doraemon").PerformClick());
+                Assert.Contains("Simulación OK", simulado);
+                string uid = (string)Sql("SELECT uid_cargo FROM carga_analitica_log WHERE cod_albaran = 'E001'").Rows[0][0];
+                Assert.Equal(110m, EnSage("SELECT importeasiento FROM dbo.asientosanaliticos WHERE comentario = 'EAR E001 OB101' AND analitposicion = '" + uid + "'"));
+
+                // Editado: Recalcular compara con el origen; Prevalece Sage deja en el log el importe de Sage.
+                string recalculo = null;
+                AlAbrir("Recalcular Doraemon", m => { recalculo = Texto(m); Si("Recalcular Doraemon"); });
+                cotejar(1, d =>
+                {
+                    Boton<Button>(d, "Recalcular Doraemon").PerformClick();
+                    Assert.True(Esperar(() => recalculo != null));
+                    Si("Prevalece Sage");
+                    Boton<Button>(d, "Prevalece Sage").PerformClick();
+                });
+                Assert.Contains("Importe recalculado (origen):  55.50", recalculo);
+                var log = Sql("SELECT importe_cargo, uid_cargo FROM carga_analitica_log WHERE cod_albaran = 'E005'").Rows[0];
+                Assert.Equal(50m, log[0]);
+                Assert.Equal(50m, EnSage("SELECT importeasiento FROM dbo.asientosanaliticos WHERE analitposicion = '" + log[1] + "'"));
+
+                Stub("espejo");
+                Boton<Button>(tab, "Reconciliar").PerformClick();
+                Assert.True(Esperar(() => Mensaje(f).StartsWith("Reconciliación: 0 faltan, 0 editados")), Mensaje(f));
+            }
+        }
     }
 }
