@@ -101,7 +101,7 @@ namespace ImportadorBD.Presentacion
 
             AnadirBotonNavegacion("Logs de errores", () => new LogsErroresUserControl(this));
 
-            // Navegación: Carga Sage
+            AnadirBotonNavegacion("Carga Sage", () => new CargaSageUserControl(this));
 
             AnadirBotonNavegacion("Optimizar anchos", () => new OptimizarAnchosForm(this).ShowDialog(this));
 
