@@ -7,14 +7,15 @@ using static ImportadorBD.Tests.Entorno;
 namespace ImportadorBD.Tests
 {
     /// <summary>
-    /// Orígenes de las pruebas de descubrimiento: la base PostgreSQL origen_descubrimiento (dos
+    /// Orígenes de las pruebas de descubrimiento: la base PostgreSQL origen_descubrimiento_* (dos
     /// esquemas, tablas, vista, PK, índice único, FK, fecha con default now() y trigger) y la base
-    /// MariaDB origen_descubrimiento_my, con sus conexiones (drivers PostgreSQL Unicode y MariaDB
+    /// MariaDB origen_descubrimiento_my_*, con sus conexiones (drivers PostgreSQL Unicode y MariaDB
     /// Unicode) en la BBDD central. Al acabar borra lo que creó en la BBDD central.
     /// </summary>
     public class DescubrimientoDatos : IDisposable
     {
-        public const string BasePg = "origen_descubrimiento", BaseMy = "origen_descubrimiento_my";
+        // Con el nombre de la BBDD central, para que dos ejecuciones en paralelo no se pisen.
+        public static readonly string BasePg = "origen_descubrimiento_" + BBDD, BaseMy = "origen_descubrimiento_my_" + BBDD;
         public static string PgHost => Environment.GetEnvironmentVariable("IMPORTADOR_PG_HOST") ?? "127.0.0.1";
 
         public int IdServidor, Pg, My;
