@@ -88,6 +88,7 @@ INSERT INTO ventas.pedidos (id_cliente, importe, fecha) VALUES (1, 10.5, '2024-0
             }
             Sql("DELETE FROM servidores WHERE id_servidor = @p0", IdServidor);
             Sql($"DROP DATABASE IF EXISTS {BaseMy}");
+            PgEjecutar("postgres", $"DROP DATABASE IF EXISTS {BasePg} WITH (FORCE)");
         }
     }
 }

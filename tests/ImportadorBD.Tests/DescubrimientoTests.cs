@@ -118,6 +118,7 @@ namespace ImportadorBD.Tests
                 Assert.False(tv.Visible);
                 Assert.True(Control<Button>(uc, "DescubrirEsquemasButton").Visible);
                 Assert.Equal(3, Grid(uc).Rows.Count);
+                Pulsar(uc, "AtrasButton");
             }
         }
 
@@ -163,6 +164,7 @@ namespace ImportadorBD.Tests
                 filtro.Text = "";
                 Todos(uc).OfType<CheckBox>().Single(c => c.Text == "Ocultar vacías").Checked = true;
                 Assert.True(Esperar(() => !Nodo(tv.Nodes).Any(n => n.Text == "vacia") && Nodo(tv.Nodes).Any(n => n.Text == "clientes")));
+                Pulsar(uc, "AtrasButton");                                     // sale y para el cálculo de metadatos
             }
         }
 
