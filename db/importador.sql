@@ -36,10 +36,11 @@ CREATE TABLE IF NOT EXISTS parametros (
 CREATE TABLE IF NOT EXISTS conexiones (
   id_conexion INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
   nombre VARCHAR(100) NOT NULL,
-  id_servidor_destino INT NOT NULL,
+  id_servidor_destino INT NULL,
   id_driver INT NOT NULL,
   modelo_bak TINYINT(1) NOT NULL DEFAULT 0,
-  FOREIGN KEY (id_servidor_destino) REFERENCES servidores (id_servidor),
+  -- Al eliminar un servidor, sus conexiones quedan sin servidor destino.
+  FOREIGN KEY (id_servidor_destino) REFERENCES servidores (id_servidor) ON DELETE SET NULL ON UPDATE CASCADE,
   FOREIGN KEY (id_driver) REFERENCES drivers (id_driver)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
@@ -48,7 +49,8 @@ CREATE TABLE IF NOT EXISTS conexiones_parametros_valores (
   id_parametro INT NOT NULL,
   valor VARCHAR(500) NULL,
   PRIMARY KEY (id_conexion, id_parametro),
-  FOREIGN KEY (id_conexion) REFERENCES conexiones (id_conexion),
+  -- Los valores siguen a su conexión (cambio de id y borrado).
+  FOREIGN KEY (id_conexion) REFERENCES conexiones (id_conexion) ON DELETE CASCADE ON UPDATE CASCADE,
   FOREIGN KEY (id_parametro) REFERENCES parametros (id_parametro)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
@@ -145,7 +147,7 @@ CREATE TABLE IF NOT EXISTS variables (
   id_variable INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
   nombre VARCHAR(100) NOT NULL UNIQUE,
   valor TEXT NULL,
-  is_sql TINYINT(1) NOT NULL DEFAULT 0
+  is_sql TINYINT NOT NULL DEFAULT 0
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
 -- ===== Programas y ejecuciones =====
@@ -157,10 +159,11 @@ CREATE TABLE IF NOT EXISTS periodicidad (
 INSERT IGNORE INTO periodicidad (id_periodicidad, nombre) VALUES
   (1, 'Intradiaria'), (2, 'Diaria'), (3, 'Semanal'), (4, 'Mensual');
 
+-- Las marcas son TINYINT (no TINYINT(1)): la pantalla las lee como texto "1" / "0".
 CREATE TABLE IF NOT EXISTS programas (
   id_programa INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
   nombre VARCHAR(200) NOT NULL,
-  habilitado TINYINT(1) NOT NULL DEFAULT 1,
+  habilitado TINYINT NOT NULL DEFAULT 1,
   fh_inicio DATETIME NOT NULL,
   fh_fin DATETIME NULL,
   id_conexion INT NOT NULL,
@@ -170,10 +173,10 @@ CREATE TABLE IF NOT EXISTS programas (
   intradiario_hora_desde TIME NULL,
   intradiario_hora_hasta TIME NULL,
   procedimiento VARCHAR(500) NULL,
-  ejecutar_proc_siempre TINYINT(1) NOT NULL DEFAULT 0,
-  is_verificacion TINYINT(1) NOT NULL DEFAULT 0,
-  continuar_si_error TINYINT(1) NOT NULL DEFAULT 0,
-  forzar_borrado_previo TINYINT(1) NOT NULL DEFAULT 0,
+  ejecutar_proc_siempre TINYINT NOT NULL DEFAULT 0,
+  is_verificacion TINYINT NOT NULL DEFAULT 0,
+  continuar_si_error TINYINT NOT NULL DEFAULT 1,
+  forzar_borrado_previo TINYINT NOT NULL DEFAULT 0,
   FOREIGN KEY (id_conexion) REFERENCES conexiones (id_conexion),
   FOREIGN KEY (id_servidor_ejecucion) REFERENCES servidores (id_servidor),
   FOREIGN KEY (id_periodicidad) REFERENCES periodicidad (id_periodicidad)
@@ -225,5 +228,9 @@ CREATE TABLE IF NOT EXISTS importaciones (
   KEY ix_imp_ejecucion (id_programa_ejecucion),
   FOREIGN KEY (id_volcado) REFERENCES volcados (id_volcado)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+-- ===== Volcados =====
+-- is_sql como entero (EditarCondicionForm lo lee con int.Parse): también en BBDD ya creadas.
+ALTER TABLE variables MODIFY is_sql TINYINT NOT NULL DEFAULT 0;
 
 SET FOREIGN_KEY_CHECKS = 1;
