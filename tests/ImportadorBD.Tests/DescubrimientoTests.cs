@@ -17,13 +17,25 @@ namespace ImportadorBD.Tests
         readonly DescubrimientoDatos d;
         public DescubrimientoTests(DescubrimientoDatos d) { this.d = d; }
 
-        /// <summary>Abre la configuración de la conexión como lo hace el botón Configuración de Conexiones.</summary>
+        /// <summary>Conexiones (navegación) → doble clic en la conexión.</summary>
+        static ConexionesUserControl Conexiones(MainForm f, int id)
+        {
+            Control<Button>(f, "NavConexionesButton").PerformClick();
+            var c = f.MainPanel_.Controls.OfType<ConexionesUserControl>().Single();
+            var grid = Control<DataGridView>(c, "DataGridView");
+            Func<DataGridViewRow> fila = () => grid.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => Convert.ToInt32(r.Cells["Id"].Value) == id);
+            Assert.True(Esperar(() => fila() != null));
+            fila().Selected = true;
+            Evento(grid, "OnCellDoubleClick", new DataGridViewCellEventArgs(0, fila().Index));
+            return c;
+        }
+
+        /// <summary>… y botón Configuración: la pantalla de descubrimiento de la conexión.</summary>
         static ConfiguracionConexionUserControl Abrir(MainForm f, int id)
         {
-            f.importaciones = new Importaciones(f.conexionServidor, id);
-            var uc = new ConfiguracionConexionUserControl(f, id);
+            Pulsar(Conexiones(f, id), "ConfiguracionButton");
             Eventos();
-            return uc;
+            return f.MainPanel_.Controls.OfType<ConfiguracionConexionUserControl>().Single();
         }
 
         static IEnumerable<Control> Todos(Control c) => c.Controls.Cast<Control>().SelectMany(h => new[] { h }.Concat(Todos(h)));
@@ -41,7 +53,7 @@ namespace ImportadorBD.Tests
         static IEnumerable<TreeNode> Nodo(TreeNodeCollection nodos) => nodos.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nodo(n.Nodes)));
 
         /// <summary>Lanza un evento protegido del control, como lo haría el ratón.</summary>
-        static void Evento(Control c, string metodo, EventArgs e) =>
+        static void Evento(Control c, string metodo, object e) =>
             c.GetType().GetMethod(metodo, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { e });
 
         static void ClicNodo(TreeView tv, TreeNode n) =>
@@ -220,25 +232,34 @@ namespace ImportadorBD.Tests
         }
 
         [Fact]
-        public void Comprobar_ODBC_nativo_y_destino_con_credenciales_buenas_y_malas()
+        public void Comprobar_destino_ODBC_y_nativo_dan_el_mensaje_de_exito_o_de_error()
         {
-            var cs = new ConexionServidor(Usuario, Password, Servidor, Puerto, BBDD);
-            Func<int, Importaciones> imp = id => new Importaciones(cs, id);
             int pgMala = d.ConexionMala(1), myMala = d.ConexionMala(2);
+            using (var f = Conectado())
+            {
+                Func<int, string, string> comprobar = (id, boton) =>
+                {
+                    var c = Conexiones(f, id);
+                    var items = Control<ToolStrip>(c, "ComprobarToolStrip").Items.Cast<ToolStripItem>()
+                        .SelectMany(i => new[] { i }.Concat(i is ToolStripDropDownItem dd ? dd.DropDownItems.Cast<ToolStripItem>() : new ToolStripItem[0]));
+                    f.showMsg("", 1);
+                    items.First(i => i.Name == boton || i.Text == boton).PerformClick();
+                    Esperar(() => Mensaje(f) != "" && !Mensaje(f).StartsWith("Comprobando"));
+                    return Mensaje(f);
+                };
+                Assert.Equal("Conectado correctamente a destino", comprobar(d.Pg, "ComprobarDestinoButton"));
+                Assert.Equal("Conexión ODBC correcta", comprobar(d.Pg, "ComprobarODBCButton"));
+                Assert.Equal("Conexión ODBC correcta", comprobar(d.My, "ComprobarODBCButton"));
+                Assert.Equal("Conexión NATIVA correcta.", comprobar(d.Pg, "Comprobar NATIVO"));
 
-            Assert.True(imp(d.Pg).ConectarODBC());
-            Assert.True(imp(d.My).ConectarODBC());
-            Assert.False(imp(pgMala).ConectarODBC());
-            Assert.False(imp(myMala).ConectarODBC());
-
-            Assert.Null(imp(d.Pg).ComprobarNativo());
-            Assert.Contains("usuario_malo", imp(pgMala).ComprobarNativo());
-            Assert.Contains("no tiene conector nativo", imp(d.My).ComprobarNativo());
-
-            imp(d.Pg).ConectarDestino();
-            Sql("UPDATE servidores SET password = 'mala' WHERE id_servidor = @p0", d.IdServidor);
-            try { Assert.ThrowsAny<Exception>(() => imp(d.Pg).ConectarDestino()); }
-            finally { Sql("UPDATE servidores SET password = @p1 WHERE id_servidor = @p0", d.IdServidor, Password); }
+                Assert.Equal("Error al conectar ODBC", comprobar(pgMala, "ComprobarODBCButton"));
+                Assert.Equal("Error al conectar ODBC", comprobar(myMala, "ComprobarODBCButton"));
+                Assert.Equal("Nativo: 28000: role \"usuario_malo\" does not exist", comprobar(pgMala, "Comprobar NATIVO"));
+                Assert.StartsWith("Nativo: El driver MariaDB Unicode no tiene conector nativo", comprobar(d.My, "Comprobar NATIVO"));
+                Sql("UPDATE servidores SET password = 'mala' WHERE id_servidor = @p0", d.IdServidor);
+                try { Assert.Equal("Error al conectar", comprobar(d.Pg, "ComprobarDestinoButton")); }
+                finally { Sql("UPDATE servidores SET password = @p1 WHERE id_servidor = @p0", d.IdServidor, Password); }
+            }
         }
     }
 }
