@@ -489,7 +489,8 @@ namespace ImportadorBD.Presentacion.UserControls
                 if (MainF.conexionServidor.addParametroValor(int.Parse(lastIDUpdate.ToString()), parametro, valor))
                 {
                     MainF.showMsg("Parámetro agregado correctamente", (int)MainForm.tiposMsg.Informacion);
-                    refreshTableParametros();
+                    // Tras el evento: vaciar la rejilla mientras la celda aún se confirma falla en Mono.
+                    BeginInvoke(new Action(refreshTableParametros));
                 }
                 else
                 {

@@ -63,6 +63,16 @@ namespace ImportadorBD.Tests
             Eventos();
         }
 
+        /// <summary>Escribe en la celda como el usuario: edición, texto y confirmación.</summary>
+        static void Teclear(DataGridViewCell celda, string texto)
+        {
+            celda.DataGridView.CurrentCell = celda;
+            celda.DataGridView.BeginEdit(true);
+            celda.DataGridView.EditingControl.Text = texto;
+            celda.DataGridView.EndEdit();
+            Eventos();
+        }
+
         static void Clic(MainForm f, string boton) { Control<Button>(f.MainPanel_, boton).PerformClick(); Eventos(); }
         static void Escribir(MainForm f, string caja, string texto) => Control<TextBox>(f.MainPanel_, caja).Text = texto;
         static T Campo<T>(object o, string nombre) => (T)o.GetType().GetField(nombre, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
@@ -263,12 +273,12 @@ namespace ImportadorBD.Tests
                 var grid = Control<DataGridView>(f.MainPanel_, "ParametrosDataGridView");
                 int i = grid.Rows.Add();
                 grid.Rows[i].Cells["Parametro"].Value = 3;
-                grid.Rows[i].Cells["Valor"].Value = "ventas";
+                Teclear(grid.Rows[i].Cells["Valor"], "ventas");
                 Assert.Equal("ventas", valor());
                 Assert.True(Esperar(() => grid.Rows.Cast<DataGridViewRow>().Any(r => Convert.ToString(r.Cells["Valor"].Value) == "ventas")));
 
                 var fila = grid.Rows.Cast<DataGridViewRow>().First(r => Convert.ToString(r.Cells["Valor"].Value) == "ventas");
-                fila.Cells["Valor"].Value = "compras";
+                Teclear(fila.Cells["Valor"], "compras");
                 Assert.Equal("compras", valor());
 
                 Assert.True(Esperar(() => grid.Rows.Cast<DataGridViewRow>().Any(r => Convert.ToString(r.Cells["Valor"].Value) == "compras")));
