@@ -97,7 +97,7 @@ namespace ImportadorBD.Tests
         // ----- Servidores -----------------------------------------------
 
         [Fact]
-        public void Servidores_lista_con_sus_programas_y_conexiones()
+        public void Listas_de_servidores_y_de_conexiones()
         {
             int s = Servidor("catalogo3 lista");
             int c = Conexion("catalogo3 con lista", s);
@@ -105,9 +105,13 @@ namespace ImportadorBD.Tests
             using (var f = Abrir("Servidores"))
             {
                 var fila = Fila(f, "catalogo3 lista");
-                Assert.Equal(s, Convert.ToInt32(fila.Cells["Id"].Value));
-                Assert.Equal("catalogo3 prog", fila.Cells["Programas (ejecucion)"].Value);
-                Assert.Equal("catalogo3 con lista", fila.Cells["Conexiones (destino)"].Value);
+                Assert.Equal(new object[] { s, "catalogo3 prog", "catalogo3 con lista" },
+                    new[] { "Id", "Programas (ejecucion)", "Conexiones (destino)" }.Select(n => fila.Cells[n].Value));
+
+                Control<Button>(f, "NavConexionesButton").PerformClick();
+                fila = Fila(f, "catalogo3 con lista");
+                Assert.Equal(new object[] { c, "catalogo3 lista", "MariaDB Unicode" },
+                    new[] { "Id", "Servidor destino", "Driver" }.Select(n => fila.Cells[n].Value));
             }
         }
 
@@ -194,19 +198,6 @@ namespace ImportadorBD.Tests
         }
 
         // ----- Conexiones -----------------------------------------------
-
-        [Fact]
-        public void Conexiones_lista_con_servidor_y_driver()
-        {
-            int c = Conexion("catalogo3 con lista", Servidor("catalogo3 destino"));
-            using (var f = Abrir("Conexiones"))
-            {
-                var fila = Fila(f, "catalogo3 con lista");
-                Assert.Equal(c, Convert.ToInt32(fila.Cells["Id"].Value));
-                Assert.Equal("catalogo3 destino", fila.Cells["Servidor destino"].Value);
-                Assert.Equal("MariaDB Unicode", fila.Cells["Driver"].Value);
-            }
-        }
 
         [Fact]
         public void Conexiones_agregar_guarda_la_conexion_y_la_deja_en_edicion()
