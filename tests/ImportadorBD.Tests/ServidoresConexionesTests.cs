@@ -63,6 +63,16 @@ namespace ImportadorBD.Tests
             Eventos();
         }
 
+        /// <summary>Escribe en la celda como el usuario: edición, texto y confirmación.</summary>
+        static void Teclear(DataGridViewCell celda, string texto)
+        {
+            celda.DataGridView.CurrentCell = celda;
+            celda.DataGridView.BeginEdit(true);
+            celda.DataGridView.EditingControl.Text = texto;
+            celda.DataGridView.EndEdit();
+            Eventos();
+        }
+
         static void Clic(MainForm f, string boton) { Control<Button>(f.MainPanel_, boton).PerformClick(); Eventos(); }
         static void Escribir(MainForm f, string caja, string texto) => Control<TextBox>(f.MainPanel_, caja).Text = texto;
         static T Campo<T>(object o, string nombre) => (T)o.GetType().GetField(nombre, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
@@ -87,7 +97,7 @@ namespace ImportadorBD.Tests
         // ----- Servidores -----------------------------------------------
 
         [Fact]
-        public void Servidores_lista_con_sus_programas_y_conexiones()
+        public void Listas_de_servidores_y_de_conexiones()
         {
             int s = Servidor("catalogo3 lista");
             int c = Conexion("catalogo3 con lista", s);
@@ -95,9 +105,13 @@ namespace ImportadorBD.Tests
             using (var f = Abrir("Servidores"))
             {
                 var fila = Fila(f, "catalogo3 lista");
-                Assert.Equal(s, Convert.ToInt32(fila.Cells["Id"].Value));
-                Assert.Equal("catalogo3 prog", fila.Cells["Programas (ejecucion)"].Value);
-                Assert.Equal("catalogo3 con lista", fila.Cells["Conexiones (destino)"].Value);
+                Assert.Equal(new object[] { s, "catalogo3 prog", "catalogo3 con lista" },
+                    new[] { "Id", "Programas (ejecucion)", "Conexiones (destino)" }.Select(n => fila.Cells[n].Value));
+
+                Control<Button>(f, "NavConexionesButton").PerformClick();
+                fila = Fila(f, "catalogo3 con lista");
+                Assert.Equal(new object[] { c, "catalogo3 lista", "MariaDB Unicode" },
+                    new[] { "Id", "Servidor destino", "Driver" }.Select(n => fila.Cells[n].Value));
             }
         }
 
@@ -186,19 +200,6 @@ namespace ImportadorBD.Tests
         // ----- Conexiones -----------------------------------------------
 
         [Fact]
-        public void Conexiones_lista_con_servidor_y_driver()
-        {
-            int c = Conexion("catalogo3 con lista", Servidor("catalogo3 destino"));
-            using (var f = Abrir("Conexiones"))
-            {
-                var fila = Fila(f, "catalogo3 con lista");
-                Assert.Equal(c, Convert.ToInt32(fila.Cells["Id"].Value));
-                Assert.Equal("catalogo3 destino", fila.Cells["Servidor destino"].Value);
-                Assert.Equal("MariaDB Unicode", fila.Cells["Driver"].Value);
-            }
-        }
-
-        [Fact]
         public void Conexiones_agregar_guarda_la_conexion_y_la_deja_en_edicion()
         {
             int s = Servidor("catalogo3 destino");
@@ -263,12 +264,12 @@ namespace ImportadorBD.Tests
                 var grid = Control<DataGridView>(f.MainPanel_, "ParametrosDataGridView");
                 int i = grid.Rows.Add();
                 grid.Rows[i].Cells["Parametro"].Value = 3;
-                grid.Rows[i].Cells["Valor"].Value = "ventas";
+                Teclear(grid.Rows[i].Cells["Valor"], "ventas");
                 Assert.Equal("ventas", valor());
                 Assert.True(Esperar(() => grid.Rows.Cast<DataGridViewRow>().Any(r => Convert.ToString(r.Cells["Valor"].Value) == "ventas")));
 
                 var fila = grid.Rows.Cast<DataGridViewRow>().First(r => Convert.ToString(r.Cells["Valor"].Value) == "ventas");
-                fila.Cells["Valor"].Value = "compras";
+                Teclear(fila.Cells["Valor"], "compras");
                 Assert.Equal("compras", valor());
 
                 Assert.True(Esperar(() => grid.Rows.Cast<DataGridViewRow>().Any(r => Convert.ToString(r.Cells["Valor"].Value) == "compras")));
