@@ -41,12 +41,12 @@ PGBIN=/usr/lib/postgresql/15/bin
 if ! su postgres -c "$PGBIN/pg_ctl -D $DATOS/pg status" >/dev/null 2>&1; then
   if [ ! -f "$DATOS/pg/PG_VERSION" ]; then
     mkdir -p "$DATOS/pg"; chown postgres:postgres "$DATOS/pg"
-    su postgres -c "$PGBIN/initdb -D $DATOS/pg -U postgres --auth=trust -E UTF8" >/dev/null
+    su postgres -c "$PGBIN/initdb -D $DATOS/pg -U postgres --auth-local=trust --auth-host=scram-sha-256 -E UTF8" >/dev/null
   fi
   su postgres -c "$PGBIN/pg_ctl -D $DATOS/pg -l $DATOS/pg/pg.log -o '-c listen_addresses=127.0.0.1 -c port=5432 -k /tmp' start -w" >/dev/null
 fi
-psql -h 127.0.0.1 -U postgres -tAc "SELECT 1 FROM pg_roles WHERE rolname='$DB_USER'" | grep -q 1 ||
-  psql -h 127.0.0.1 -U postgres -qc "CREATE ROLE $DB_USER LOGIN SUPERUSER PASSWORD '$DB_PASS'"
+psql -h /tmp -U postgres -tAc "SELECT 1 FROM pg_roles WHERE rolname='$DB_USER'" | grep -q 1 ||
+  psql -h /tmp -U postgres -qc "CREATE ROLE $DB_USER LOGIN SUPERUSER PASSWORD '$DB_PASS'"
 
 # Datos de sustitución de los sistemas que no corren aquí (ver README).
 for f in stubs/*.sh; do [ -f "$f" ] && bash "$f"; done

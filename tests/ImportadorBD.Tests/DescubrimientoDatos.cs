@@ -67,11 +67,10 @@ INSERT INTO ventas.pedidos (id_cliente, importe, fecha) VALUES (1, 10.5, '2024-0
         }
 
         /// <summary>
-        /// Otra conexión al mismo origen con credenciales erróneas: contraseña mala en MariaDB; en
-        /// PostgreSQL (que aquí autentica con trust y no mira la contraseña) un usuario que no existe.
+        /// Otra conexión al mismo origen con la contraseña mala.
         /// </summary>
         public int ConexionMala(int driver) => driver == 1
-            ? Conexion("Origen descubrimiento PG mala", 1, PgHost, 5432, BasePg, "usuario_malo", "mala")
+            ? Conexion("Origen descubrimiento PG mala", 1, PgHost, 5432, BasePg, Usuario, "mala")
             : Conexion("Origen descubrimiento MariaDB mala", 2, Servidor, Puerto, BaseMy, null, "mala");
 
         public static long Cuenta(string tabla, int id_conexion) => Convert.ToInt64(Sql(

@@ -254,7 +254,7 @@ namespace ImportadorBD.Tests
 
                 Assert.Equal("Error al conectar ODBC", comprobar(pgMala, "ComprobarODBCButton"));
                 Assert.Equal("Error al conectar ODBC", comprobar(myMala, "ComprobarODBCButton"));
-                Assert.Equal("Nativo: 28000: role \"usuario_malo\" does not exist", comprobar(pgMala, "Comprobar NATIVO"));
+                Assert.StartsWith("Nativo: 28P01: password authentication failed", comprobar(pgMala, "Comprobar NATIVO"));
                 Assert.StartsWith("Nativo: El driver MariaDB Unicode no tiene conector nativo", comprobar(d.My, "Comprobar NATIVO"));
                 Sql("UPDATE servidores SET password = 'mala' WHERE id_servidor = @p0", d.IdServidor);
                 try { Assert.Equal("Error al conectar", comprobar(d.Pg, "ComprobarDestinoButton")); }

@@ -23,8 +23,10 @@ namespace ImportadorBD.Tests
         static LogsErroresUserControl Abrir(MainForm f)
         {
             Control<Button>(f, "NavLogsdeerroresButton").PerformClick();
-            Eventos(300);
-            return f.MainPanel_.Controls.OfType<LogsErroresUserControl>().Single();
+            var pantalla = f.MainPanel_.Controls.OfType<LogsErroresUserControl>().Single();
+            // La carga inicial es asíncrona: se espera a que llegue para que no pise un filtro posterior.
+            Assert.True(Esperar(() => Todos(pantalla).OfType<DataGridView>().Single().DataSource != null));
+            return pantalla;
         }
 
         // Cuando se abra la ventana con ese título (MessageBox o diálogo), le aplica la acción.
