@@ -104,9 +104,12 @@ namespace ImportadorBD.Tests
                 Assert.True(Esperar(() => grid.Rows.Count == 1 && Celda(grid, 0, "Servidor") == "LOGS-W7-OTRO"));
                 Assert.Equal("Aviso de otro equipo LOGS-W7", Celda(grid, 0, "Mensaje"));
 
-                nivel.SelectedItem = "TODOS";
-                servidor.SelectedItem = "TODOS";
+                // Cada cambio lanza su propia carga asíncrona: se espera a cada una antes del siguiente.
                 buscar.Text = "ODBC 97007";
+                nivel.SelectedItem = "TODOS";
+                Assert.True(Esperar(() => grid.Rows.Count == 0));
+                servidor.SelectedItem = "TODOS";
+                Assert.True(Esperar(() => grid.Rows.Count == 2));
                 PorTexto<CheckBox>(pantalla, "Agrupar iguales").Checked = true;
                 Assert.True(Esperar(() => grid.Rows.Count == 1 && grid.Columns.Contains("Veces")));
                 Assert.Equal("2", Celda(grid, 0, "Veces"));
