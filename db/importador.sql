@@ -128,18 +128,18 @@ CREATE TABLE IF NOT EXISTS volcados (
   campo_incremental VARCHAR(200) NULL,
   tabla_bak VARCHAR(200) NULL,
   habilitado TINYINT(1) NOT NULL DEFAULT 1,
-  FOREIGN KEY (id_conexion) REFERENCES conexiones (id_conexion),
-  FOREIGN KEY (id_tabla) REFERENCES tablas (id_tabla)
+  FOREIGN KEY (id_conexion) REFERENCES conexiones (id_conexion)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
+-- Sin clave ajena a tablas ni a campos: al eliminar el catálogo descubierto de una conexión, sus
+-- volcados quedan sin referencia (no se borran).
 CREATE TABLE IF NOT EXISTS volcados_campos (
   id_volcado INT NOT NULL,
   id_campo INT NOT NULL,
   nombre_destino VARCHAR(200) NOT NULL,
   es_clave TINYINT(1) NOT NULL DEFAULT 0,
   PRIMARY KEY (id_volcado, id_campo),
-  FOREIGN KEY (id_volcado) REFERENCES volcados (id_volcado),
-  FOREIGN KEY (id_campo) REFERENCES campos (id_campo)
+  FOREIGN KEY (id_volcado) REFERENCES volcados (id_volcado)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
 -- Variables $nombre$ de las condiciones; is_sql: el valor es una consulta cuyo resultado se usa.

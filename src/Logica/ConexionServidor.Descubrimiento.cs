@@ -43,7 +43,7 @@ namespace ImportadorBD.Logica
 
         /// <summary>
         /// Borra el catálogo descubierto de la conexión (caché, campos, tablas y esquemas) en una
-        /// transacción; false si no se pudo (p. ej. hay volcados que usan esas tablas).
+        /// transacción; false si no se pudo. Los volcados que usaban esas tablas quedan sin referencia.
         /// </summary>
         public bool deleteAllEsquemas(int id_conexion)
         {

@@ -103,7 +103,7 @@ namespace ImportadorBD.Logica
                 "SELECT pv.id_programa IS NOT NULL AS sel, v.id_volcado AS Id, CONCAT(e.nombre, '.', t.nombre) AS Origen, " +
                 "CONCAT(v.esquema_destino, '.', v.tabla_destino) AS Destino " +
                 "FROM programas p JOIN volcados v ON v.id_conexion = p.id_conexion " +
-                "JOIN tablas t ON t.id_tabla = v.id_tabla JOIN esquemas e ON e.id_esquema = t.id_esquema " +
+                "LEFT JOIN tablas t ON t.id_tabla = v.id_tabla LEFT JOIN esquemas e ON e.id_esquema = t.id_esquema " +
                 "LEFT JOIN programas_volcados pv ON pv.id_programa = p.id_programa AND pv.id_volcado = v.id_volcado " +
                 "WHERE p.id_programa = @p0 ORDER BY v.id_volcado", id_programa);
             // La casilla de la rejilla necesita una columna bool.

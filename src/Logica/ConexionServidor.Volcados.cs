@@ -20,7 +20,7 @@ namespace ImportadorBD.Logica
                 "(SELECT COUNT(*) FROM volcados_campos vc WHERE vc.id_volcado = v.id_volcado) AS Campos, " +
                 "v.borrado_previo AS `Borrado previo`, v.campo_incremental AS Incremental, v.tabla_bak AS `Tabla _Bak`, " +
                 "v.habilitado AS Habilitado, v.condicion AS `Condición` " +
-                "FROM volcados v JOIN tablas t ON t.id_tabla = v.id_tabla JOIN esquemas e ON e.id_esquema = t.id_esquema " +
+                "FROM volcados v LEFT JOIN tablas t ON t.id_tabla = v.id_tabla LEFT JOIN esquemas e ON e.id_esquema = t.id_esquema " +
                 "WHERE v.id_conexion = @p0 ORDER BY v.id_volcado", id_conexion);
         }
 

@@ -192,6 +192,8 @@ namespace ImportadorBD.Tests
                 int pedidos = Convert.ToInt32(Sql("SELECT t.id_tabla FROM tablas t JOIN esquemas e ON e.id_esquema = t.id_esquema WHERE e.id_conexion = @p0 AND t.nombre = 'pedidos'", id).Rows[0][0]);
                 Assert.True(imp.CachearMetadatos(pedidos, "ventas", "", "pedidos").Calculado);
                 imp.DesconectarTodo();
+                // Un volcado de esa tabla no impide eliminar: queda sin referencia.
+                Sql("INSERT INTO volcados (id_conexion, id_tabla, esquema_destino, tabla_destino) VALUES (@p0, @p1, 'espejo_descubrimiento', 'pedidos')", id, pedidos);
 
                 var uc = Abrir(f, id);
                 Assert.Equal(12, Grid(uc).Rows.Count);
@@ -199,6 +201,7 @@ namespace ImportadorBD.Tests
                 Assert.Equal("Esquemas eliminados correctamente", Mensaje(f));
                 Assert.Equal(0, Grid(uc).Rows.Count);
                 Assert.Equal(0, Cuenta("esquemas", id) + Cuenta("tablas", id) + Cuenta("campos", id) + Cuenta("metadatos_tablas", id));
+                Assert.Single(Sql("DELETE FROM volcados WHERE id_conexion = @p0 RETURNING id_volcado", id).Rows);
                 Pulsar(uc, "EliminarButton");
                 Assert.Equal("No existen esquemas descubiertos para esta conexión", Mensaje(f));
             }
