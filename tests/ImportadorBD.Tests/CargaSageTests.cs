@@ -51,8 +51,6 @@ namespace ImportadorBD.Tests
         internal static T Boton<T>(Control raiz, string texto) where T : Control =>
             Todos(raiz).OfType<T>().First(b => b.Text.StartsWith(texto));
 
-        internal static System.Collections.Generic.IEnumerable<Control> Todos(Control c) =>
-            c.Controls.Cast<Control>().SelectMany(h => new[] { h }.Concat(Todos(h)));
 
         /// <summary>Cuando se abra un formulario cuyo título empiece por titulo, le aplica accion.</summary>
         internal static void AlAbrir(string titulo, Action<Form> accion)

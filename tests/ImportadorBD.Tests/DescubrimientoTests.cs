@@ -38,7 +38,6 @@ namespace ImportadorBD.Tests
             return f.MainPanel_.Controls.OfType<ConfiguracionConexionUserControl>().Single();
         }
 
-        static IEnumerable<Control> Todos(Control c) => c.Controls.Cast<Control>().SelectMany(h => new[] { h }.Concat(Todos(h)));
         static void Pulsar(Control raiz, string nombre) => Control<Button>(raiz, nombre).PerformClick();
         /// <summary>El paso en curso ha terminado: los botones vuelven a estar activos.</summary>
         static bool Listo(Control uc)

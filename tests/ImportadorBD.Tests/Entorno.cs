@@ -67,6 +67,12 @@ namespace ImportadorBD.Tests
         public static T Control<T>(Control raiz, string nombre) where T : Control
             => (T)raiz.Controls.Find(nombre, true).First();
 
+        /// <summary>Todos los controles descendientes de c.</summary>
+        public static System.Collections.Generic.IEnumerable<Control> Todos(Control c) =>
+            c.Controls.Cast<Control>().SelectMany(h => new[] { h }.Concat(Todos(h)));
+
+        public static T PorTexto<T>(Control raiz, string texto) where T : Control => Todos(raiz).OfType<T>().First(c => c.Text == texto);
+
         public static string Mensaje(MainForm f) => Control<Label>(f, "MensajeLabel").Text;
 
         /// <summary>Responde "Sí" o "No" al primer PreguntaForm que se abra.</summary>

@@ -10,11 +10,7 @@ namespace ImportadorBD.Tests
 {
     public class LoginTests
     {
-        static T PorTexto<T>(Control raiz, string texto) where T : Control =>
-            raiz.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Todos(c))).OfType<T>().First(c => c.Text == texto);
 
-        static System.Collections.Generic.IEnumerable<Control> Todos(Control c) =>
-            c.Controls.Cast<Control>().SelectMany(h => new[] { h }.Concat(Todos(h)));
 
         static MainForm Abrir()
         {

@@ -14,10 +14,7 @@ namespace ImportadorBD.Tests
 {
     public class LogsErroresTests
     {
-        static IEnumerable<Control> Todos(Control c) =>
-            c.Controls.Cast<Control>().SelectMany(h => new[] { h }.Concat(Todos(h)));
 
-        static T PorTexto<T>(Control raiz, string texto) where T : Control => Todos(raiz).OfType<T>().First(c => c.Text == texto);
 
         // Abre la pantalla como la navegación.
         static LogsErroresUserControl Abrir(MainForm f)

@@ -14,8 +14,6 @@ namespace ImportadorBD.Tests
     {
         public class AlTerminar : IDisposable { public void Dispose() => Limpiar(); }
 
-        static IEnumerable<Control> Todos(Control c) => c.Controls.Cast<Control>().SelectMany(h => new[] { h }.Concat(Todos(h)));
-        static T PorTexto<T>(Control raiz, string texto) where T : Control => Todos(raiz).OfType<T>().First(c => c.Text == texto);
         static long N(string sql, params object[] v) => Convert.ToInt64(Uno(sql, v));
 
         /// <summary>Responde Sí al primer MessageBox que se abra.</summary>

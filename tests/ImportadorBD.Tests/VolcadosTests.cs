@@ -87,10 +87,7 @@ namespace ImportadorBD.Tests
         readonly DatosVolcados d;
         public VolcadosTests(DatosVolcados d) { this.d = d; }
 
-        static System.Collections.Generic.IEnumerable<Control> Todos(Control c) =>
-            c.Controls.Cast<Control>().SelectMany(h => new[] { h }.Concat(Todos(h)));
 
-        static T PorTexto<T>(Control raiz, string texto) where T : Control => Todos(raiz).OfType<T>().First(c => c.Text == texto);
 
         static void Clic(Control raiz, string nombre) => Control<Button>(raiz, nombre).PerformClick();
 
