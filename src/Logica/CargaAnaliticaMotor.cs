@@ -195,13 +195,13 @@ namespace ImportadorBD.Logica
         // Reserva n números de asiento del contador de la empresa y el ejercicio; devuelve el primero.
         private int ReservarAsientos(OdbcTransaction tx, int ejercicio, int n)
         {
-            using (OdbcCommand up = imp.ComandoSage("UPDATE dbo.contadores SET valor = valor + ? WHERE codigoempresa = ? AND ejercicio = ? AND nombre = ?", tx, n, Empresa, ejercicio, Contador))
+            using (OdbcCommand up = imp.ComandoOrigen("UPDATE dbo.contadores SET valor = valor + ? WHERE codigoempresa = ? AND ejercicio = ? AND nombre = ?", tx, n, Empresa, ejercicio, Contador))
             {
                 if (up.ExecuteNonQuery() == 0)
-                    using (OdbcCommand ins = imp.ComandoSage("INSERT INTO dbo.contadores (codigoempresa, ejercicio, nombre, valor) VALUES (?, ?, ?, ?)", tx, Empresa, ejercicio, Contador, n))
+                    using (OdbcCommand ins = imp.ComandoOrigen("INSERT INTO dbo.contadores (codigoempresa, ejercicio, nombre, valor) VALUES (?, ?, ?, ?)", tx, Empresa, ejercicio, Contador, n))
                         ins.ExecuteNonQuery();
             }
-            using (OdbcCommand sel = imp.ComandoSage("SELECT valor FROM dbo.contadores WHERE codigoempresa = ? AND ejercicio = ? AND nombre = ?", tx, Empresa, ejercicio, Contador))
+            using (OdbcCommand sel = imp.ComandoOrigen("SELECT valor FROM dbo.contadores WHERE codigoempresa = ? AND ejercicio = ? AND nombre = ?", tx, Empresa, ejercicio, Contador))
                 return Convert.ToInt32(sel.ExecuteScalar()) - n + 1;
         }
 
@@ -209,7 +209,7 @@ namespace ImportadorBD.Logica
         public string Verificar(string tipo, int ejercicio, int periodo)
         {
             HashSet<string> enSage = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            foreach (DataRow r in imp.ConsultarSage("SELECT analitposicion FROM dbo.asientosanaliticos WHERE codigoempresa = ? AND ejercicio = ? AND numeroperiodo = ?", Empresa, ejercicio, periodo).Rows)
+            foreach (DataRow r in imp.ConsultarOrigen("SELECT analitposicion FROM dbo.asientosanaliticos WHERE codigoempresa = ? AND ejercicio = ? AND numeroperiodo = ?", Empresa, ejercicio, periodo).Rows)
                 enSage.Add(Convert.ToString(r[0]));
             DataTable log = cs.Consultar("SELECT uid_cargo, uid_abono FROM carga_analitica_log WHERE tipo = @p0 AND ejercicio = @p1 AND periodo = @p2", tipo.ToUpperInvariant(), ejercicio, periodo);
             int presentes = 0;

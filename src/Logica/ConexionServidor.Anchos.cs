@@ -46,8 +46,8 @@ namespace ImportadorBD.Logica
                 {
                     filas.Add(columnas.Rows[i++]);
                 }
-                DataRow maximos = Consultar("SELECT " + string.Join(", ", filas.ConvertAll(f => "MAX(CHAR_LENGTH(" + CitarNombreDestino(f[2].ToString()) + "))")) +
-                    " FROM " + CitarNombreDestino(esquema) + "." + CitarNombreDestino(tabla)).Rows[0];
+                DataRow maximos = Consultar("SELECT " + string.Join(", ", filas.ConvertAll(f => "MAX(CHAR_LENGTH(" + Citar(f[2].ToString()) + "))")) +
+                    " FROM " + Citar(esquema) + "." + Citar(tabla)).Rows[0];
                 for (int k = 0; k < filas.Count; k++)
                 {
                     if (maximos[k] == DBNull.Value) continue;
@@ -69,15 +69,15 @@ namespace ImportadorBD.Logica
         {
             try
             {
-                string tablaSql = CitarNombreDestino(esquema) + "." + CitarNombreDestino(tabla);
-                object largo = Escalar("SELECT MAX(CHAR_LENGTH(" + CitarNombreDestino(columna) + ")) FROM " + tablaSql);
+                string tablaSql = Citar(esquema) + "." + Citar(tabla);
+                object largo = Escalar("SELECT MAX(CHAR_LENGTH(" + Citar(columna) + ")) FROM " + tablaSql);
                 if (largo != null && Convert.ToInt64(largo) > nuevo)
                 {
                     return "su dato más largo tiene " + largo + " caracteres, más que " + nuevo + ".";
                 }
                 DataRow d = Consultar("SELECT DATA_TYPE, CHARACTER_SET_NAME, COLLATION_NAME FROM INFORMATION_SCHEMA.COLUMNS " +
                     "WHERE TABLE_SCHEMA = @p0 AND TABLE_NAME = @p1 AND COLUMN_NAME = @p2", esquema, tabla, columna).Rows[0];
-                Ejecutar("ALTER TABLE " + tablaSql + " MODIFY COLUMN " + CitarNombreDestino(columna) + " " + d[0] + "(" + nuevo + ")" +
+                Ejecutar("ALTER TABLE " + tablaSql + " MODIFY COLUMN " + Citar(columna) + " " + d[0] + "(" + nuevo + ")" +
                     " CHARACTER SET " + d[1] + " COLLATE " + d[2] + (noNull ? " NOT NULL" : " NULL"));
                 return null;
             }
@@ -85,12 +85,6 @@ namespace ImportadorBD.Logica
             {
                 return ex.Message;
             }
-        }
-
-        /// <summary>Nombre de esquema, tabla o columna entre comillas invertidas.</summary>
-        private static string CitarNombreDestino(string nombre)
-        {
-            return "`" + nombre.Replace("`", "``") + "`";
         }
     }
 }

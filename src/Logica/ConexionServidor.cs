@@ -63,6 +63,12 @@ namespace ImportadorBD.Logica
             return cmd;
         }
 
+        /// <summary>Nombre de esquema, tabla o columna de MySQL entre comillas invertidas.</summary>
+        internal static string Citar(object nombre)
+        {
+            return "`" + Convert.ToString(nombre).Replace("`", "``") + "`";
+        }
+
         /// <summary>Consulta con parámetros @p0, @p1… en el orden de valores.</summary>
         internal DataTable Consultar(string sql, params object[] valores)
         {

@@ -21,7 +21,7 @@ namespace ImportadorBD.Logica
         private const string CambiosBak = "(b.lsysDateInsert > ? OR b.lsysDateUpdate > ? OR b.lsysDateDelete > ?)";
         private const int TamLote = 500;
 
-        private string comillaOrigen;
+        private string motorOrigen;
 
         /// <summary>Valor de una marca leída de la BBDD (bool, 1/0, "True"/"False").</summary>
         public static bool EsVerdadero(object valor)
@@ -164,12 +164,12 @@ namespace ImportadorBD.Logica
         {
             DataTable campos = CamposVolcado(v);
             string esquema = Convert.ToString(v["esquema_destino"]), tabla = Convert.ToString(v["tabla_destino"]);
-            string destino = Qd(esquema) + "." + Qd(tabla);
+            string destino = ConexionServidor.Citar(esquema) + "." + ConexionServidor.Citar(tabla);
             List<DataRow> clave = campos.Rows.Cast<DataRow>().Where(c => EsVerdadero(c["es_clave"])).ToList();
-            EnDestino("CREATE DATABASE IF NOT EXISTS " + Qd(esquema), null);
+            EnDestino("CREATE DATABASE IF NOT EXISTS " + ConexionServidor.Citar(esquema), null);
             EnDestino("CREATE TABLE IF NOT EXISTS " + destino + " (" +
-                string.Join(", ", campos.Rows.Cast<DataRow>().Select(c => Qd(c["destino"]) + " " + TipoMySql(c))) +
-                (clave.Count > 0 ? ", PRIMARY KEY (" + string.Join(", ", clave.Select(c => Qd(c["destino"]))) + ")" : "") +
+                string.Join(", ", campos.Rows.Cast<DataRow>().Select(c => ConexionServidor.Citar(c["destino"]) + " " + TipoMySql(c))) +
+                (clave.Count > 0 ? ", PRIMARY KEY (" + string.Join(", ", clave.Select(c => ConexionServidor.Citar(c["destino"]))) + ")" : "") +
                 ") DEFAULT CHARSET=utf8mb4", null);
 
             string incremental = Convert.ToString(v["campo_incremental"]).Trim();
@@ -181,7 +181,7 @@ namespace ImportadorBD.Logica
             {
                 DataRow ci = campos.Rows.Cast<DataRow>().FirstOrDefault(c => Convert.ToString(c["origen"]) == incremental);
                 if (ci == null) throw new InvalidOperationException("El campo incremental " + incremental + " no está entre los campos del volcado");
-                desde = EnDestino("SELECT MAX(" + Qd(ci["destino"]) + ") FROM " + destino, null);
+                desde = EnDestino("SELECT MAX(" + ConexionServidor.Citar(ci["destino"]) + ") FROM " + destino, null);
             }
             else if (!completo && bak != "")
             {
@@ -216,11 +216,11 @@ namespace ImportadorBD.Logica
                 else if (porBak)
                 {
                     // Las claves cambiadas (también las borradas en el origen) salen del espejo y se releen.
-                    using (OdbcCommand cambios = ComandoOrigen("SELECT DISTINCT " + string.Join(", ", clave.Select(c => "b." + Qo(c["origen"]))) +
+                    using (OdbcCommand cambios = ComandoOrigenRepetido("SELECT DISTINCT " + string.Join(", ", clave.Select(c => "b." + Qo(c["origen"]))) +
                         " FROM " + bakOrigen + " b WHERE " + CambiosBak, desde, 3))
                     using (OdbcDataReader r = cambios.ExecuteReader())
                     {
-                        string borrar = "DELETE FROM " + destino + " WHERE " + string.Join(" AND ", clave.Select((c, i) => Qd(c["destino"]) + " = @p" + i));
+                        string borrar = "DELETE FROM " + destino + " WHERE " + string.Join(" AND ", clave.Select((c, i) => ConexionServidor.Citar(c["destino"]) + " = @p" + i));
                         object[] k = new object[clave.Count];
                         while (r.Read())
                         {
@@ -230,7 +230,7 @@ namespace ImportadorBD.Logica
                     }
                 }
                 long filas;
-                using (OdbcCommand leer = ComandoOrigen("SELECT " + string.Join(", ", campos.Rows.Cast<DataRow>().Select(c => "t." + Qo(c["origen"]))) +
+                using (OdbcCommand leer = ComandoOrigenRepetido("SELECT " + string.Join(", ", campos.Rows.Cast<DataRow>().Select(c => "t." + Qo(c["origen"]))) +
                     " FROM " + origen + " t" + (filtros.Count > 0 ? " WHERE " + string.Join(" AND ", filtros) : ""), desde, nDesde))
                 using (OdbcDataReader r = leer.ExecuteReader())
                 {
@@ -252,7 +252,7 @@ namespace ImportadorBD.Logica
         /// </summary>
         private long Copiar(OdbcDataReader r, string esquema, string tabla, DataTable campos, MySqlTransaction tx)
         {
-            string destino = Qd(esquema) + "." + Qd(tabla);
+            string destino = ConexionServidor.Citar(esquema) + "." + ConexionServidor.Citar(tabla);
             string[] columnas = campos.Rows.Cast<DataRow>().Select(c => Convert.ToString(c["destino"])).ToArray();
             Dictionary<string, long> anchos = new Dictionary<string, long>(StringComparer.OrdinalIgnoreCase);
             using (MySqlCommand cmd = ConexionServidor.Comando(Destino,
@@ -265,7 +265,7 @@ namespace ImportadorBD.Logica
                     while (d.Read()) anchos[d.GetString(0)] = Convert.ToInt64(d.GetValue(1));
                 }
             }
-            string cabecera = "REPLACE INTO " + destino + " (" + string.Join(", ", columnas.Select(c => Qd(c))) + ") VALUES ";
+            string cabecera = "REPLACE INTO " + destino + " (" + string.Join(", ", columnas.Select(c => ConexionServidor.Citar(c))) + ") VALUES ";
             List<object[]> lote = new List<object[]>();
             long filas = 0;
             bool hay = true;
@@ -285,7 +285,7 @@ namespace ImportadorBD.Logica
                     if (!anchos.TryGetValue(columnas[i], out ancho)) continue;
                     int largo = lote.Max(f => (f[i] as string ?? "").Length);
                     if (largo <= ancho) continue;
-                    EnDestino("ALTER TABLE " + destino + " MODIFY " + Qd(columnas[i]) + (largo <= 1000 ? " VARCHAR(" + largo + ")" : " MEDIUMTEXT"), tx);
+                    EnDestino("ALTER TABLE " + destino + " MODIFY " + ConexionServidor.Citar(columnas[i]) + (largo <= 1000 ? " VARCHAR(" + largo + ")" : " MEDIUMTEXT"), tx);
                     anchos[columnas[i]] = largo <= 1000 ? largo : long.MaxValue;
                 }
                 StringBuilder sql = new StringBuilder(cabecera);
@@ -306,11 +306,11 @@ namespace ImportadorBD.Logica
         private string Verificar(DataRow v, out long filas)
         {
             string condicion = Condicion(v);
-            using (OdbcCommand cmd = ComandoOrigen("SELECT COUNT(*) FROM " + TablaOrigen(v) + " t" + (condicion != "" ? " WHERE " + condicion : ""), null, 0))
+            using (OdbcCommand cmd = ComandoOrigenRepetido("SELECT COUNT(*) FROM " + TablaOrigen(v) + " t" + (condicion != "" ? " WHERE " + condicion : ""), null, 0))
             {
                 filas = Convert.ToInt64(cmd.ExecuteScalar());
             }
-            long espejo = Convert.ToInt64(EnDestino("SELECT COUNT(*) FROM " + Qd(v["esquema_destino"]) + "." + Qd(v["tabla_destino"]), null));
+            long espejo = Convert.ToInt64(EnDestino("SELECT COUNT(*) FROM " + ConexionServidor.Citar(v["esquema_destino"]) + "." + ConexionServidor.Citar(v["tabla_destino"]), null));
             return filas == espejo ? null : "Diferencias: origen " + filas + " filas, espejo " + espejo + " filas";
         }
 
@@ -369,11 +369,11 @@ namespace ImportadorBD.Logica
             return "VARCHAR(255)";
         }
 
-        private OdbcCommand ComandoOrigen(string sql, object valor, int veces)
+        /// <summary>Orden al origen sin límite de tiempo, con el mismo valor en sus veces parámetros.</summary>
+        private OdbcCommand ComandoOrigenRepetido(string sql, object valor, int veces)
         {
-            OdbcCommand cmd = new OdbcCommand(sql, Odbc);
+            OdbcCommand cmd = ComandoOrigen(sql, null, Enumerable.Repeat(valor, veces).ToArray());
             cmd.CommandTimeout = 0;
-            for (int i = 0; i < veces; i++) cmd.Parameters.AddWithValue("@d" + i, valor);
             return cmd;
         }
 
@@ -387,21 +387,11 @@ namespace ImportadorBD.Logica
             }
         }
 
-        /// <summary>Nombre entrecomillado para el espejo (MySQL).</summary>
-        private static string Qd(object nombre)
-        {
-            return "`" + Convert.ToString(nombre).Replace("`", "``") + "`";
-        }
-
-        /// <summary>Nombre entrecomillado para el origen: `x` en MariaDB/MySQL, "x" en el resto.</summary>
+        /// <summary>Nombre entrecomillado para el origen, según su motor.</summary>
         private string Qo(object nombre)
         {
-            if (comillaOrigen == null)
-            {
-                string driver = Driver();
-                comillaOrigen = driver.Contains("MariaDB") || driver.Contains("MySQL") ? "`" : "\"";
-            }
-            return comillaOrigen + Convert.ToString(nombre).Replace(comillaOrigen, comillaOrigen + comillaOrigen) + comillaOrigen;
+            if (motorOrigen == null) motorOrigen = Motor();
+            return Nombre(motorOrigen, Convert.ToString(nombre));
         }
     }
 }

@@ -11,36 +11,18 @@ namespace ImportadorBD.Logica
     /// </summary>
     public partial class Importaciones
     {
-        internal OdbcCommand ComandoSage(string sql, OdbcTransaction tx, params object[] valores)
-        {
-            OdbcCommand cmd = new OdbcCommand(sql, Odbc, tx);
-            foreach (object v in valores) cmd.Parameters.AddWithValue("?", v ?? DBNull.Value);
-            return cmd;
-        }
-
-        internal DataTable ConsultarSage(string sql, params object[] valores)
-        {
-            using (OdbcCommand cmd = ComandoSage(sql, null, valores))
-            using (OdbcDataReader r = cmd.ExecuteReader())
-            {
-                DataTable dt = new DataTable();
-                dt.Load(r);
-                return dt;
-            }
-        }
-
         /// <summary>Ejecuta la sentencia de un apunte (su único ? es el UID) y devuelve el UID.</summary>
         internal string InsertarApunteSage(string sql, OdbcTransaction tx)
         {
             string uid = Guid.NewGuid().ToString().ToUpperInvariant();
-            using (OdbcCommand cmd = ComandoSage(sql, tx, uid)) cmd.ExecuteNonQuery();
+            using (OdbcCommand cmd = ComandoOrigen(sql, tx, uid)) cmd.ExecuteNonQuery();
             return uid;
         }
 
         /// <summary>Proyectos de la empresa; la primera columna es el código.</summary>
         public DataTable getProyectosSage(int empresa)
         {
-            return ConsultarSage("SELECT codigoproyecto, proyecto FROM dbo.proyectos WHERE codigoempresa = ? ORDER BY codigoproyecto", empresa);
+            return ConsultarOrigen("SELECT codigoproyecto, proyecto FROM dbo.proyectos WHERE codigoempresa = ? ORDER BY codigoproyecto", empresa);
         }
 
         /// <summary>
@@ -50,7 +32,7 @@ namespace ImportadorBD.Logica
         public int crearProyectoSage(int empresa, string codigo, string descripcion, bool real)
         {
             using (OdbcTransaction tx = Odbc.BeginTransaction())
-            using (OdbcCommand cmd = ComandoSage("INSERT INTO dbo.proyectos (codigoempresa, codigoproyecto, proyecto) VALUES (?, ?, ?)", tx, empresa, codigo, descripcion))
+            using (OdbcCommand cmd = ComandoOrigen("INSERT INTO dbo.proyectos (codigoempresa, codigoproyecto, proyecto) VALUES (?, ?, ?)", tx, empresa, codigo, descripcion))
             {
                 int filas = cmd.ExecuteNonQuery();
                 if (real) tx.Commit(); else tx.Rollback();
@@ -65,7 +47,7 @@ namespace ImportadorBD.Logica
             List<object> valores = new List<object> { empresa, ejercicio, periodo, comentario };
             if (usaAsiento) { sql += " AND asiento = ?"; valores.Add((int)asiento); }
             if (usaProyecto) { sql += " AND codigoproyecto = ?"; valores.Add(proyecto); }
-            using (OdbcCommand cmd = ComandoSage(sql, null, valores.ToArray()))
+            using (OdbcCommand cmd = ComandoOrigen(sql, null, valores.ToArray()))
                 return Convert.ToInt32(cmd.ExecuteScalar());
         }
 

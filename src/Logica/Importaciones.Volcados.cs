@@ -36,7 +36,7 @@ namespace ImportadorBD.Logica
             DataTable mapeo = MapeoVolcado(id_volcado, v);
 
             bool sqlServer = origen && Driver().IndexOf("SQL Server", StringComparison.OrdinalIgnoreCase) >= 0;
-            Func<string, string> citar = n => origen ? Qo(n) : Qd(n);
+            Func<string, string> citar = n => origen ? Qo(n) : ConexionServidor.Citar(n);
             StringBuilder sql = new StringBuilder("SELECT COUNT(*)");
             foreach (DataRow c in columnas.Rows)
             {
@@ -120,7 +120,7 @@ namespace ImportadorBD.Logica
         /// <summary>Crea en la tabla destino la clave que falta; null si va bien, si no el error.</summary>
         public string CrearClaveEnDestino(ComparacionClave c)
         {
-            string[] columnas = Array.ConvertAll(c.Columnas.Split(new[] { ", " }, StringSplitOptions.None), Qd);
+            string[] columnas = Array.ConvertAll(c.Columnas.Split(new[] { ", " }, StringSplitOptions.None), ConexionServidor.Citar);
             return AlterarDestinoVolcado(c.EsquemaDestino, c.TablaDestino, "ADD " + (c.Tipo == "PRIMARY" ? "PRIMARY KEY" : c.Tipo == "UNIQUE" ? "UNIQUE KEY" : "INDEX")
                 + " (" + string.Join(", ", columnas) + ")");
         }
@@ -128,7 +128,7 @@ namespace ImportadorBD.Logica
         /// <summary>Quita de la tabla destino la clave que sobra; null si va bien, si no el error.</summary>
         public string QuitarClaveEnDestino(ComparacionClave c)
         {
-            return AlterarDestinoVolcado(c.EsquemaDestino, c.TablaDestino, c.Tipo == "PRIMARY" ? "DROP PRIMARY KEY" : "DROP INDEX " + Qd(c.IndexDestino));
+            return AlterarDestinoVolcado(c.EsquemaDestino, c.TablaDestino, c.Tipo == "PRIMARY" ? "DROP PRIMARY KEY" : "DROP INDEX " + ConexionServidor.Citar(c.IndexDestino));
         }
 
         /// <summary>DROP COLUMN en la tabla destino de los campos dados del volcado; devuelve cuántas se eliminaron.</summary>
@@ -139,7 +139,7 @@ namespace ImportadorBD.Logica
             foreach (DataRow m in MapeoVolcado(id_volcado, v).Rows)
             {
                 if (m["nombre_destino"] != DBNull.Value && columnas.Contains(Convert.ToInt32(m["id_campo"]))
-                    && AlterarDestinoVolcado(v["esquema_destino"].ToString(), v["tabla_destino"].ToString(), "DROP COLUMN " + Qd(m["nombre_destino"].ToString())) == null)
+                    && AlterarDestinoVolcado(v["esquema_destino"].ToString(), v["tabla_destino"].ToString(), "DROP COLUMN " + ConexionServidor.Citar(m["nombre_destino"].ToString())) == null)
                 {
                     n++;
                 }
@@ -167,7 +167,7 @@ namespace ImportadorBD.Logica
             cs.Ejecutar("INSERT IGNORE INTO volcados_campos (id_volcado, id_campo, nombre_destino) VALUES (@p0, @p1, @p2)", id_volcado, id_campo, destino);
             DataTable enDestino = ColumnasVolcado(false, v["esquema_destino"].ToString(), v["tabla_destino"].ToString());
             if (enDestino.Rows.Count == 0 || enDestino.Select("column_name = '" + destino.Replace("'", "''") + "'").Length > 0) return null;
-            return AlterarDestinoVolcado(v["esquema_destino"].ToString(), v["tabla_destino"].ToString(), "ADD COLUMN " + Qd(destino) + " " + TipoMySql(c) + " NULL");
+            return AlterarDestinoVolcado(v["esquema_destino"].ToString(), v["tabla_destino"].ToString(), "ADD COLUMN " + ConexionServidor.Citar(destino) + " " + TipoMySql(c) + " NULL");
         }
 
         /// <summary>
@@ -251,7 +251,7 @@ namespace ImportadorBD.Logica
         {
             try
             {
-                ConsultarVolcado(false, "ALTER TABLE " + Qd(esquema) + "." + Qd(tabla) + " " + cambio);
+                ConsultarVolcado(false, "ALTER TABLE " + ConexionServidor.Citar(esquema) + "." + ConexionServidor.Citar(tabla) + " " + cambio);
                 return null;
             }
             catch (Exception ex)

@@ -56,6 +56,26 @@ namespace ImportadorBD.Logica
             return sb.ToString();
         }
 
+        /// <summary>Orden al origen por ODBC con parámetros ? en el orden de valores.</summary>
+        internal OdbcCommand ComandoOrigen(string sql, OdbcTransaction tx, params object[] valores)
+        {
+            OdbcCommand cmd = new OdbcCommand(sql, odbc, tx);
+            foreach (object v in valores) cmd.Parameters.AddWithValue("?", v ?? DBNull.Value);
+            return cmd;
+        }
+
+        /// <summary>Consulta al origen por ODBC con parámetros ? en el orden de valores.</summary>
+        internal DataTable ConsultarOrigen(string sql, params object[] valores)
+        {
+            using (OdbcCommand cmd = ComandoOrigen(sql, null, valores))
+            using (OdbcDataReader r = cmd.ExecuteReader())
+            {
+                DataTable dt = new DataTable();
+                dt.Load(r);
+                return dt;
+            }
+        }
+
         /// <summary>Abre la conexión ODBC al origen; false si no se puede.</summary>
         public bool ConectarODBC()
         {
