@@ -49,24 +49,12 @@ namespace ImportadorBD.Logica
         {
             try
             {
-                using (MySqlConnection c = Abrir())
-                using (MySqlTransaction tr = c.BeginTransaction())
-                {
-                    foreach (string sql in new string[] {
-                        "DELETE m FROM metadatos_tablas m JOIN tablas t ON t.id_tabla = m.id_tabla JOIN esquemas e ON e.id_esquema = t.id_esquema WHERE e.id_conexion = @p0",
-                        "DELETE c FROM campos c JOIN tablas t ON t.id_tabla = c.id_tabla JOIN esquemas e ON e.id_esquema = t.id_esquema WHERE e.id_conexion = @p0",
-                        "DELETE t FROM tablas t JOIN esquemas e ON e.id_esquema = t.id_esquema WHERE e.id_conexion = @p0",
-                        "DELETE FROM esquemas WHERE id_conexion = @p0" })
-                    {
-                        using (MySqlCommand cmd = Comando(c, sql, new object[] { id_conexion }))
-                        {
-                            cmd.Transaction = tr;
-                            cmd.ExecuteNonQuery();
-                        }
-                    }
-                    tr.Commit();
-                    return true;
-                }
+                EjecutarEnTransaccion(
+                    "DELETE m FROM metadatos_tablas m JOIN tablas t ON t.id_tabla = m.id_tabla JOIN esquemas e ON e.id_esquema = t.id_esquema WHERE e.id_conexion = @p0; " +
+                    "DELETE c FROM campos c JOIN tablas t ON t.id_tabla = c.id_tabla JOIN esquemas e ON e.id_esquema = t.id_esquema WHERE e.id_conexion = @p0; " +
+                    "DELETE t FROM tablas t JOIN esquemas e ON e.id_esquema = t.id_esquema WHERE e.id_conexion = @p0; " +
+                    "DELETE FROM esquemas WHERE id_conexion = @p0", id_conexion);
+                return true;
             }
             catch (Exception ex)
             {

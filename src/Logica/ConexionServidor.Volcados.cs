@@ -74,15 +74,7 @@ namespace ImportadorBD.Logica
             try
             {
                 // En una transacción: si el volcado no se puede borrar (programas, ejecuciones) conserva sus campos.
-                using (MySqlConnection c = Abrir())
-                using (MySqlTransaction t = c.BeginTransaction())
-                using (MySqlCommand cmd = Comando(c, "DELETE FROM volcados_campos WHERE id_volcado = @p0; DELETE FROM volcados WHERE id_volcado = @p0",
-                    new object[] { id_volcado }))
-                {
-                    cmd.Transaction = t;
-                    cmd.ExecuteNonQuery();
-                    t.Commit();
-                }
+                EjecutarEnTransaccion("DELETE FROM volcados_campos WHERE id_volcado = @p0; DELETE FROM volcados WHERE id_volcado = @p0", id_volcado);
                 return null;
             }
             catch (Exception ex)

@@ -91,6 +91,20 @@ namespace ImportadorBD.Logica
             }
         }
 
+        /// <summary>Como Ejecutar, con todas las sentencias de sql en una sola transacción.</summary>
+        internal int EjecutarEnTransaccion(string sql, params object[] valores)
+        {
+            using (MySqlConnection c = Abrir())
+            using (MySqlTransaction t = c.BeginTransaction())
+            using (MySqlCommand cmd = Comando(c, sql, valores))
+            {
+                cmd.Transaction = t;
+                int filas = cmd.ExecuteNonQuery();
+                t.Commit();
+                return filas;
+            }
+        }
+
         internal object Escalar(string sql, params object[] valores)
         {
             using (MySqlConnection c = Abrir())
