@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using ImportadorBD.Logica;
-using Npgsql;
 using static ImportadorBD.Tests.Entorno;
 
 namespace ImportadorBD.Tests
@@ -16,7 +15,6 @@ namespace ImportadorBD.Tests
     {
         // Con el nombre de la BBDD central, para que dos ejecuciones en paralelo no se pisen.
         public static readonly string BasePg = "origen_descubrimiento_" + BBDD, BaseMy = "origen_descubrimiento_my_" + BBDD;
-        public static string PgHost => Environment.GetEnvironmentVariable("IMPORTADOR_PG_HOST") ?? "127.0.0.1";
 
         public int IdServidor, Pg, My;
 
@@ -46,17 +44,6 @@ INSERT INTO ventas.pedidos (id_cliente, importe, fecha) VALUES (1, 10.5, '2024-0
             My = Conexion("Origen descubrimiento MariaDB", 2, Servidor, Puerto, BaseMy);
         }
 
-        public static void PgEjecutar(string bbdd, params string[] sentencias)
-        {
-            var b = new NpgsqlConnectionStringBuilder { Host = PgHost, Port = 5432, Username = Usuario, Password = Password, Database = bbdd, Pooling = false };
-            using (var c = new NpgsqlConnection(b.ConnectionString))
-            {
-                c.Open();
-                foreach (var s in sentencias) using (var cmd = new NpgsqlCommand(s, c)) cmd.ExecuteNonQuery();
-            }
-        }
-
-        static int Id(string insert, params object[] valores) => Convert.ToInt32(Sql(insert + "; SELECT LAST_INSERT_ID()", valores).Rows[0][0]);
 
         public int Conexion(string nombre, int driver, string server, int puerto, string bbdd, string uid = null, string pwd = null)
         {

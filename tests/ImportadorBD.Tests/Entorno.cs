@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using ImportadorBD.Presentacion;
 using MySqlConnector;
+using Npgsql;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -20,6 +21,7 @@ namespace ImportadorBD.Tests
         public static string Usuario => Var("IMPORTADOR_DB_USER", "importador");
         public static string Password => Var("IMPORTADOR_DB_PASS", "importador");
         public static string BBDD => Var("IMPORTADOR_DB_NAME", "importador");
+        public static string PgHost => Var("IMPORTADOR_PG_HOST", "127.0.0.1");
 
         static string Var(string nombre, string defecto) => Environment.GetEnvironmentVariable(nombre) ?? defecto;
 
@@ -35,6 +37,20 @@ namespace ImportadorBD.Tests
                 var dt = new DataTable();
                 using (var r = cmd.ExecuteReader()) dt.Load(r);
                 return dt;
+            }
+        }
+
+        /// <summary>Inserta en la BBDD central y devuelve el id autonumérico.</summary>
+        public static int Id(string insert, params object[] valores) => Convert.ToInt32(Sql(insert + "; SELECT LAST_INSERT_ID()", valores).Rows[0][0]);
+
+        /// <summary>Ejecuta sentencias en una BBDD del PostgreSQL de pruebas.</summary>
+        public static void PgEjecutar(string bbdd, params string[] sentencias)
+        {
+            var b = new NpgsqlConnectionStringBuilder { Host = PgHost, Port = 5432, Username = Usuario, Password = Password, Database = bbdd, Pooling = false };
+            using (var c = new NpgsqlConnection(b.ConnectionString))
+            {
+                c.Open();
+                foreach (var s in sentencias) using (var cmd = new NpgsqlCommand(s, c)) cmd.ExecuteNonQuery();
             }
         }
 

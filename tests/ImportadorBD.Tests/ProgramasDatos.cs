@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Odbc;
 using System.Linq;
 using static ImportadorBD.Tests.Entorno;
 
@@ -15,16 +14,8 @@ namespace ImportadorBD.Tests
         public static int IdConexion, IdServidor;
         public static readonly Dictionary<string, int> Volcados = new Dictionary<string, int>();
 
-        public static void Pg(string sql, string bbdd = "origen_motor")
-        {
-            using (var c = new OdbcConnection("Driver={PostgreSQL Unicode};SERVER=127.0.0.1;PORT=5432;DATABASE=" + bbdd + ";UID=importador;PWD=importador"))
-            {
-                c.Open();
-                new OdbcCommand(sql, c).ExecuteNonQuery();
-            }
-        }
+        public static void Pg(string sql) => PgEjecutar("origen_motor", sql);
 
-        static int Id(string sql, params object[] v) => Convert.ToInt32(Sql(sql + "; SELECT LAST_INSERT_ID()", v).Rows[0][0]);
 
         public static object Uno(string sql, params object[] v) => Sql(sql, v).Rows[0][0];
 
@@ -32,8 +23,7 @@ namespace ImportadorBD.Tests
         public static void Preparar()
         {
             Limpiar();
-            Pg("DROP DATABASE IF EXISTS origen_motor WITH (FORCE)", "postgres");
-            Pg("CREATE DATABASE origen_motor", "postgres");
+            PgEjecutar("postgres", "DROP DATABASE IF EXISTS origen_motor WITH (FORCE)", "CREATE DATABASE origen_motor");
             Pg(@"CREATE SCHEMA ventas;
                 CREATE TABLE ventas.clientes (id int PRIMARY KEY, nombre varchar(40), alta timestamp);
                 INSERT INTO ventas.clientes VALUES (1, 'Ana', '2024-01-01 10:00'), (2, 'Luis', '2024-02-01 11:30');

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Data.Odbc;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -20,13 +19,11 @@ namespace ImportadorBD.Tests
     public class DatosVolcados : IDisposable
     {
         public int Conexion, ConexionBak;
-        const string Odbc = "Driver={PostgreSQL Unicode};SERVER=127.0.0.1;PORT=5432;UID=importador;PWD=importador;DATABASE=";
 
         public DatosVolcados()
         {
-            Pg("postgres", "SELECT 'CREATE DATABASE origen_volcados' WHERE NOT EXISTS (SELECT 1 FROM pg_database WHERE datname = 'origen_volcados')", true);
-            Pg("origen_volcados", "DROP TABLE IF EXISTS clientes, clientes_bak;" +
-                "CREATE TABLE clientes (id INT PRIMARY KEY, codigo VARCHAR(10) NOT NULL UNIQUE, nombre VARCHAR(100), notas VARCHAR(50), alta DATE);" +
+            PgEjecutar("postgres", "DROP DATABASE IF EXISTS origen_volcados WITH (FORCE)", "CREATE DATABASE origen_volcados");
+            PgEjecutar("origen_volcados", "CREATE TABLE clientes (id INT PRIMARY KEY, codigo VARCHAR(10) NOT NULL UNIQUE, nombre VARCHAR(100), notas VARCHAR(50), alta DATE);" +
                 "INSERT INTO clientes VALUES (1, 'C1', 'Ana', NULL, '2024-01-01'), (2, 'C2', 'Luis', NULL, NULL);" +
                 "CREATE TABLE clientes_bak (id INT, codigo VARCHAR(10), nombre VARCHAR(100), notas VARCHAR(50), alta DATE, lsysDateInsert TIMESTAMP, " +
                 "lsysUserInsert VARCHAR(50), lsysDateUpdate TIMESTAMP, lsysUserUpdate VARCHAR(50), lsysDateDelete TIMESTAMP, lsysUserDelete VARCHAR(50))");
@@ -51,17 +48,6 @@ namespace ImportadorBD.Tests
             return c;
         }
 
-        static int Id(string sql, params object[] v) => Convert.ToInt32(Sql(sql + "; SELECT LAST_INSERT_ID()", v).Rows[0][0]);
-
-        static void Pg(string bd, string sql, bool resultadoEsSql = false)
-        {
-            using (var c = new OdbcConnection(Odbc + bd))
-            {
-                c.Open();
-                if (resultadoEsSql) sql = Convert.ToString(new OdbcCommand(sql, c).ExecuteScalar());
-                foreach (var s in sql.Split(';').Where(s => s.Trim() != "")) new OdbcCommand(s, c).ExecuteNonQuery();
-            }
-        }
 
         static void Limpiar()
         {
