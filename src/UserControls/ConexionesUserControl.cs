@@ -64,9 +64,9 @@ namespace ImportadorBD.Presentacion.UserControls
                 ModeloBakCheck.Text = "Modelo cambios _Bak (SAGE/Gestoría)";
                 ModeloBakCheck.AutoSize = true;
                 ModeloBakCheck.Visible = false;
-                // Placed 8 px below the driver combo, in the same parent, so it moves with the
-                // edit panel.
-                ModeloBakCheck.Location = new System.Drawing.Point(DriverComboBox.Left, DriverComboBox.Bottom + 8);
+                // Placed 4 px below the Comprobar strip (not under it, where it took its clicks), in
+                // the same parent, so it moves with the edit panel.
+                ModeloBakCheck.Location = new System.Drawing.Point(DriverComboBox.Left, ComprobarToolStrip.Bottom + 4);
                 ModeloBakCheck.CheckedChanged += (c, e) =>
                 {
                     // A connection that has not been saved yet has no ID, so there is nothing to
@@ -104,6 +104,9 @@ namespace ImportadorBD.Presentacion.UserControls
                 btn.ToolTipText = "Comprueba la conexión con el ORIGEN por el conector NATIVO (SqlClient/Npgsql), forzándolo aunque el toggle esté desactivado.";
                 btn.Click += ComprobarNativoButton_Click;
                 ComprobarToolStrip.Items.Add(btn);
+                // With this second button the strip would reach into the parameters grid, so it
+                // starts at the labels' column instead.
+                ComprobarToolStrip.Left = DriverLabel.Left;
             }
             catch { }
         }
@@ -183,6 +186,9 @@ namespace ImportadorBD.Presentacion.UserControls
                 var parametros = DeduplicarPorPrimeraColumna(res[0]);
                 var paramsValoresByConexion = res[1];
                 ((DataGridViewComboBoxColumn)ParametrosDataGridView.Columns["Parametro"]).DataSource = parametros;
+                // Mono solo da el origen a la plantilla de la columna: la fila nueva, ya creada, también lo necesita.
+                if (ParametrosDataGridView.NewRowIndex >= 0)
+                    ((DataGridViewComboBoxCell)ParametrosDataGridView.Rows[ParametrosDataGridView.NewRowIndex].Cells["Parametro"]).DataSource = parametros;
                 if (parametros.Columns.Count > 0)
                 {
                     // Rows.Contains below needs this primary key on the catalog's first column.
@@ -255,6 +261,22 @@ namespace ImportadorBD.Presentacion.UserControls
 
             ParametrosDataGridView.Columns.Add(ParametrosColumn);
             ParametrosDataGridView.Columns.Add(ValoresColumn);
+            // Mono muestra el id (ValueMember) de la celda combo: se muestra su nombre del catálogo.
+            ParametrosDataGridView.CellFormatting += (s, e) =>
+            {
+                object nombre = e.ColumnIndex == ParametrosColumn.Index ? ParametroCatalogo(e.Value, "id_parametro", "parametro") : null;
+                if (nombre != null) { e.Value = nombre; e.FormattingApplied = true; }
+            };
+        }
+
+        /// <summary>Columna hacia de la fila del catálogo de parámetros cuya columna desde vale valor (null si no hay).</summary>
+        private object ParametroCatalogo(object valor, string desde, string hacia)
+        {
+            DataTable catalogo = ((DataGridViewComboBoxColumn)ParametrosDataGridView.Columns["Parametro"]).DataSource as DataTable;
+            if (catalogo != null && valor != null)
+                foreach (DataRow r in catalogo.Rows)
+                    if (Convert.ToString(r[desde]) == Convert.ToString(valor)) return r[hacia];
+            return null;
         }
 
         private void showPanelAsNew()
@@ -482,6 +504,10 @@ namespace ImportadorBD.Presentacion.UserControls
         private void ParametrosDataGridView_CellValueChanged(object sender, DataGridViewCellEventArgs e)
         {
             if (_cargandoParametros) return;
+            // Mono guarda en la celda combo el nombre elegido, no su id (ValueMember): se cambia por el id.
+            DataGridViewCell celdaParametro = ParametrosDataGridView.Rows[e.RowIndex].Cells["Parametro"];
+            object id = celdaParametro.Value is string ? ParametroCatalogo(celdaParametro.Value, "parametro", "id_parametro") : null;
+            if (id != null) { celdaParametro.Value = id; return; }
             if (ParametrosDataGridView.Rows[e.RowIndex].Cells["Parametro"].Value != null && ParametrosDataGridView.Rows[e.RowIndex].Cells["Valor"].Value != null)
             {
                 int parametro = int.Parse(ParametrosDataGridView.Rows[e.RowIndex].Cells["Parametro"].Value.ToString());

@@ -506,7 +506,7 @@ namespace ImportadorBD.Presentacion.UserControls
             Button cancelar = new Button();
             cancelar.Text = "Cancelar"; cancelar.Width = 110; cancelar.Height = 26;
             cancelar.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Right);
-            cancelar.Location = new System.Drawing.Point(prog.ClientSize.Width - cancelar.Width - 14, 7);
+            cancelar.Location = new System.Drawing.Point(pnl.Width - cancelar.Width - 14, 7);
             cancelar.Click += delegate
             {
                 // The same button means Cancel while running and Close once finished.

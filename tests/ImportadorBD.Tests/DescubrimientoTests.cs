@@ -72,6 +72,7 @@ namespace ImportadorBD.Tests
                     Pulsar(uc, "DescubrirTodoButton");
                     prog = Application.OpenForms.Cast<Form>().First(x => x.Text.StartsWith("Descubrir TODO"));
                     boton = Todos(prog).OfType<Button>().Single();
+                    Assert.InRange(boton.Right, boton.Width, boton.Parent.ClientSize.Width);   // a la vista en su panel
                 };
 
                 lanzar();

@@ -63,12 +63,14 @@ namespace ImportadorBD.Tests
             Eventos();
         }
 
-        /// <summary>Escribe en la celda como el usuario: edición, texto y confirmación.</summary>
+        /// <summary>Escribe en la celda como el usuario (en una celda combo elige ese texto de su lista): edición, texto y confirmación.</summary>
         static void Teclear(DataGridViewCell celda, string texto)
         {
             celda.DataGridView.CurrentCell = celda;
             celda.DataGridView.BeginEdit(true);
-            celda.DataGridView.EditingControl.Text = texto;
+            var combo = celda.DataGridView.EditingControl as ComboBox;
+            if (combo != null) combo.SelectedIndex = combo.FindStringExact(texto);
+            else celda.DataGridView.EditingControl.Text = texto;
             celda.DataGridView.EndEdit();
             Eventos();
         }
@@ -262,13 +264,15 @@ namespace ImportadorBD.Tests
             {
                 Editar(f, "catalogo3 parametros");
                 var grid = Control<DataGridView>(f.MainPanel_, "ParametrosDataGridView");
-                int i = grid.Rows.Add();
-                grid.Rows[i].Cells["Parametro"].Value = 3;
+                Assert.True(Esperar(() => ((DataGridViewComboBoxColumn)grid.Columns["Parametro"]).DataSource != null));
+                int i = grid.NewRowIndex;
+                Teclear(grid.Rows[i].Cells["Parametro"], "DATABASE");
                 Teclear(grid.Rows[i].Cells["Valor"], "ventas");
                 Assert.Equal("ventas", valor());
                 Assert.True(Esperar(() => grid.Rows.Cast<DataGridViewRow>().Any(r => Convert.ToString(r.Cells["Valor"].Value) == "ventas")));
 
                 var fila = grid.Rows.Cast<DataGridViewRow>().First(r => Convert.ToString(r.Cells["Valor"].Value) == "ventas");
+                Assert.Equal("DATABASE", fila.Cells["Parametro"].FormattedValue);
                 Teclear(fila.Cells["Valor"], "compras");
                 Assert.Equal("compras", valor());
 
@@ -295,6 +299,7 @@ namespace ImportadorBD.Tests
                 var uc = f.MainPanel_.Controls.OfType<ConexionesUserControl>().Single();
                 var check = Campo<CheckBox>(uc, "ModeloBakCheck");
                 Assert.True(check.Visible);
+                Assert.False(check.Bounds.IntersectsWith(Campo<ToolStrip>(uc, "ComprobarToolStrip").Bounds));
                 check.Checked = true;
                 Assert.Equal(true, Valor("SELECT modelo_bak FROM conexiones WHERE id_conexion = @p0", c));
                 check.Checked = false;
