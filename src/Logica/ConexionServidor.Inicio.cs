@@ -25,7 +25,7 @@ namespace ImportadorBD.Logica
                 "SELECT c.id_conexion AS Id, c.nombre AS Conexión, d.driver AS Driver, s.nombre AS Destino, " +
                 "(SELECT COUNT(*) FROM volcados v WHERE v.id_conexion = c.id_conexion) AS Volcados " +
                 "FROM conexiones c JOIN drivers d ON d.id_driver = c.id_driver " +
-                "JOIN servidores s ON s.id_servidor = c.id_servidor_destino ORDER BY c.nombre");
+                "LEFT JOIN servidores s ON s.id_servidor = c.id_servidor_destino ORDER BY c.nombre");
         }
     }
 }

@@ -137,8 +137,11 @@ namespace ImportadorBD.Tests
         public void Inicio_lista_programas_activos_conexiones_e_importaciones_y_cada_boton_los_recarga()
         {
             CrearDatos();
+            Sql("INSERT INTO conexiones (nombre, id_servidor_destino, id_driver) VALUES ('inicio_w9 sin destino', NULL, 1)");
             using (var f = Conectado())
             {
+                var sinDestino = Control<DataGridView>(f, "ConexionesCuentaDataGridView").Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["Conexión"].Value == "inicio_w9 sin destino");
+                Assert.Equal(DBNull.Value, sinDestino.Cells["Destino"].Value);
                 var programas = Celdas(f, "ProgramasActivosDataGridView");
                 Assert.Contains("inicio_w9 activo", programas);
                 Assert.DoesNotContain("inicio_w9 deshabilitado", programas);
@@ -217,6 +220,38 @@ namespace ImportadorBD.Tests
                 Assert.StartsWith("[SC] StartService FAILED 2:", Assert.Single(avisos));
                 Assert.Equal("Stopped", Texto(f, "ServicioEstadoLabel"));
                 Assert.Empty(avisos.Skip(1));
+            }
+        }
+
+        [Fact]
+        public void Host_de_otro_equipo_gobierna_su_servicio_y_el_nombre_de_este_equipo_el_local()
+        {
+            Instalar(PaqueteActual);
+            Comando(Path.Combine(Raiz, "stubs", "sc"), "stop BBDD_Sync");
+            Ajuste("servicio_version_desplegada", Version);
+            Func<string, string> estado = equipo => File.ReadAllLines(Path.Combine(dir, "sc", equipo, "bbdd_sync"))[0];
+            using (var f = Conectado())
+            {
+                var host = Control<TextBox>(f, "ServicioMachinenameTextBox");
+                host.Text = "Otro_Equipo";
+                Pulsar(f, "ServicioRefreshButton");
+                Assert.Equal("No instalado", Texto(f, "ServicioInstaladoLabel"));
+                Pulsar(f, "ServicioInstalarButton");
+                Assert.Equal("Running", Texto(f, "ServicioEstadoLabel"));
+                Assert.Equal("ESTADO=4", estado("otro_equipo"));
+
+                foreach (string local in new[] { Environment.MachineName, "localhost", "" })
+                {
+                    host.Text = local;
+                    Pulsar(f, "ServicioRefreshButton");
+                    Assert.Equal("Stopped", Texto(f, "ServicioEstadoLabel"));
+                }
+                host.Text = "otro_equipo";
+                Pulsar(f, "ServicioRefreshButton");
+                Pulsar(f, "ServicioIniciarButton");                // Detener
+                Assert.Equal("Stopped", Texto(f, "ServicioEstadoLabel"));
+                Assert.Equal("ESTADO=1", estado("otro_equipo"));
+                Assert.Equal("ESTADO=1", estado("local"));
             }
         }
 
