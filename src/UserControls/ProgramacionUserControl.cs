@@ -209,9 +209,19 @@ namespace ImportadorBD.Presentacion.UserControls
             FinDateTimePicker.Value = new DateTime(tomorrow.Year, tomorrow.Month, tomorrow.Day, 0, 0, 0);
             FinDateTimePicker.Enabled = false;
             FinCheckBox.Checked = false;
-            ConexionComboBox.SelectedIndex = -1;
-            combo_servidores.SelectedIndex = -1;
-            PeriocidadComboBox.SelectedIndex = -1;
+            // Twice: on a bound combo showing another item, Mono's first -1 only goes back to the
+            // first item.
+            for (int vez = 0; vez < 2; vez++)
+            {
+                ConexionComboBox.SelectedIndex = -1;
+                combo_servidores.SelectedIndex = -1;
+                PeriocidadComboBox.SelectedIndex = -1;
+            }
+            // No program is loaded any more: the flag boxes write nothing and run_prog is hidden.
+            lastIDUpdate = null;
+            run_prog.Visible = false;
+            tipo_verificacion.Checked = false;
+            ProcedimientoTextBox.Text = "";
             // Same defaults as the non-intraday branch of CargarProgramaEnDetalle: 15 minutes,
             // 08:00 to 20:00.
             IntervaloNumericUpDown.Value = 15;

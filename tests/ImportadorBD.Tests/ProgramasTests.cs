@@ -122,6 +122,20 @@ namespace ImportadorBD.Tests
                 Assert.Equal("Programa guardado correctamente", Mensaje(f));
                 Assert.Equal("motor editado|0", Uno("SELECT CONCAT(nombre, '|', habilitado) FROM programas WHERE id_programa = @p0", id));
 
+                // Nuevo tras abrir un programa de verificación: el detalle queda en blanco y los checks no tocan ese programa.
+                Sql("UPDATE programas SET is_verificacion = 1, procedimiento = 'proc', id_periodicidad = 2 WHERE id_programa = @p0", id);
+                Editar(pc, id);
+                Assert.True(Control<Button>(pc, "run_prog").Visible);
+                Control<Button>(pc, "NewButton").PerformClick();
+                Assert.Equal(new[] { -1, -1, -1 }, new[] { "ConexionComboBox", "PeriocidadComboBox", "combo_servidores" }.Select(n => Control<ComboBox>(pc, n).SelectedIndex));
+                Assert.False(Control<Button>(pc, "run_prog").Visible || Control<CheckBox>(pc, "tipo_verificacion").Checked);
+                Assert.Equal("", Control<TextBox>(pc, "ProcedimientoTextBox").Text);
+                PorTexto<CheckBox>(pc, "Forzar borrado previo en todos los volcados").Checked = true;
+                Assert.Equal(0L, N("SELECT forzar_borrado_previo FROM programas WHERE id_programa = @p0", id));
+                Control<ComboBox>(pc, "PeriocidadComboBox").SelectedIndex = 0;   // Intradiaria
+                Assert.True(Control<Panel>(pc, "IntradiarioPanel").Visible);
+
+                Editar(pc, id);
                 Control<Button>(pc, "DeleteButton").PerformClick();
                 Assert.Equal("Programa eliminado correctamente", Mensaje(f));
                 Assert.Equal(0L, N("SELECT COUNT(*) FROM programas WHERE id_programa = @p0", id));
