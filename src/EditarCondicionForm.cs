@@ -57,9 +57,9 @@ namespace ImportadorBD.Presentacion
         private void ConfigurarCamposYOperadores()
         {
             // Makes room for the new group. With the designer's client height of 374 the form
-            // grows to 470, the minimum height grows to 383, and the text box below the group
-            // starts at 280.
-            int extraHeight = 96;
+            // grows to 520, the minimum height grows to 433, and the text box below the group
+            // starts at 330.
+            int extraHeight = 146;
             this.ClientSize = new Size(this.ClientSize.Width, this.ClientSize.Height + extraHeight);
             this.MinimumSize = new Size(this.MinimumSize.Width, this.MinimumSize.Height + extraHeight);
 
@@ -70,7 +70,7 @@ namespace ImportadorBD.Presentacion
             // 188 is where the designer placed EditarTextBox, 6 px below the variables group (12 +
             // 170).
             grupoCampos.Location = new Point(12, 188);
-            grupoCampos.Size = new Size(509, 86);
+            grupoCampos.Size = new Size(509, 136);
             grupoCampos.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 
             CamposComboBox = new ComboBox();
@@ -98,7 +98,8 @@ namespace ImportadorBD.Presentacion
 
             FlowLayoutPanel panelOperadores = new FlowLayoutPanel();
             panelOperadores.Location = new Point(6, 46);
-            panelOperadores.Size = new Size(497, 34);
+            // Three rows of 28 px: the 14 buttons wrap six to a row.
+            panelOperadores.Size = new Size(497, 84);
             panelOperadores.FlowDirection = FlowDirection.LeftToRight;
             panelOperadores.WrapContents = true;
             panelOperadores.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
@@ -142,7 +143,7 @@ namespace ImportadorBD.Presentacion
 
             // Mover el cuadro de texto para que quede debajo del nuevo grupo
             EditarTextBox.Location = new Point(12, grupoCampos.Bottom + 6);
-            // Leaves 48 px for the bottom-anchored Aceptar button, so the height is 470 - 280 - 48
+            // Leaves 48 px for the bottom-anchored Aceptar button, so the height is 520 - 330 - 48
             // = 142.
             EditarTextBox.Size = new Size(509, (ClientSize.Height - EditarTextBox.Top) - 48);
             EditarTextBox.BringToFront();
@@ -296,6 +297,7 @@ namespace ImportadorBD.Presentacion
             this.VariableComboBox.Size = new System.Drawing.Size(271, 21);
             this.VariableComboBox.TabIndex = 3;
             this.VariableComboBox.TextChanged += new System.EventHandler(this.VariableComboBox_TextChanged);
+            this.VariableComboBox.SelectedIndexChanged += new System.EventHandler(this.VariableComboBox_TextChanged);
             // 
             // VariableGroupBox
             // 

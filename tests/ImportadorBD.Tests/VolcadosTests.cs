@@ -226,6 +226,8 @@ namespace ImportadorBD.Tests
                     campos.SelectedItem = "codigo";
                     PorTexto<Button>(c, "Insertar campo").PerformClick();
                     PorTexto<Button>(c, "=").PerformClick();
+                    var operadores = Todos(c).OfType<FlowLayoutPanel>().Single();
+                    Assert.All(operadores.Controls.Cast<Control>().Concat(new[] { operadores }), b => Assert.InRange(b.Bottom, 0, b.Parent.ClientSize.Height));
 
                     var nombre = Control<ComboBox>(c, "VariableComboBox");
                     var valor = Control<TextBox>(c, "VariableTextBox");
@@ -237,6 +239,10 @@ namespace ImportadorBD.Tests
                     valor.Text = "SELECT 'C1'";
                     Clic(c, "AgregarGuardarVariableButton");
                     Assert.Equal("SELECT 'C1'", Sql("SELECT valor FROM variables WHERE nombre = 'cod_volcados'").Rows[0][0]);
+                    // Elegida de la lista: muestra su valor y pasa a guardar (G) y eliminar.
+                    Clic(c, "NuevaVariableButton");
+                    nombre.SelectedIndex = nombre.FindStringExact("cod_volcados");
+                    Assert.Equal("SELECT 'C1' G True", valor.Text + " " + Control<Button>(c, "AgregarGuardarVariableButton").Text + " " + Control<Button>(c, "EliminarVariableButton").Visible);
                     valor.Text = "SELECT 'C2'";
                     Clic(c, "AgregarGuardarVariableButton");
                     Assert.Equal("Variable guardada correctamente", Mensaje(f));
