@@ -75,12 +75,15 @@ namespace ImportadorBD.Logica
             return (string.Equals(tipo, "EAR", StringComparison.OrdinalIgnoreCase) ? "Granel" : "Herramienta") + (i == 1 ? " contrap." : "");
         }
 
-        /// <summary>Apuntes del lado i que faltan en Sage (Falta) o tienen otro importe (Editado).</summary>
+        /// <summary>
+        /// Apuntes del lado i que faltan en Sage (Falta) o tienen otro importe (Editado). Apunte es
+        /// CHAR(30) para que quepa la etiqueta de cualquier lado en la tabla del primero.
+        /// </summary>
         public DataTable reconciliarAnalitica(int meses, string tipo, int i)
         {
             return Consultar(
                 "SELECT Apunte, Ejercicio, Periodo, Asiento, Proyecto, Comentario, Previsto, EnSage, IF(EnSage IS NULL, 'Falta', 'Editado') AS Estado FROM (" +
-                "SELECT @p2 AS Apunte, p.ejercicio AS Ejercicio, p.periodo AS Periodo, p.asiento AS Asiento, p.proyecto AS Proyecto, p.comentario AS Comentario, p.importe AS Previsto, " +
+                "SELECT CAST(@p2 AS CHAR(30)) AS Apunte, p.ejercicio AS Ejercicio, p.periodo AS Periodo, p.asiento AS Asiento, p.proyecto AS Proyecto, p.comentario AS Comentario, p.importe AS Previsto, " +
                 "(SELECT SUM(s.importeasiento) FROM espejo_sage.asientosanaliticos s WHERE " + Identidad + ") AS EnSage " +
                 "FROM (" + ApuntesLog(i == 1 ? "abono" : "cargo") + ") p) x WHERE EnSage IS NULL OR ABS(EnSage - Previsto) >= 0.01 ORDER BY Ejercicio, Periodo, Asiento",
                 meses, tipo, reconSlotLabel(tipo, i));

@@ -316,14 +316,18 @@ namespace ImportadorBD.Tests
             {
                 var c = Abrir(f);
                 var tab = CargadoYTocadoEnSage(f, c);
+                // … y en el mismo mes una contrapartida con otro importe en Sage.
+                EnSage("UPDATE dbo.asientosanaliticos SET importeasiento = -30 WHERE comentario = 'Contrap. EAR E002 OB102'");
+                Stub("espejo");
                 var g = Grid(c, 2);
                 Boton<Button>(tab, "Reconciliar").PerformClick();
                 Assert.True(Esperar(() => Mensaje(f).StartsWith("Reconciliación:")), Mensaje(f));
-                Assert.Equal("Reconciliación: 1 faltan, 1 editados.", Mensaje(f));
+                Assert.Equal("Reconciliación: 1 faltan, 2 editados.", Mensaje(f));
                 Assert.Contains("Granel: 1 faltan, 1 editados", Log(c));
-                Assert.Contains("Granel contrap.: 0 faltan, 0 editados", Log(c));
+                Assert.Contains("Granel contrap.: 0 faltan, 1 editados", Log(c));
                 var filas = ((DataTable)g.DataSource).Rows.Cast<DataRow>().ToList();
-                Assert.Equal(new[] { "EAR E001 OB101:Falta", "EAR E005 TA01:Editado" }, filas.Select(x => x["Comentario"] + ":" + x["Estado"]));
+                Assert.Equal(new[] { "Granel EAR E001 OB101:Falta", "Granel EAR E005 TA01:Editado", "Granel contrap. Contrap. EAR E002 OB102:Editado" },
+                    filas.Select(x => x["Apunte"] + " " + x["Comentario"] + ":" + x["Estado"]));
 
                 // Falta: Prevalece Doraemon lo imputa en Sage (simulación y real) y guarda su UID.
                 Action<int, Action<Form>> cotejar = (fila, accion) =>
@@ -354,6 +358,11 @@ namespace ImportadorBD.Tests
                 var log = Sql("SELECT importe_cargo, uid_cargo FROM carga_analitica_log WHERE cod_albaran = 'E005'").Rows[0];
                 Assert.Equal(50m, log[0]);
                 Assert.Equal(50m, EnSage("SELECT importeasiento FROM dbo.asientosanaliticos WHERE analitposicion = '" + log[1] + "'"));
+
+                // Contrapartida editada: Prevalece Sage deja en el log el importe de Sage.
+                Si("Prevalece Sage");
+                cotejar(2, d => Boton<Button>(d, "Prevalece Sage").PerformClick());
+                Assert.Equal(-30m, Sql("SELECT importe_abono FROM carga_analitica_log WHERE cod_albaran = 'E002'").Rows[0][0]);
 
                 Stub("espejo");
                 Boton<Button>(tab, "Reconciliar").PerformClick();
