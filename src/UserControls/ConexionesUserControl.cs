@@ -2,6 +2,7 @@ using ImportadorBD.Logica;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace ImportadorBD.Presentacion.UserControls
@@ -41,10 +42,12 @@ namespace ImportadorBD.Presentacion.UserControls
             refreshTable();
             loadControlsValues();
             // Mono borra la fila con Supr sin lanzar UserDeletingRow: se lanza aquí, y Handled evita que .NET la borre otra vez.
+            // Como en .NET, por cada fila seleccionada (en Mono, la cabecera de fila la selecciona sin hacerla actual).
             ParametrosDataGridView.KeyDown += (s, e) =>
             {
-                if (e.KeyCode != Keys.Delete || ParametrosDataGridView.CurrentRow == null || ParametrosDataGridView.CurrentRow.IsNewRow) return;
-                ParametrosDataGridView_UserDeletingRow(s, new DataGridViewRowCancelEventArgs(ParametrosDataGridView.CurrentRow));
+                var filas = ParametrosDataGridView.SelectedRows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).ToList();
+                if (e.KeyCode != Keys.Delete || filas.Count == 0) return;
+                foreach (var fila in filas) ParametrosDataGridView_UserDeletingRow(s, new DataGridViewRowCancelEventArgs(fila));
                 e.Handled = true;
             };
             ConfigurarTooltips();
@@ -489,7 +492,8 @@ namespace ImportadorBD.Presentacion.UserControls
                 if (MainF.conexionServidor.deleteParametroValor(int.Parse(lastIDUpdate.ToString()), parametro))
                 {
                     MainF.showMsg("Parámetro eliminado correctamente", (int)MainForm.tiposMsg.Informacion);
-                    refreshTableParametros();
+                    // Tras el evento: las demás filas seleccionadas siguen en la rejilla hasta borrarse.
+                    BeginInvoke(new Action(refreshTableParametros));
                 }
                 else
                 {

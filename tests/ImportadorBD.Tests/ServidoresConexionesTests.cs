@@ -259,6 +259,7 @@ namespace ImportadorBD.Tests
         public void Conexiones_parametros_agregar_cambiar_y_eliminar()
         {
             int c = Conexion("catalogo3 parametros", Servidor("catalogo3 destino"));
+            Sql("INSERT INTO conexiones_parametros_valores VALUES (@p0, 1, '127.0.0.1')", c);
             Func<object> valor = () => Valor("SELECT valor FROM conexiones_parametros_valores WHERE id_conexion = @p0 AND id_parametro = 3", c);
             using (var f = Abrir("Conexiones"))
             {
@@ -278,13 +279,15 @@ namespace ImportadorBD.Tests
 
                 Assert.True(Esperar(() => grid.Rows.Cast<DataGridViewRow>().Any(r => Convert.ToString(r.Cells["Valor"].Value) == "compras")));
                 fila = grid.Rows.Cast<DataGridViewRow>().First(r => Convert.ToString(r.Cells["Valor"].Value) == "compras");
+                // Fila elegida por su cabecera: en Mono la fila actual sigue siendo otra (SERVER).
+                grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().First(r => Convert.ToString(r.Cells["Valor"].Value) == "127.0.0.1").Cells[0];
                 grid.ClearSelection();
                 fila.Selected = true;
-                grid.CurrentCell = fila.Cells[0];
                 // Tecla Supr sobre la fila.
                 typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { new KeyEventArgs(Keys.Delete) });
                 Eventos();
                 Assert.Null(valor());
+                Assert.Equal("127.0.0.1", Valor("SELECT valor FROM conexiones_parametros_valores WHERE id_conexion = @p0 AND id_parametro = 1", c));
                 Assert.Equal("Parámetro eliminado correctamente", Mensaje(f));
             }
         }

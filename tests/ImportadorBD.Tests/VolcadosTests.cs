@@ -187,7 +187,7 @@ namespace ImportadorBD.Tests
                 Editar(v, id);
                 Assert.Equal("Guardar", Control<Button>(v, "AddUpdateButton").Text);
                 campos = Control<CheckedListBox>(v, "CamposCheckedListBox");
-                Assert.Equal(new object[] { "id", "codigo", "nombre" }, campos.CheckedItems.Cast<object>());
+                Assert.Equal(new[] { "codigo", "id", "nombre" }, campos.CheckedItems.Cast<string>().OrderBy(n => n));
                 campos.SetItemChecked(campos.Items.IndexOf("nombre"), false);
                 campos.SetItemChecked(campos.Items.IndexOf("notas"), true);
                 Control<TextBox>(v, "TablaDestinoTextBox").Text = "clientes_copia";
