@@ -538,8 +538,9 @@ namespace ImportadorBD.Presentacion
         private void NuevaVariableButton_Click(object sender, EventArgs e)
         {
             // Clears the selection so a new name can be typed. The mode then follows from the text
-            // through TextChanged.
-            VariableComboBox.SelectedIndex = -1;
+            // through TextChanged. Twice: on a bound combo showing another item, Mono's first -1
+            // only goes back to the first item.
+            for (int vez = 0; vez < 2; vez++) VariableComboBox.SelectedIndex = -1;
             VariableComboBox.Focus();
         }
 

@@ -350,7 +350,8 @@ namespace ImportadorBD.Presentacion.UserControls
                 }
                 string k = "id_periodicidad";
                 ConexionComboBox.SelectedValue = dt.Rows[0]["id_conexion"];
-                combo_servidores.SelectedValue = dt.Rows[0]["id_servidor_ejecucion"];
+                // Twice, for a NULL server: Mono's first -1 only goes back to the first item.
+                for (int vez = 0; vez < 2; vez++) combo_servidores.SelectedValue = dt.Rows[0]["id_servidor_ejecucion"];
                 PeriocidadComboBox.SelectedValue = dt.Rows[0][k];
                 // Periodicity "1" is the only value that shows the intraday panel and saves the
                 // interval and hours. The same test appears in

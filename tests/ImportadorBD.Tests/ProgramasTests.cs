@@ -136,6 +136,11 @@ namespace ImportadorBD.Tests
                 Assert.True(Control<Panel>(pc, "IntradiarioPanel").Visible);
 
                 Editar(pc, id);
+                // Sin servidor de ejecución, abierto tras mostrar uno: se guarda NULL.
+                Sql("UPDATE programas SET id_servidor_ejecucion = NULL WHERE id_programa = @p0", id);
+                Editar(pc, id);
+                guardar.PerformClick();
+                Assert.Equal(DBNull.Value, Sql("SELECT id_servidor_ejecucion FROM programas WHERE id_programa = @p0", id).Rows[0][0]);
                 Control<Button>(pc, "DeleteButton").PerformClick();
                 Assert.Equal("Programa eliminado correctamente", Mensaje(f));
                 Assert.Equal(0L, N("SELECT COUNT(*) FROM programas WHERE id_programa = @p0", id));

@@ -224,8 +224,10 @@ namespace ImportadorBD.Tests
         public void Conexiones_sin_driver_faltan_campos()
         {
             int s = Servidor("catalogo3 destino");
+            Sql("UPDATE conexiones SET id_driver = 1 WHERE id_conexion = @p0", Conexion("catalogo3 abierta", s));
             using (var f = Abrir("Conexiones"))
             {
+                Editar(f, "catalogo3 abierta");
                 Clic(f, "NewButton");
                 Escribir(f, "NombreTextBox", "catalogo3 incompleta");
                 Control<ComboBox>(f.MainPanel_, "ServidorComboBox").SelectedValue = s;
@@ -252,6 +254,10 @@ namespace ImportadorBD.Tests
                 Assert.Equal("Conexión guardada correctamente", Mensaje(f));
                 Assert.Equal(new object[] { "catalogo3 editada", s2, 1 },
                     Sql("SELECT nombre, id_servidor_destino, id_driver FROM conexiones WHERE id_conexion = @p0", c).Rows[0].ItemArray);
+                // Sin servidor (se borró en Servidores), abierta tras otra que lo tiene.
+                Sql("UPDATE conexiones SET id_servidor_destino = NULL WHERE id_conexion = @p0", c);
+                Editar(f, "catalogo3 editada");
+                Assert.Equal(-1, Control<ComboBox>(f.MainPanel_, "ServidorComboBox").SelectedIndex);
             }
         }
 

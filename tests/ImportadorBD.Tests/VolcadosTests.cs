@@ -61,7 +61,7 @@ namespace ImportadorBD.Tests
                 "DELETE FROM esquemas WHERE id_conexion IN " + mias + ";" +
                 "DELETE FROM conexiones_parametros_valores WHERE id_conexion IN " + mias + ";" +
                 "DELETE FROM conexiones WHERE nombre LIKE 'origen_volcados%';" +
-                "DELETE FROM servidores WHERE nombre = 'espejo_volcados'; DELETE FROM variables WHERE nombre = 'cod_volcados';" +
+                "DELETE FROM servidores WHERE nombre = 'espejo_volcados'; DELETE FROM variables WHERE nombre LIKE 'cod_volcados%';" +
                 "DROP DATABASE IF EXISTS espejo_volcados");
         }
 
@@ -168,6 +168,9 @@ namespace ImportadorBD.Tests
                 Assert.False(conexiones.Visible);
                 Clic(v, "NewButton");
                 var tabla = Control<ComboBox>(v, "TablaComboBox");
+                tabla.SelectedIndex = tabla.FindStringExact("public.clientes_bak");
+                Clic(v, "NewButton");
+                Assert.Equal(-1, tabla.SelectedIndex);
                 tabla.SelectedIndex = tabla.FindStringExact("public.clientes");
                 var campos = Control<CheckedListBox>(v, "CamposCheckedListBox");
                 Assert.Equal(campos.Items.Count, campos.CheckedItems.Count);
@@ -216,6 +219,7 @@ namespace ImportadorBD.Tests
         public void Condicion_con_campos_operadores_y_variables_y_texto_libre()
         {
             int id = NuevoVolcado(d.Conexion, "id", "codigo");
+            Sql("INSERT INTO variables (nombre, valor, is_sql) VALUES ('cod_volcados0', 'SELECT 1', 1)");
             using (var f = Conectado())
             {
                 var v = Abrir(f, d.Conexion, out _);
@@ -241,6 +245,7 @@ namespace ImportadorBD.Tests
                     Assert.Equal("SELECT 'C1'", Sql("SELECT valor FROM variables WHERE nombre = 'cod_volcados'").Rows[0][0]);
                     // Elegida de la lista: muestra su valor y pasa a guardar (G) y eliminar.
                     Clic(c, "NuevaVariableButton");
+                    Assert.Equal(-1, nombre.SelectedIndex);
                     nombre.SelectedIndex = nombre.FindStringExact("cod_volcados");
                     Assert.Equal("SELECT 'C1' G True", valor.Text + " " + Control<Button>(c, "AgregarGuardarVariableButton").Text + " " + Control<Button>(c, "EliminarVariableButton").Visible);
                     valor.Text = "SELECT 'C2'";
