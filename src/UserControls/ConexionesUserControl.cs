@@ -45,8 +45,9 @@ namespace ImportadorBD.Presentacion.UserControls
             // Como en .NET, por cada fila seleccionada (en Mono, la cabecera de fila la selecciona sin hacerla actual).
             ParametrosDataGridView.KeyDown += (s, e) =>
             {
+                if (e.KeyCode != Keys.Delete) return;
                 var filas = ParametrosDataGridView.SelectedRows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).ToList();
-                if (e.KeyCode != Keys.Delete || filas.Count == 0) return;
+                if (filas.Count == 0) return;
                 foreach (var fila in filas) ParametrosDataGridView_UserDeletingRow(s, new DataGridViewRowCancelEventArgs(fila));
                 e.Handled = true;
             };
