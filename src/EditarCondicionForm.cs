@@ -538,9 +538,8 @@ namespace ImportadorBD.Presentacion
         private void NuevaVariableButton_Click(object sender, EventArgs e)
         {
             // Clears the selection so a new name can be typed. The mode then follows from the text
-            // through TextChanged. Twice: on a bound combo showing another item, Mono's first -1
-            // only goes back to the first item.
-            for (int vez = 0; vez < 2; vez++) VariableComboBox.SelectedIndex = -1;
+            // through TextChanged.
+            Utilidades.SinElegir(VariableComboBox);
             VariableComboBox.Focus();
         }
 

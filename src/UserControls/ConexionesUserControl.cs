@@ -289,13 +289,8 @@ namespace ImportadorBD.Presentacion.UserControls
             IDTextBox.Text = "";
             NombreTextBox.Text = "";
             // An index of -1 is the "not chosen" state that AddUpdateButton_Click checks before
-            // saving. Twice: on a bound combo showing another item, Mono's first -1 only goes back
-            // to the first item.
-            for (int vez = 0; vez < 2; vez++)
-            {
-                DriverComboBox.SelectedIndex = -1;
-                ServidorComboBox.SelectedIndex = -1;
-            }
+            // saving.
+            Utilidades.SinElegir(DriverComboBox, ServidorComboBox);
             AddUpdateButton.Text = "Agregar";
             DeleteButton.Visible = false;
             ConfiguracionButton.Visible = false;
@@ -583,8 +578,7 @@ namespace ImportadorBD.Presentacion.UserControls
             {
                 IDTextBox.Text = res.Rows[0]["id_conexion"].ToString();
                 NombreTextBox.Text = res.Rows[0]["nombre"].ToString();
-                // Twice, for a NULL server: Mono's first -1 only goes back to the first item.
-                for (int vez = 0; vez < 2; vez++) ServidorComboBox.SelectedValue = res.Rows[0]["id_servidor_destino"];
+                Utilidades.Elegir(ServidorComboBox, res.Rows[0]["id_servidor_destino"]);
                 DriverComboBox.SelectedValue = res.Rows[0]["id_driver"];
                 lastIDUpdate = int.Parse(res.Rows[0]["id_conexion"].ToString());
                 // This assumes one selected row. The only caller is the double-click handler,

@@ -209,14 +209,7 @@ namespace ImportadorBD.Presentacion.UserControls
             FinDateTimePicker.Value = new DateTime(tomorrow.Year, tomorrow.Month, tomorrow.Day, 0, 0, 0);
             FinDateTimePicker.Enabled = false;
             FinCheckBox.Checked = false;
-            // Twice: on a bound combo showing another item, Mono's first -1 only goes back to the
-            // first item.
-            for (int vez = 0; vez < 2; vez++)
-            {
-                ConexionComboBox.SelectedIndex = -1;
-                combo_servidores.SelectedIndex = -1;
-                PeriocidadComboBox.SelectedIndex = -1;
-            }
+            Utilidades.SinElegir(ConexionComboBox, combo_servidores, PeriocidadComboBox);
             // No program is loaded any more: the flag boxes write nothing and run_prog is hidden.
             lastIDUpdate = null;
             run_prog.Visible = false;
@@ -350,8 +343,7 @@ namespace ImportadorBD.Presentacion.UserControls
                 }
                 string k = "id_periodicidad";
                 ConexionComboBox.SelectedValue = dt.Rows[0]["id_conexion"];
-                // Twice, for a NULL server: Mono's first -1 only goes back to the first item.
-                for (int vez = 0; vez < 2; vez++) combo_servidores.SelectedValue = dt.Rows[0]["id_servidor_ejecucion"];
+                Utilidades.Elegir(combo_servidores, dt.Rows[0]["id_servidor_ejecucion"]);
                 PeriocidadComboBox.SelectedValue = dt.Rows[0][k];
                 // Periodicity "1" is the only value that shows the intraday panel and saves the
                 // interval and hours. The same test appears in
