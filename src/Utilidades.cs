@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows.Forms;
 
 namespace ImportadorBD.Presentacion
@@ -21,6 +22,13 @@ namespace ImportadorBD.Presentacion
         public static void Elegir(ComboBox combo, object valor)
         {
             for (int vez = 0; vez < 2; vez++) combo.SelectedValue = valor;
+        }
+
+        /// <summary>Quita del panel sus controles y los libera (Controls.Clear solo los quita).</summary>
+        public static void Vaciar(Control panel)
+        {
+            foreach (Control c in panel.Controls.Cast<Control>().ToArray()) c.Dispose();
+            panel.Controls.Clear();
         }
 
         /// <summary>

@@ -28,6 +28,7 @@ namespace ImportadorBD.Presentacion.UserControls
         private Label lblAvisoClaves;
         private List<ComparacionClave> _claves;              // carga actual (para crear/quitar)
         private bool _ultimoOrigen = true;
+        private Font _fuentePk;                              // negrita de la columna PK, una para todas las filas
 
         public AnalizarColumnasForm(MainForm mainF, int idVolcado, string etiqueta)
         {
@@ -483,7 +484,7 @@ namespace ImportadorBD.Presentacion.UserControls
                     if (pk != null && pk != DBNull.Value && pk.ToString() != "")
                     {
                         row.Cells["PK"].Style.BackColor = Color.FromArgb(255, 244, 214);
-                        row.Cells["PK"].Style.Font = new Font(grid.Font, FontStyle.Bold);
+                        row.Cells["PK"].Style.Font = _fuentePk ?? (_fuentePk = new Font(grid.Font, FontStyle.Bold));
                     }
                 }
                 if (grid.Columns.Contains("Indice"))

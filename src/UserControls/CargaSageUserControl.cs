@@ -58,7 +58,7 @@ namespace ImportadorBD.Presentacion.UserControls
             InitializeComponent();
             this.MainF = MainF;
             // Building this control replaces whatever the main panel showed.
-            this.MainF.MainPanel_.Controls.Clear();
+            Utilidades.Vaciar(this.MainF.MainPanel_);
             this.MainF.MainPanel_.Controls.Add(this);
             this.Dock = DockStyle.Fill;
             resultLabel.Text = "";
@@ -1981,7 +1981,7 @@ namespace ImportadorBD.Presentacion.UserControls
             dlg.Controls.Add(g);
             dlg.Controls.Add(lbl);
             dlg.Controls.Add(bar);
-            dlg.ShowDialog(this);
+            using (dlg) { dlg.ShowDialog(this); }
         }
 
         protected override void Dispose(bool disposing)

@@ -33,7 +33,7 @@ namespace ImportadorBD.Presentacion.UserControls
             InitializeComponent();
             this.MainF = MainF;
             // This control replaces whatever the main panel was showing.
-            this.MainF.MainPanel_.Controls.Clear();
+            Utilidades.Vaciar(this.MainF.MainPanel_);
             this.MainF.MainPanel_.Controls.Add(this);
             this.Dock = DockStyle.Fill;
             // The detail panel stays hidden until the user chooses New or double-clicks a row.

@@ -41,7 +41,7 @@ namespace ImportadorBD.Presentacion.UserControls
             // The control mounts itself into the main panel and replaces whatever screen was
             // there. It must have a Parent before Refrescar runs, because Refrescar returns early
             // without one.
-            MainF.MainPanel_.Controls.Clear();
+            Utilidades.Vaciar(MainF.MainPanel_);
             MainF.MainPanel_.Controls.Add(this);
             this.Dock = DockStyle.Fill;
 

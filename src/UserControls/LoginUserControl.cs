@@ -48,7 +48,7 @@ namespace ImportadorBD.Presentacion.UserControls {
            this.MainF = MainF;
            // Hides the side panel and makes this control the only content of the main panel.
            this.MainF.MainSplitContainer.Panel1Collapsed = true;
-           this.MainF.MainPanel_.Controls.Clear();
+           Utilidades.Vaciar(this.MainF.MainPanel_);
            this.MainF.MainPanel_.Controls.Add(this);
            this.Dock = DockStyle.Fill;
            PasswordTextBox.KeyDown += PasswordTextBox_KeyDown;

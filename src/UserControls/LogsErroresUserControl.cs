@@ -25,7 +25,7 @@ namespace ImportadorBD.Presentacion.UserControls
         {
             MainF = mainF;
             // Replaces whatever the main panel was showing; this control becomes its only child.
-            MainF.MainPanel_.Controls.Clear();
+            Utilidades.Vaciar(MainF.MainPanel_);
             MainF.MainPanel_.Controls.Add(this);
             this.Dock = DockStyle.Fill;
             ConstruirUI();
@@ -356,8 +356,9 @@ namespace ImportadorBD.Presentacion.UserControls
             // text fills the rest.
             dlg.Controls.Add(tb);
             dlg.Controls.Add(botones);
-            // Modal: the call returns only when the dialog is closed.
-            dlg.ShowDialog();
+            // Modal: the call returns only when the dialog is closed, and then the dialog and its
+            // font are released.
+            using (dlg) using (tb.Font) { dlg.ShowDialog(); }
         }
     }
 }

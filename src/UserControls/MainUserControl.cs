@@ -34,7 +34,7 @@ namespace ImportadorBD.Presentacion.UserControls
             this.MainF = MainF;
 
             // Insertar en el panel de contenido del MainForm.
-            this.MainF.MainPanel_.Controls.Clear();
+            Utilidades.Vaciar(this.MainF.MainPanel_);
             this.MainF.MainPanel_.Controls.Add(this);
             this.Dock = DockStyle.Fill;
 

@@ -36,7 +36,7 @@ namespace ImportadorBD.Presentacion.UserControls
             this.InitializeComponent();
             this.MainF = MainF;
             // This control replaces everything shown in the main panel.
-            this.MainF.MainPanel_.Controls.Clear();
+            Utilidades.Vaciar(this.MainF.MainPanel_);
             this.MainF.MainPanel_.Controls.Add(this);
             this.Dock = DockStyle.Fill;
             this.SplitContainer.Panel2Collapsed = true;
