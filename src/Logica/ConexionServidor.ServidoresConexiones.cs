@@ -29,12 +29,12 @@ namespace ImportadorBD.Logica
             return getTableBy("servidores", "id_servidor", id_servidor);
         }
 
-        /// <summary>Sin id_servidor, el id lo da el autonumérico.</summary>
-        public bool addServidor(string ip, string nombre, int puerto, string usuario, string password, string host_name, int? id_servidor)
+        /// <summary>Sin id_servidor, el id lo da el autonumérico; el entorno PRE como en updateServidorPre.</summary>
+        public bool addServidor(string ip, string nombre, int puerto, string usuario, string password, string host_name, int? id_servidor, string ip_pre, int? puerto_pre)
         {
             return EjecutarCatalogo("agregar el servidor",
-                "INSERT INTO servidores (id_servidor, ip, nombre, puerto, usuario, password, host_name) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)",
-                id_servidor, ip, nombre, puerto, usuario, password, host_name);
+                "INSERT INTO servidores (id_servidor, ip, nombre, puerto, usuario, password, host_name, ip_pre, puerto_pre) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, NULLIF(TRIM(@p7), ''), @p8)",
+                id_servidor, ip, nombre, puerto, usuario, password, host_name, ip_pre, puerto_pre);
         }
 
         /// <summary>

@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
@@ -225,7 +225,10 @@ namespace ImportadorBD.Presentacion.UserControls
                     id_servidor = id;
                 }
 
-                bool operacion_ok = this.MainF.conexionServidor.addServidor(this.IpTextBox.Text, this.NombreTextBox.Text, (int)this.PuertoNumericUpDown.Value, this.UsuarioTextBox.Text, this.PasswordTextBox.Text, this.host_name_textbox.Text, id_servidor);
+                // Entorno PRE (pruebas), as in the save branch: empty or non-numeric port gives null.
+                int? puertoPre = null;
+                if (int.TryParse(this.PuertoPreTextBox.Text, out int pp)) puertoPre = pp;
+                bool operacion_ok = this.MainF.conexionServidor.addServidor(this.IpTextBox.Text, this.NombreTextBox.Text, (int)this.PuertoNumericUpDown.Value, this.UsuarioTextBox.Text, this.PasswordTextBox.Text, this.host_name_textbox.Text, id_servidor, this.IpPreTextBox.Text, puertoPre);
                 if (operacion_ok)
                 {
                     this.MainF.showMsg("Servidor agregado correctamente", Utilidades.MessageTypes.okay, true);

@@ -129,10 +129,13 @@ namespace ImportadorBD.Tests
                 Escribir(f, "UsuarioTextBox", "espejo");
                 Escribir(f, "PasswordTextBox", "clave");
                 Escribir(f, "host_name_textbox", "equipo3");
+                var uc = f.MainPanel_.Controls.OfType<ServidoresUserControl>().Single();
+                Campo<TextBox>(uc, "IpPreTextBox").Text = "127.0.0.2";
+                Campo<TextBox>(uc, "PuertoPreTextBox").Text = "3310";
                 Clic(f, "AddUpdateButton");
                 Assert.Equal("Servidor agregado correctamente", Mensaje(f));
-                var r = Sql("SELECT ip, puerto, usuario, password, host_name FROM servidores WHERE nombre = 'catalogo3 nuevo'").Rows[0];
-                Assert.Equal(new object[] { "127.0.0.1", 3307, "espejo", "clave", "equipo3" }, r.ItemArray);
+                var r = Sql("SELECT ip, puerto, usuario, password, host_name, ip_pre, puerto_pre FROM servidores WHERE nombre = 'catalogo3 nuevo'").Rows[0];
+                Assert.Equal(new object[] { "127.0.0.1", 3307, "espejo", "clave", "equipo3", "127.0.0.2", 3310 }, r.ItemArray);
                 Fila(f, "catalogo3 nuevo");
             }
         }
