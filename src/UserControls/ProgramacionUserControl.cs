@@ -88,7 +88,7 @@ namespace ImportadorBD.Presentacion.UserControls
             combo_servidores.SelectedIndex = -1;
         }
 
-        private void refreshTable(bool unselectRow = true)
+        private void refreshTable(bool unselectRow = true, Action despues = null)
         {
             string srv = (servidorFiltroCombo != null && servidorFiltroCombo.SelectedItem != null) ? servidorFiltroCombo.SelectedItem.ToString() : null;
             UIAsync.CargarDatos(this,
@@ -127,6 +127,8 @@ namespace ImportadorBD.Presentacion.UserControls
                             col.AutoSizeMode = DataGridViewAutoSizeColumnMode.DisplayedCells;
                         }
                     }
+                    // Runs on the new rows, once they are bound.
+                    if (despues != null) despues();
                 });
         }
 
@@ -210,9 +212,11 @@ namespace ImportadorBD.Presentacion.UserControls
             FinDateTimePicker.Enabled = false;
             FinCheckBox.Checked = false;
             Utilidades.SinElegir(ConexionComboBox, combo_servidores, PeriocidadComboBox);
-            // No program is loaded any more: the flag boxes write nothing and run_prog is hidden.
+            // No program is loaded any more: run_prog and the flag boxes, which write to the
+            // loaded program only, are hidden until one is loaded.
             lastIDUpdate = null;
             run_prog.Visible = false;
+            ContinuarSiErrorCheck.Visible = ForzarBorradoPrevioCheck.Visible = false;
             tipo_verificacion.Checked = false;
             ProcedimientoTextBox.Text = "";
             // Same defaults as the non-intraday branch of CargarProgramaEnDetalle: 15 minutes,
@@ -235,6 +239,7 @@ namespace ImportadorBD.Presentacion.UserControls
             SplitContainer.Panel2Collapsed = false;
             AddUpdateButton.Text = "Guardar";
             DeleteButton.Visible = true;
+            ContinuarSiErrorCheck.Visible = ForzarBorradoPrevioCheck.Visible = true;
 
             VolcadosProgramasDataGridView.Visible = true;
 
@@ -489,8 +494,7 @@ namespace ImportadorBD.Presentacion.UserControls
                         // The id is kept in a local so reselecting the row and reloading the
                         // detail both target the edited program.
                         int idEditado = lastIDUpdate.Value;
-                        refreshTable(true);
-                        SeleccionarProgramaPorId(idEditado);
+                        refreshTable(true, () => SeleccionarProgramaPorId(idEditado));
                         CargarProgramaEnDetalle(idEditado);
                     }
                     else

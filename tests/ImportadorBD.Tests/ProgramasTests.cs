@@ -118,8 +118,12 @@ namespace ImportadorBD.Tests
                 Assert.True(Control<CheckBox>(pc, "HabilitadoCheckBox").Checked);
                 Control<TextBox>(pc, "NombreTextBox").Text = "motor editado";
                 Control<CheckBox>(pc, "HabilitadoCheckBox").Checked = false;
+                var lista = Control<DataGridView>(pc, "DataGridView");
+                var antes = lista.DataSource;
                 guardar.PerformClick();
                 Assert.Equal("Programa guardado correctamente", Mensaje(f));
+                // Tras recargar la lista, el programa guardado sigue seleccionado.
+                Assert.True(Esperar(() => lista.DataSource != antes && lista.SelectedRows.Count == 1 && Convert.ToInt32(lista.SelectedRows[0].Cells["Id"].Value) == id));
                 Assert.Equal("motor editado|0", Uno("SELECT CONCAT(nombre, '|', habilitado) FROM programas WHERE id_programa = @p0", id));
 
                 // Nuevo tras abrir un programa de verificación: el detalle queda en blanco y los checks no tocan ese programa.
@@ -130,12 +134,15 @@ namespace ImportadorBD.Tests
                 Assert.Equal(new[] { -1, -1, -1 }, new[] { "ConexionComboBox", "PeriocidadComboBox", "combo_servidores" }.Select(n => Control<ComboBox>(pc, n).SelectedIndex));
                 Assert.False(Control<Button>(pc, "run_prog").Visible || Control<CheckBox>(pc, "tipo_verificacion").Checked);
                 Assert.Equal("", Control<TextBox>(pc, "ProcedimientoTextBox").Text);
-                PorTexto<CheckBox>(pc, "Forzar borrado previo en todos los volcados").Checked = true;
+                var forzar = PorTexto<CheckBox>(pc, "Forzar borrado previo en todos los volcados");
+                Assert.False(forzar.Visible || PorTexto<CheckBox>(pc, "Continuar si falla un volcado").Visible);
+                forzar.Checked = true;
                 Assert.Equal(0L, N("SELECT forzar_borrado_previo FROM programas WHERE id_programa = @p0", id));
                 Control<ComboBox>(pc, "PeriocidadComboBox").SelectedIndex = 0;   // Intradiaria
                 Assert.True(Control<Panel>(pc, "IntradiarioPanel").Visible);
 
                 Editar(pc, id);
+                Assert.True(forzar.Visible);
                 // Sin servidor de ejecución, abierto tras mostrar uno: se guarda NULL.
                 Sql("UPDATE programas SET id_servidor_ejecucion = NULL WHERE id_programa = @p0", id);
                 Editar(pc, id);
