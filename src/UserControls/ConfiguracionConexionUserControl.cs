@@ -1084,9 +1084,10 @@ namespace ImportadorBD.Presentacion.UserControls
         private void IniciarMetadatos()
         {
             PrecargarCacheMetadatos();
-            // A new worker is only started when no previous one is alive. The run flag is reset
-            // before starting so the new loop runs.
-            if (_metaWorker == null || !_metaWorker.IsAlive)
+            // A new worker is started when no previous one is alive or the previous one was told
+            // to stop (it may still be inside a query, and leaves its loop once replaced). The run
+            // flag is reset before starting so the new loop runs.
+            if (_metaWorker == null || !_metaWorker.IsAlive || !_metaWorkerRun)
             {
                 _metaWorkerRun = true;
                 _metaWorker = new Thread(new ThreadStart(WorkerMetadatos));
@@ -1202,7 +1203,7 @@ namespace ImportadorBD.Presentacion.UserControls
             // The run flag is only checked between tables, so a CachearMetadatos call in progress
             // finishes before the thread leaves the loop. When the queue is empty the thread polls
             // every 150 ms.
-            while (_metaWorkerRun)
+            while (_metaWorkerRun && _metaWorker == Thread.CurrentThread)
             {
                 int id = -1;
                 lock (_metaLock)
@@ -1401,12 +1402,13 @@ namespace ImportadorBD.Presentacion.UserControls
 
             // Rebuilt on every call, including the refreshes the worker posts. RefrescarNivelAsync
             // uses it to decide whether a finished id belongs to the visible level.
-            _nivelIds.Clear();
+            // Under _metaLock, because the worker reads it in RefrescarNivelAsync.
+            lock (_metaLock) { _nivelIds.Clear(); }
             foreach (TablaModelo td in tablas)
             {
                 int id;
                 if (!int.TryParse(td.Id, out id)) continue;
-                _nivelIds.Add(id);
+                lock (_metaLock) { _nivelIds.Add(id); }
 
                 MetaDisplay md;
                 bool calc;
@@ -1528,11 +1530,15 @@ namespace ImportadorBD.Presentacion.UserControls
             // Buscar el nodo: esquemas (Nodes) → tablas de cada uno (Nodes)
             foreach (TreeNode nodoDb in EsquemasTablasTreeView.Nodes)
             {
-                foreach (TreeNode n in nodoDb.Nodes)
+                List<TablaModelo> tablas = new List<TablaModelo>();
+                RecogerTablasModelo(nodoDb, tablas);
+                foreach (TreeNode n in tablas.Select(t => nodoDb.Nodes.Find(t.Id, true)[0]))
                 {
-                    // The match is case-insensitive and only covers nodes directly under each
-                    // schema node.
-                    if (!string.Equals(n.Text, sel.Tabla, StringComparison.OrdinalIgnoreCase)) continue;
+                    // The match is case-insensitive, on the table or view name alone or with its
+                    // SQL schema ("dbo.clientes"), and also covers tables under SQL-schema folders.
+                    TablaModelo tm = (TablaModelo)n.Tag;
+                    if (!string.Equals(tm.Nombre, sel.Tabla, StringComparison.OrdinalIgnoreCase)
+                        && !string.Equals(tm.EsquemaSql + "." + tm.Nombre, sel.Tabla, StringComparison.OrdinalIgnoreCase)) continue;
                     nodoDb.Expand();
                     EsquemasTablasTreeView.SelectedNode = n;
                     n.EnsureVisible();

@@ -159,6 +159,13 @@ namespace ImportadorBD.Tests
                 Assert.Equal("3", Sql("SELECT m.n_filas FROM metadatos_tablas m JOIN tablas t ON t.id_tabla = m.id_tabla JOIN esquemas e ON e.id_esquema = t.id_esquema " +
                     "WHERE e.id_conexion = @p0 AND t.nombre = 'pedidos'", d.Pg).Rows[0][0].ToString());
 
+                // La maestra bajo una carpeta de esquema SQL (como en SQL Server): el doble clic la encuentra.
+                var filtro = Todos(uc).OfType<TextBox>().Single(t => !t.Multiline);
+                var clientes = Nodo(tv.Nodes, "clientes").Tag;
+                clientes.GetType().GetField("EsquemaSql").SetValue(clientes, "dbo");
+                filtro.Text = "x";
+                filtro.Text = "";
+                Assert.True(Esperar(() => Nodo(tv.Nodes).FirstOrDefault(n => n.Text == "clientes")?.Parent.Text == "dbo"));
                 fks.SelectedIndex = 0;
                 Evento(fks, "OnDoubleClick", EventArgs.Empty);                 // va a la maestra
                 Assert.True(Esperar(() => titulo.Text == "clientes" && texto.Text.Contains("Índices únicos: ux_clientes_email(email)")));
@@ -170,7 +177,6 @@ namespace ImportadorBD.Tests
                 Assert.True(Esperar(() => nivel.Rows.Count == 3 && nivel.Rows.Cast<DataGridViewRow>().All(r => r.Cells["Filas"].Value is long)));
                 Assert.Equal("Vista", nivel.Rows.Cast<DataGridViewRow>().Single(r => r.Cells["Nombre"].Value.ToString() == "v_pedidos").Cells["Tipo"].Value);
 
-                var filtro = Todos(uc).OfType<TextBox>().Single(t => !t.Multiline);
                 filtro.Text = "PED";
                 Assert.True(Esperar(() => Nodo(tv.Nodes).Count(n => n.Nodes.Count == 0) == 2 && Nodo(tv.Nodes).Any(n => n.Text == "[Vista] v_pedidos")));
                 filtro.Text = "";
