@@ -76,21 +76,15 @@ namespace ImportadorBD.Presentacion
             ThreadPool.QueueUserWorkItem(_ =>
             {
                 T res = default(T);
-                bool ok = true;
                 try
                 {
                     res = trabajo();
                 }
                 catch
                 {
-                    ok = false;
-                }
-
-                // Unlike CargarDatos, a failure here skips aplicar entirely; the screen is left
-                // untouched and the exception is lost.
-                if (!ok)
-                {
-                    return;
+                    // As in CargarDatos, a failed work still reaches aplicar, as default(T) (null
+                    // for the reference types the callers use), so callers reset their screen.
+                    res = default(T);
                 }
 
                 try
