@@ -184,7 +184,8 @@ namespace ImportadorBD.Presentacion.UserControls
                 return new DataTable[] { parametros, paramsValoresByConexion };
             }, res =>
             {
-                if (res == null || res.Length < 2 || res[0] == null || res[1] == null) return;
+                // A late answer for a connection that is no longer open is dropped.
+                if (res == null || res.Length < 2 || res[0] == null || res[1] == null || lastIDUpdate != idc) return;
                 // Deduplicate before setting PrimaryKey, because a key column with repeated values
                 // makes that assignment throw.
                 var parametros = DeduplicarPorPrimeraColumna(res[0]);
@@ -351,6 +352,9 @@ namespace ImportadorBD.Presentacion.UserControls
                         MainF.showMsg("Conexión agregada correctamente", (int)MainForm.tiposMsg.Informacion);
                         // La lista se carga aquí sin esperar, para encontrar en ella la conexión nueva.
                         DataGridView.DataSource = MainF.conexionServidor.getAllConexionesView();
+                        // Cleared first, so a connection opened earlier is not edited if the new
+                        // one is not found.
+                        lastIDUpdate = null;
                         for (int i = 0; i < DataGridView.RowCount; i++)
                         {
                             if (DataGridView.Rows[i].Cells["Nombre"].Value.ToString() == NombreTextBox.Text)
