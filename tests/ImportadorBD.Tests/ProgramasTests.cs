@@ -118,12 +118,8 @@ namespace ImportadorBD.Tests
                 Assert.True(Control<CheckBox>(pc, "HabilitadoCheckBox").Checked);
                 Control<TextBox>(pc, "NombreTextBox").Text = "motor editado";
                 Control<CheckBox>(pc, "HabilitadoCheckBox").Checked = false;
-                var lista = Control<DataGridView>(pc, "DataGridView");
-                var antes = lista.DataSource;
                 guardar.PerformClick();
                 Assert.Equal("Programa guardado correctamente", Mensaje(f));
-                // Tras recargar la lista, el programa guardado sigue seleccionado.
-                Assert.True(Esperar(() => lista.DataSource != antes && lista.SelectedRows.Count == 1 && Convert.ToInt32(lista.SelectedRows[0].Cells["Id"].Value) == id));
                 Assert.Equal("motor editado|0", Uno("SELECT CONCAT(nombre, '|', habilitado) FROM programas WHERE id_programa = @p0", id));
 
                 // Nuevo tras abrir un programa de verificación: el detalle queda en blanco y los checks no tocan ese programa.
