@@ -1532,13 +1532,13 @@ namespace ImportadorBD.Presentacion.UserControls
             {
                 List<TablaModelo> tablas = new List<TablaModelo>();
                 RecogerTablasModelo(nodoDb, tablas);
-                foreach (TreeNode n in tablas.Select(t => nodoDb.Nodes.Find(t.Id, true)[0]))
+                foreach (TablaModelo tm in tablas)
                 {
                     // The match is case-insensitive, on the table or view name alone or with its
                     // SQL schema ("dbo.clientes"), and also covers tables under SQL-schema folders.
-                    TablaModelo tm = (TablaModelo)n.Tag;
                     if (!string.Equals(tm.Nombre, sel.Tabla, StringComparison.OrdinalIgnoreCase)
                         && !string.Equals(tm.EsquemaSql + "." + tm.Nombre, sel.Tabla, StringComparison.OrdinalIgnoreCase)) continue;
+                    TreeNode n = nodoDb.Nodes.Find(tm.Id, true)[0];
                     nodoDb.Expand();
                     EsquemasTablasTreeView.SelectedNode = n;
                     n.EnsureVisible();
