@@ -153,7 +153,7 @@ namespace ImportadorBD.Presentacion.UserControls
 
         private void refreshTable(bool unselectRow = true)
         {
-            // UI sin congelar (B13): la query de conexiones va en segundo plano.
+            // UI sin congelar: la query de conexiones va en segundo plano.
             UIAsync.CargarDatos(this, () => MainF.conexionServidor.getAllConexionesView(), dt =>
             {
                 DataGridView.DataSource = dt;
@@ -176,7 +176,7 @@ namespace ImportadorBD.Presentacion.UserControls
             // the connection that was current when the refresh started, even if lastIDUpdate
             // changes meanwhile.
             int idc = int.Parse(lastIDUpdate.ToString());
-            // UI sin congelar (B13): los catálogos de parámetros van en segundo plano.
+            // UI sin congelar: los catálogos de parámetros van en segundo plano.
             UIAsync.Ejecutar(this, () =>
             {
                 var parametros = MainF.conexionServidor.getAllParametrosByConexion(idc);
@@ -221,7 +221,7 @@ namespace ImportadorBD.Presentacion.UserControls
             });
         }
 
-        /// <summary>B6: garantiza una clave única por la primera columna (id_parametro) para evitar
+        /// <summary>Garantiza una clave única por la primera columna (id_parametro) para evitar
         /// "Rows.Add for a key that already exists" al hacer PrimaryKey/Contains. Si la tabla ya viene
         /// con clave única se devuelve tal cual (no duplicamos filas innecesariamente).</summary>
         private static DataTable DeduplicarPorPrimeraColumna(DataTable src)

@@ -9,7 +9,7 @@ using System.Windows.Forms;
 namespace ImportadorBD.Presentacion.UserControls
 {
     /// <summary>
-    /// Pantalla de ejecuciones PADRE (v2.0): maestro = ejecuciones de programa
+    /// Pantalla de ejecuciones PADRE: maestro = ejecuciones de programa
     /// (import_programa_ejecucion) con banner OK/ERROR y su procedimiento final;
     /// detalle = los volcados de la ejecución seleccionada.
     /// </summary>
@@ -28,7 +28,7 @@ namespace ImportadorBD.Presentacion.UserControls
         private System.Threading.Timer timer;
 
         private Font _fuenteBold;
-        // v2.0.6: candados INDEPENDIENTES para no bloquear el detalle si refrescar() se cuelga.
+        // Candados INDEPENDIENTES para no bloquear el detalle si refrescar() se cuelga.
         private volatile bool _cargando = false;        // lectura pseudo-atómica bool ok
         private volatile bool _cargandoDetalle = false;   // candado propio del detalle
         private bool _poblandoProgramas = false;          // guarda de SelectedIndexChanged durante poblado
@@ -50,11 +50,11 @@ namespace ImportadorBD.Presentacion.UserControls
             PoblarProgramas();
             Refrescar();
 
-            // v2.0.5: el temporizador debe morir cuando el control se desmonte (navegar a otra pantalla).
+            // El temporizador debe morir cuando el control se desmonte (navegar a otra pantalla).
             this.ParentChanged += (c, e) => { if (this.Parent == null) DetenerAuto(); };
             this.Disposed += (c, e) => DetenerAuto();
 
-            // v2.0: auto-refresco ACTIVO por defecto nada más montar la pantalla
+            // Auto-refresco ACTIVO por defecto nada más montar la pantalla
             // (cada 10 segundos). Cambiar el valor o desmarcar lo reajusta.
             try
             {
@@ -72,14 +72,14 @@ namespace ImportadorBD.Presentacion.UserControls
             Panel filtroPanel = new Panel() { Dock = DockStyle.Top, Height = 40, Padding = new Padding(8, 6, 8, 4) };
 
             Label lblSrv = new Label() { Text = "Servidor:", AutoSize = true, Location = new Point(6, 12) };
-            // v2.0.1: TODOS-first + auto-selección por hostname.
+            // TODOS-first + auto-selección por hostname.
             servidorCombo = new ComboBox() { DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(62, 8), Width = 150 };
-            // v2.0.2: encadenado — cambiar servidor refresca el combo de programas.
+            // Encadenado — cambiar servidor refresca el combo de programas.
             servidorCombo.SelectedIndexChanged += (c, e) => { PoblarProgramas(); Refrescar(); };
 
             Label lblProg = new Label() { Text = "Programa:", AutoSize = true, Location = new Point(224, 12) };
             programaCombo = new ComboBox() { DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(286, 8), Width = 200 };
-            // v2.0.1 (hotfix): guarda de poblado aquí también
+            // Guarda de poblado aquí también
             programaCombo.SelectedIndexChanged += (c, e) => { if (!_poblandoProgramas) Refrescar(); };
 
             Label lblUlt = new Label() { Text = "Últimas:", AutoSize = true, Location = new Point(500, 12) };
@@ -113,7 +113,7 @@ namespace ImportadorBD.Presentacion.UserControls
 
             gridMaster = CrearGrid();
             gridMaster.SelectionChanged += (c, e) => OnSeleccionMaster();
-            // v2.0.6 (L2): repintar banner/colores SOLO en binding complete (no en cada RowPrePaint).
+            // Repintar banner/colores SOLO en binding complete (no en cada RowPrePaint).
             gridMaster.DataBindingComplete += (c, e) => { ColorearMaster(); };
             split.Panel1.Controls.Add(gridMaster);
 
@@ -126,7 +126,7 @@ namespace ImportadorBD.Presentacion.UserControls
                 Text = "Volcados de la ejecución seleccionada:"
             };
             gridDetalle = CrearGrid();
-            // v2.0.6 (L2): colorear detalle en binding complete, nunca en RowPrePaint.
+            // Colorear detalle en binding complete, nunca en RowPrePaint.
             gridDetalle.DataBindingComplete += (c, e) => { ColorearDetalle(); };
             split.Panel2.Controls.Add(gridDetalle);
             // Added after the grid so it docks first and takes the top strip, leaving the grid to
@@ -159,7 +159,7 @@ namespace ImportadorBD.Presentacion.UserControls
         private void PoblarServidores()
         {
             servidorCombo.Items.Clear();
-            servidorCombo.Items.Add("TODOS");    // v2.0.1: TODOS preferido por defecto
+            servidorCombo.Items.Add("TODOS");    // TODOS preferido por defecto
 
             try
             {
@@ -173,7 +173,7 @@ namespace ImportadorBD.Presentacion.UserControls
             }
             catch { }
 
-            // v2.0.1: auto-selección por hostname (si existe un servidor con el nombre de esta máquina).
+            // Auto-selección por hostname (si existe un servidor con el nombre de esta máquina).
             int pre = 0;
             for (int i = 1; i < servidorCombo.Items.Count; i++)
                 if (string.Equals(servidorCombo.Items[i].ToString(), Environment.MachineName,
@@ -183,7 +183,7 @@ namespace ImportadorBD.Presentacion.UserControls
 
         private void PoblarProgramas()
         {
-            // v2.0.2 (Mejora 1): encadenar programa por servidor seleccionado + combo movido junto a Servidor.
+            // Encadenar programa por servidor seleccionado + combo movido junto a Servidor.
             if (programaCombo == null) return;
 
             string srvSel = servidorCombo != null && servidorCombo.SelectedItem != null
@@ -201,7 +201,7 @@ namespace ImportadorBD.Presentacion.UserControls
 
             try
             {
-                // v2.0.2: lista encadenable por servidor (getAllProgramasView).
+                // Lista encadenable por servidor (getAllProgramasView).
                 DataTable dt = MainF.conexionServidor.getAllProgramasView(srvSel);
                 var nombres = new List<string>();
                 foreach (DataRow row in dt.Rows)
@@ -259,7 +259,7 @@ namespace ImportadorBD.Presentacion.UserControls
                             // Captured before rebinding, because setting DataSource fires
                             // SelectionChanged, which can overwrite _ejecSeleccionada with the
                             // first row's id.
-                            long idPrev = _ejecSeleccionada;   // v2.0.2: reseleccionar tras refrescar si sigue en el conjunto
+                            long idPrev = _ejecSeleccionada;   // Reseleccionar tras refrescar si sigue en el conjunto
 
                             gridMaster.DataSource = dt;
 
@@ -272,11 +272,11 @@ namespace ImportadorBD.Presentacion.UserControls
                             ReseleccionarMaster(idPrev);
                         }
                     }
-                    finally { _cargando = false; }   // v2.0.6: en el finally SIEMPRE se libera (dt=null o excepción)
+                    finally { _cargando = false; }   // En el finally SIEMPRE se libera (dt=null o excepción)
                 });
         }
 
-        /// <summary>v2.0.2: tras refrescar, reselecciona la ejecución que estaba en foco (si aún aparece)
+        /// <summary>Tras refrescar, reselecciona la ejecución que estaba en foco (si aún aparece)
         /// o la primera fila. Así el usuario no se queda en blanco tras un filtrado.</summary>
         private void ReseleccionarMaster(long idPrev)
         {
@@ -302,7 +302,7 @@ namespace ImportadorBD.Presentacion.UserControls
             catch { }
         }
 
-        /// <summary>v2.0.2 (Mejora 2): tooltips explicativos por columna del maestro.</summary>
+        /// <summary>Tooltips explicativos por columna del maestro.</summary>
         private void PonerTooltipsMaster()
         {
             TipMaster("Id", "Identificador de la ejecución del programa (id_programa_ejecucion). Agrupa todas sus importaciones.");
@@ -341,7 +341,7 @@ namespace ImportadorBD.Presentacion.UserControls
         /// <summary>Detalle = volcados de la ejecución (filtro por id_programa_ejecucion).</summary>
         private void CargarDetalle(long idEjec)
         {
-            // v2.0.6: candado INDEPENDIENTE (antes el detalle compartía candado con el refresco).
+            // Candado INDEPENDIENTE (antes el detalle compartía candado con el refresco).
             if (_cargandoDetalle) return;
 
             _cargandoDetalle = true;
@@ -366,7 +366,7 @@ namespace ImportadorBD.Presentacion.UserControls
                             UIAsync.AutoAjustarEficiente(gridDetalle);
                         }
                     }
-                    finally { _cargandoDetalle = false; }   // v2.0.6: liberación independiente
+                    finally { _cargandoDetalle = false; }   // Liberación independiente
 
                     // La selección cambió mientras se cargaba: cargar la ejecución vigente.
                     long vigente = _ejecSeleccionada;
@@ -509,7 +509,7 @@ namespace ImportadorBD.Presentacion.UserControls
                 {
                     try
                     {
-                        // v2.0.6 (PATCH-2): re-validar el Parent en el tick y detenerse si el control
+                        // Re-validar el Parent en el tick y detenerse si el control
                         // ya no está en pantalla; también nunca tras Dispose.
                         if (this.IsDisposed || this.Parent == null) { DetenerAuto(); return; }
                         // The timer callback runs on a thread-pool thread, so Refrescar is
@@ -522,10 +522,10 @@ namespace ImportadorBD.Presentacion.UserControls
             }
         }
 
-        /// <summary>v2.0.5: detiene el timer y deja la referencia a null. Idempotente.</summary>
+        /// <summary>Detiene el timer y deja la referencia a null. Idempotente.</summary>
         private void DetenerAuto()
         {
-            // v2.0.6 (PATCH-2): captura local + Dispose sobre la copia.
+            // Captura local + Dispose sobre la copia.
             System.Threading.Timer t = timer;
             timer = null;
             if (t != null) { try { t.Dispose(); } catch { } }

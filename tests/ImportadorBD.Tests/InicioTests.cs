@@ -21,11 +21,11 @@ namespace ImportadorBD.Tests
     {
         static readonly string[] NombresAjustes = { "servicio_carpeta", "servicio_paquete_url", "servicio_instalacion_ofrecida", "servicio_version_desplegada" };
         static readonly string Raiz = Subir(AppDomain.CurrentDomain.BaseDirectory);
-        static readonly string Paquetes = Path.Combine(Path.GetTempPath(), "inicio_w9_paquetes");
+        static readonly string Paquetes = Path.Combine(Path.GetTempPath(), "inicio_prueba_paquetes");
         static readonly string Version = FileVersionInfo.GetVersionInfo(typeof(MainForm).Assembly.Location).FileVersion;
         static readonly string PaqueteActual = Paquete(Version), PaqueteAntiguo = Paquete("0.9.0.0");
 
-        readonly string dir = Path.Combine(Path.GetTempPath(), "inicio_w9_" + Guid.NewGuid().ToString("N"));
+        readonly string dir = Path.Combine(Path.GetTempPath(), "inicio_prueba_" + Guid.NewGuid().ToString("N"));
         readonly Dictionary<string, object> originales = new Dictionary<string, object>();
         readonly string scEstado = Environment.GetEnvironmentVariable("SC_ESTADO");
         readonly Timer vigilante = new Timer { Interval = 100 };
@@ -99,35 +99,35 @@ namespace ImportadorBD.Tests
         static void CrearDatos()
         {
             LimpiarDatos();
-            Sql(@"INSERT INTO servidores (nombre, ip) VALUES ('inicio_w9 destino', '127.0.0.1');
-                INSERT INTO conexiones (nombre, id_servidor_destino, id_driver) VALUES ('inicio_w9 conexión', LAST_INSERT_ID(), 1);
+            Sql(@"INSERT INTO servidores (nombre, ip) VALUES ('inicio_prueba destino', '127.0.0.1');
+                INSERT INTO conexiones (nombre, id_servidor_destino, id_driver) VALUES ('inicio_prueba conexión', LAST_INSERT_ID(), 1);
                 SET @c = LAST_INSERT_ID();
-                INSERT INTO esquemas (id_conexion, nombre) VALUES (@c, 'inicio_w9');
+                INSERT INTO esquemas (id_conexion, nombre) VALUES (@c, 'inicio_prueba');
                 INSERT INTO tablas (id_esquema, nombre) VALUES (LAST_INSERT_ID(), 'clientes');
-                INSERT INTO volcados (id_conexion, id_tabla, esquema_destino, tabla_destino) VALUES (@c, LAST_INSERT_ID(), 'inicio_w9', 'inicio_w9_clientes');
+                INSERT INTO volcados (id_conexion, id_tabla, esquema_destino, tabla_destino) VALUES (@c, LAST_INSERT_ID(), 'inicio_prueba', 'inicio_prueba_clientes');
                 INSERT INTO importaciones (id_volcado, fh_inicio, fh_fin, id_estado, filas) VALUES (LAST_INSERT_ID(), NOW(), NOW(), 3, 5);
                 INSERT INTO programas (nombre, habilitado, fh_inicio, fh_fin, id_conexion, id_periodicidad) VALUES
-                  ('inicio_w9 activo', 1, NOW(), NULL, @c, 2), ('inicio_w9 deshabilitado', 0, NOW(), NULL, @c, 2),
-                  ('inicio_w9 terminado', 1, '2020-01-01', '2020-12-31', @c, 2);");
+                  ('inicio_prueba activo', 1, NOW(), NULL, @c, 2), ('inicio_prueba deshabilitado', 0, NOW(), NULL, @c, 2),
+                  ('inicio_prueba terminado', 1, '2020-01-01', '2020-12-31', @c, 2);");
         }
 
         // Importación en curso (ejecución de programa e importación en estado 2) de los datos de prueba.
         static void ImportacionEnCurso()
         {
-            Sql(@"INSERT INTO import_programa_ejecucion (id_programa, fh_inicio, id_estado) SELECT id_programa, NOW(), 2 FROM programas WHERE nombre = 'inicio_w9 activo';
-                INSERT INTO importaciones (id_programa_ejecucion, id_volcado, fh_inicio, id_estado) SELECT LAST_INSERT_ID(), id_volcado, NOW(), 2 FROM volcados WHERE esquema_destino = 'inicio_w9';");
+            Sql(@"INSERT INTO import_programa_ejecucion (id_programa, fh_inicio, id_estado) SELECT id_programa, NOW(), 2 FROM programas WHERE nombre = 'inicio_prueba activo';
+                INSERT INTO importaciones (id_programa_ejecucion, id_volcado, fh_inicio, id_estado) SELECT LAST_INSERT_ID(), id_volcado, NOW(), 2 FROM volcados WHERE esquema_destino = 'inicio_prueba';");
         }
 
         static void LimpiarDatos()
         {
-            Sql(@"DELETE i FROM importaciones i JOIN volcados v ON v.id_volcado = i.id_volcado WHERE v.esquema_destino = 'inicio_w9';
-                DELETE e FROM import_programa_ejecucion e JOIN programas p ON p.id_programa = e.id_programa WHERE p.nombre LIKE 'inicio_w9%';
-                DELETE FROM programas WHERE nombre LIKE 'inicio_w9%';
-                DELETE FROM volcados WHERE esquema_destino = 'inicio_w9';
-                DELETE t FROM tablas t JOIN esquemas e ON e.id_esquema = t.id_esquema WHERE e.nombre = 'inicio_w9';
-                DELETE FROM esquemas WHERE nombre = 'inicio_w9';
-                DELETE FROM conexiones WHERE nombre LIKE 'inicio_w9%';
-                DELETE FROM servidores WHERE nombre = 'inicio_w9 destino';");
+            Sql(@"DELETE i FROM importaciones i JOIN volcados v ON v.id_volcado = i.id_volcado WHERE v.esquema_destino = 'inicio_prueba';
+                DELETE e FROM import_programa_ejecucion e JOIN programas p ON p.id_programa = e.id_programa WHERE p.nombre LIKE 'inicio_prueba%';
+                DELETE FROM programas WHERE nombre LIKE 'inicio_prueba%';
+                DELETE FROM volcados WHERE esquema_destino = 'inicio_prueba';
+                DELETE t FROM tablas t JOIN esquemas e ON e.id_esquema = t.id_esquema WHERE e.nombre = 'inicio_prueba';
+                DELETE FROM esquemas WHERE nombre = 'inicio_prueba';
+                DELETE FROM conexiones WHERE nombre LIKE 'inicio_prueba%';
+                DELETE FROM servidores WHERE nombre = 'inicio_prueba destino';");
         }
 
         static List<string> Celdas(MainForm f, string grid) =>
@@ -137,30 +137,30 @@ namespace ImportadorBD.Tests
         public void Inicio_lista_programas_activos_conexiones_e_importaciones_y_cada_boton_los_recarga()
         {
             CrearDatos();
-            Sql("INSERT INTO conexiones (nombre, id_servidor_destino, id_driver) VALUES ('inicio_w9 sin destino', NULL, 1)");
+            Sql("INSERT INTO conexiones (nombre, id_servidor_destino, id_driver) VALUES ('inicio_prueba sin destino', NULL, 1)");
             using (var f = Conectado())
             {
-                var sinDestino = Control<DataGridView>(f, "ConexionesCuentaDataGridView").Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["Conexión"].Value == "inicio_w9 sin destino");
+                var sinDestino = Control<DataGridView>(f, "ConexionesCuentaDataGridView").Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["Conexión"].Value == "inicio_prueba sin destino");
                 Assert.Equal(DBNull.Value, sinDestino.Cells["Destino"].Value);
                 var programas = Celdas(f, "ProgramasActivosDataGridView");
-                Assert.Contains("inicio_w9 activo", programas);
-                Assert.DoesNotContain("inicio_w9 deshabilitado", programas);
-                Assert.DoesNotContain("inicio_w9 terminado", programas);
-                var conexion = Control<DataGridView>(f, "ConexionesCuentaDataGridView").Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["Conexión"].Value == "inicio_w9 conexión");
-                Assert.Equal("inicio_w9 destino", conexion.Cells["Destino"].Value);
+                Assert.Contains("inicio_prueba activo", programas);
+                Assert.DoesNotContain("inicio_prueba deshabilitado", programas);
+                Assert.DoesNotContain("inicio_prueba terminado", programas);
+                var conexion = Control<DataGridView>(f, "ConexionesCuentaDataGridView").Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["Conexión"].Value == "inicio_prueba conexión");
+                Assert.Equal("inicio_prueba destino", conexion.Cells["Destino"].Value);
                 Assert.Equal(1L, Convert.ToInt64(conexion.Cells["Volcados"].Value));
-                Assert.Contains("inicio_w9.inicio_w9_clientes", Celdas(f, "UltimasImportacionesDataGridView"));
+                Assert.Contains("inicio_prueba.inicio_prueba_clientes", Celdas(f, "UltimasImportacionesDataGridView"));
                 Assert.True(Control<DataGridView>(f, "UltimasImportacionesDataGridView").Rows.Count <= 10);
 
-                Sql(@"UPDATE programas SET habilitado = 1 WHERE nombre = 'inicio_w9 deshabilitado';
-                    UPDATE conexiones SET nombre = 'inicio_w9 conexión 2' WHERE nombre = 'inicio_w9 conexión';
-                    UPDATE volcados SET tabla_destino = 'inicio_w9_clientes2' WHERE esquema_destino = 'inicio_w9';");
+                Sql(@"UPDATE programas SET habilitado = 1 WHERE nombre = 'inicio_prueba deshabilitado';
+                    UPDATE conexiones SET nombre = 'inicio_prueba conexión 2' WHERE nombre = 'inicio_prueba conexión';
+                    UPDATE volcados SET tabla_destino = 'inicio_prueba_clientes2' WHERE esquema_destino = 'inicio_prueba';");
                 Pulsar(f, "ProgramasActivosRefreshButton");
                 Pulsar(f, "ConexionesRefreshButton");
                 Pulsar(f, "UltimasImportacionesRefreshButton");
-                Assert.Contains("inicio_w9 deshabilitado", Celdas(f, "ProgramasActivosDataGridView"));
-                Assert.Contains("inicio_w9 conexión 2", Celdas(f, "ConexionesCuentaDataGridView"));
-                Assert.Contains("inicio_w9.inicio_w9_clientes2", Celdas(f, "UltimasImportacionesDataGridView"));
+                Assert.Contains("inicio_prueba deshabilitado", Celdas(f, "ProgramasActivosDataGridView"));
+                Assert.Contains("inicio_prueba conexión 2", Celdas(f, "ConexionesCuentaDataGridView"));
+                Assert.Contains("inicio_prueba.inicio_prueba_clientes2", Celdas(f, "UltimasImportacionesDataGridView"));
             }
         }
 

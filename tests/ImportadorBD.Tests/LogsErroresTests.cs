@@ -47,7 +47,7 @@ namespace ImportadorBD.Tests
 
         static void EnCarpetaLog(Action<string> prueba)
         {
-            string dir = Path.Combine(Path.GetTempPath(), "logs_w7_" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Path.GetTempPath(), "logs_pruebas_" + Guid.NewGuid().ToString("N"));
             string previa = Environment.GetEnvironmentVariable("BBDD_SYNC_LOG_DIR");
             Directory.CreateDirectory(dir);
             Environment.SetEnvironmentVariable("BBDD_SYNC_LOG_DIR", dir);
@@ -63,8 +63,8 @@ namespace ImportadorBD.Tests
         public void Errores_del_programa_se_ven_con_su_equipo_se_filtran_agrupan_y_se_detallan()
         {
             const string error = "No se pudo abrir la conexión ODBC 97007";
-            Sql("DELETE FROM log_errores WHERE mensaje = @p0 OR host_name LIKE 'LOGS-W7-%'", error);
-            Insertar("LOGS-W7-OTRO", "WARN", "Aviso de otro equipo LOGS-W7", 5);
+            Sql("DELETE FROM log_errores WHERE mensaje = @p0 OR host_name LIKE 'LOGS-PRUEBA-%'", error);
+            Insertar("LOGS-PRUEBA-OTRO", "WARN", "Aviso de otro equipo LOGS-PRUEBA", 5);
             using (var f = Conectado())
             {
                 // Dos fallos reales del programa: una conexión ODBC que no se puede abrir.
@@ -97,9 +97,9 @@ namespace ImportadorBD.Tests
                 Assert.True(Esperar(() => grid.Rows.Count == 0));
 
                 buscar.Text = "";
-                servidor.SelectedItem = "LOGS-W7-OTRO";
-                Assert.True(Esperar(() => grid.Rows.Count == 1 && Celda(grid, 0, "Servidor") == "LOGS-W7-OTRO"));
-                Assert.Equal("Aviso de otro equipo LOGS-W7", Celda(grid, 0, "Mensaje"));
+                servidor.SelectedItem = "LOGS-PRUEBA-OTRO";
+                Assert.True(Esperar(() => grid.Rows.Count == 1 && Celda(grid, 0, "Servidor") == "LOGS-PRUEBA-OTRO"));
+                Assert.Equal("Aviso de otro equipo LOGS-PRUEBA", Celda(grid, 0, "Mensaje"));
 
                 // Cada cambio lanza su propia carga asíncrona: se espera a cada una antes del siguiente.
                 buscar.Text = "ODBC 97007";
@@ -116,25 +116,25 @@ namespace ImportadorBD.Tests
         [Fact]
         public void Borrar_logs_por_antiguedad_y_servidor_borra_solo_esos_y_da_la_cuenta()
         {
-            Sql("DELETE FROM log_errores WHERE host_name LIKE 'LOGS-W7-%'");
-            Insertar("LOGS-W7-B", "ERROR", "viejo", 180);
-            Insertar("LOGS-W7-B", "WARN", "viejo", 120);
-            Insertar("LOGS-W7-B", "ERROR", "reciente", 10);
-            Insertar("LOGS-W7-C", "ERROR", "viejo", 180);
+            Sql("DELETE FROM log_errores WHERE host_name LIKE 'LOGS-PRUEBA-%'");
+            Insertar("LOGS-PRUEBA-B", "ERROR", "viejo", 180);
+            Insertar("LOGS-PRUEBA-B", "WARN", "viejo", 120);
+            Insertar("LOGS-PRUEBA-B", "ERROR", "reciente", 10);
+            Insertar("LOGS-PRUEBA-C", "ERROR", "viejo", 180);
             using (var f = Conectado())
             {
                 var pantalla = Abrir(f);
                 var combos = Todos(pantalla).OfType<ComboBox>().ToList();
-                combos[1].SelectedItem = "LOGS-W7-B";
+                combos[1].SelectedItem = "LOGS-PRUEBA-B";
                 combos[2].SelectedItem = "Anteriores a 1h";
                 AlAbrirse("Borrar logs (BD)", d => d.DialogResult = DialogResult.Yes);
                 PorTexto<Button>(pantalla, "Borrar logs (BD)").PerformClick();
                 Assert.Equal("Borrados 2 registro(s) del log.", Mensaje(f));
             }
-            var quedan = Sql("SELECT CONCAT(host_name, ':', mensaje) FROM log_errores WHERE host_name LIKE 'LOGS-W7-%' ORDER BY 1")
+            var quedan = Sql("SELECT CONCAT(host_name, ':', mensaje) FROM log_errores WHERE host_name LIKE 'LOGS-PRUEBA-%' ORDER BY 1")
                 .Rows.Cast<System.Data.DataRow>().Select(r => r[0].ToString());
-            Assert.Equal(new[] { "LOGS-W7-B:reciente", "LOGS-W7-C:viejo" }, quedan);
-            Sql("DELETE FROM log_errores WHERE host_name LIKE 'LOGS-W7-%'");
+            Assert.Equal(new[] { "LOGS-PRUEBA-B:reciente", "LOGS-PRUEBA-C:viejo" }, quedan);
+            Sql("DELETE FROM log_errores WHERE host_name LIKE 'LOGS-PRUEBA-%'");
         }
 
         [Fact]
@@ -156,7 +156,7 @@ namespace ImportadorBD.Tests
         [Fact]
         public void Logger_escribe_fichero_y_log_central_y_sin_central_no_lanza() => EnCarpetaLog(dir =>
         {
-            string marca = "LOGS-W7 " + Guid.NewGuid().ToString("N");
+            string marca = "LOGS-PRUEBA " + Guid.NewGuid().ToString("N");
             try
             {
                 ImportadorLogger.Conexion = new ConexionServidor(Usuario, Password, Servidor, Puerto, BBDD);
@@ -185,12 +185,12 @@ namespace ImportadorBD.Tests
         [Fact]
         public void Borrar_logs_con_alcance_desconocido_o_sin_central_devuelve_negativo()
         {
-            Sql("DELETE FROM log_errores WHERE host_name LIKE 'LOGS-W7-%'");
-            Insertar("LOGS-W7-D", "ERROR", "viejo", 600);
-            Assert.True(new ConexionServidor(Usuario, Password, Servidor, Puerto, BBDD).borrarLogErrores("3H", "LOGS-W7-D") < 0);
-            Assert.True(new ConexionServidor(Usuario, "mala", Servidor, Puerto, BBDD).borrarLogErrores("TODOS", "LOGS-W7-D") < 0);
-            Assert.Equal(1, Sql("SELECT 1 FROM log_errores WHERE host_name = 'LOGS-W7-D'").Rows.Count);
-            Sql("DELETE FROM log_errores WHERE host_name LIKE 'LOGS-W7-%'");
+            Sql("DELETE FROM log_errores WHERE host_name LIKE 'LOGS-PRUEBA-%'");
+            Insertar("LOGS-PRUEBA-D", "ERROR", "viejo", 600);
+            Assert.True(new ConexionServidor(Usuario, Password, Servidor, Puerto, BBDD).borrarLogErrores("3H", "LOGS-PRUEBA-D") < 0);
+            Assert.True(new ConexionServidor(Usuario, "mala", Servidor, Puerto, BBDD).borrarLogErrores("TODOS", "LOGS-PRUEBA-D") < 0);
+            Assert.Equal(1, Sql("SELECT 1 FROM log_errores WHERE host_name = 'LOGS-PRUEBA-D'").Rows.Count);
+            Sql("DELETE FROM log_errores WHERE host_name LIKE 'LOGS-PRUEBA-%'");
         }
     }
 }

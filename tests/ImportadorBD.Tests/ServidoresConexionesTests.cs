@@ -12,21 +12,21 @@ namespace ImportadorBD.Tests
 {
     /// <summary>
     /// Pantallas Servidores y Conexiones. Los servidores y conexiones de estas pruebas se
-    /// llaman "catalogo3 …" y se borran antes y después de cada una.
+    /// llaman "catalogo_prueba …" y se borran antes y después de cada una.
     /// </summary>
     public class ServidoresConexionesTests : IDisposable
     {
-        const string Mias = "(SELECT id_conexion FROM conexiones WHERE nombre LIKE 'catalogo3%')";
+        const string Mias = "(SELECT id_conexion FROM conexiones WHERE nombre LIKE 'catalogo_prueba%')";
 
         public ServidoresConexionesTests() { Limpiar(); }
         public void Dispose() { Limpiar(); }
 
         static void Limpiar()
         {
-            Sql("DELETE FROM programas WHERE id_conexion IN " + Mias + " OR nombre LIKE 'catalogo3%'");
+            Sql("DELETE FROM programas WHERE id_conexion IN " + Mias + " OR nombre LIKE 'catalogo_prueba%'");
             Sql("DELETE FROM esquemas WHERE id_conexion IN " + Mias);
-            Sql("DELETE FROM conexiones WHERE nombre LIKE 'catalogo3%'");
-            Sql("DELETE FROM servidores WHERE nombre LIKE 'catalogo3%'");
+            Sql("DELETE FROM conexiones WHERE nombre LIKE 'catalogo_prueba%'");
+            Sql("DELETE FROM servidores WHERE nombre LIKE 'catalogo_prueba%'");
         }
 
         static int Insertar(string sql, params object[] v) => Convert.ToInt32(Sql(sql + "; SELECT LAST_INSERT_ID()", v).Rows[0][0]);
@@ -101,18 +101,18 @@ namespace ImportadorBD.Tests
         [Fact]
         public void Listas_de_servidores_y_de_conexiones()
         {
-            int s = Servidor("catalogo3 lista");
-            int c = Conexion("catalogo3 con lista", s);
-            Sql("INSERT INTO programas (nombre, fh_inicio, id_conexion, id_servidor_ejecucion, id_periodicidad) VALUES ('catalogo3 prog', NOW(), @p0, @p1, 2)", c, s);
+            int s = Servidor("catalogo_prueba lista");
+            int c = Conexion("catalogo_prueba con lista", s);
+            Sql("INSERT INTO programas (nombre, fh_inicio, id_conexion, id_servidor_ejecucion, id_periodicidad) VALUES ('catalogo_prueba prog', NOW(), @p0, @p1, 2)", c, s);
             using (var f = Abrir("Servidores"))
             {
-                var fila = Fila(f, "catalogo3 lista");
-                Assert.Equal(new object[] { s, "catalogo3 prog", "catalogo3 con lista" },
+                var fila = Fila(f, "catalogo_prueba lista");
+                Assert.Equal(new object[] { s, "catalogo_prueba prog", "catalogo_prueba con lista" },
                     new[] { "Id", "Programas (ejecucion)", "Conexiones (destino)" }.Select(n => fila.Cells[n].Value));
 
                 Control<Button>(f, "NavConexionesButton").PerformClick();
-                fila = Fila(f, "catalogo3 con lista");
-                Assert.Equal(new object[] { c, "catalogo3 lista", "MariaDB Unicode" },
+                fila = Fila(f, "catalogo_prueba con lista");
+                Assert.Equal(new object[] { c, "catalogo_prueba lista", "MariaDB Unicode" },
                     new[] { "Id", "Servidor destino", "Driver" }.Select(n => fila.Cells[n].Value));
             }
         }
@@ -123,41 +123,41 @@ namespace ImportadorBD.Tests
             using (var f = Abrir("Servidores"))
             {
                 Clic(f, "NewButton");
-                Escribir(f, "NombreTextBox", "catalogo3 nuevo");
+                Escribir(f, "NombreTextBox", "catalogo_prueba nuevo");
                 Escribir(f, "IpTextBox", "127.0.0.1");
                 Control<NumericUpDown>(f.MainPanel_, "PuertoNumericUpDown").Value = 3307;
                 Escribir(f, "UsuarioTextBox", "espejo");
                 Escribir(f, "PasswordTextBox", "clave");
-                Escribir(f, "host_name_textbox", "equipo3");
+                Escribir(f, "host_name_textbox", "equipo_prueba");
                 var uc = f.MainPanel_.Controls.OfType<ServidoresUserControl>().Single();
                 Campo<TextBox>(uc, "IpPreTextBox").Text = "127.0.0.2";
                 Campo<TextBox>(uc, "PuertoPreTextBox").Text = "3310";
                 Clic(f, "AddUpdateButton");
                 Assert.Equal("Servidor agregado correctamente", Mensaje(f));
-                var r = Sql("SELECT ip, puerto, usuario, password, host_name, ip_pre, puerto_pre FROM servidores WHERE nombre = 'catalogo3 nuevo'").Rows[0];
-                Assert.Equal(new object[] { "127.0.0.1", 3307, "espejo", "clave", "equipo3", "127.0.0.2", 3310 }, r.ItemArray);
-                Fila(f, "catalogo3 nuevo");
+                var r = Sql("SELECT ip, puerto, usuario, password, host_name, ip_pre, puerto_pre FROM servidores WHERE nombre = 'catalogo_prueba nuevo'").Rows[0];
+                Assert.Equal(new object[] { "127.0.0.1", 3307, "espejo", "clave", "equipo_prueba", "127.0.0.2", 3310 }, r.ItemArray);
+                Fila(f, "catalogo_prueba nuevo");
             }
         }
 
         [Fact]
         public void Servidores_editar_y_guardar_con_PRE_y_nuevo_id()
         {
-            int s = Servidor("catalogo3 editar");
-            int c = Conexion("catalogo3 con editar", s);
+            int s = Servidor("catalogo_prueba editar");
+            int c = Conexion("catalogo_prueba con editar", s);
             int nuevoId = s + 1000;
             using (var f = Abrir("Servidores"))
             {
-                Editar(f, "catalogo3 editar");
+                Editar(f, "catalogo_prueba editar");
                 var uc = f.MainPanel_.Controls.OfType<ServidoresUserControl>().Single();
                 Assert.Equal("Guardar", Control<Button>(f.MainPanel_, "AddUpdateButton").Text);
                 Escribir(f, "IDTextBox", nuevoId.ToString());
-                Escribir(f, "NombreTextBox", "catalogo3 editado");
+                Escribir(f, "NombreTextBox", "catalogo_prueba editado");
                 Campo<TextBox>(uc, "IpPreTextBox").Text = "127.0.0.2";
                 Campo<TextBox>(uc, "PuertoPreTextBox").Text = "3310";
                 Clic(f, "AddUpdateButton");
                 Assert.Equal("Servidor guardado correctamente", Mensaje(f));
-                Assert.Equal(new object[] { "catalogo3 editado", "127.0.0.2", 3310 },
+                Assert.Equal(new object[] { "catalogo_prueba editado", "127.0.0.2", 3310 },
                     Sql("SELECT nombre, ip_pre, puerto_pre FROM servidores WHERE id_servidor = @p0", nuevoId).Rows[0].ItemArray);
                 // La conexión sigue a su servidor con el id nuevo.
                 Assert.Equal(nuevoId, Valor("SELECT id_servidor_destino FROM conexiones WHERE id_conexion = @p0", c));
@@ -174,26 +174,26 @@ namespace ImportadorBD.Tests
         [Fact]
         public void Servidores_guardar_con_ID_no_numerico_da_error()
         {
-            Servidor("catalogo3 id");
+            Servidor("catalogo_prueba id");
             using (var f = Abrir("Servidores"))
             {
-                Editar(f, "catalogo3 id");
+                Editar(f, "catalogo_prueba id");
                 Escribir(f, "IDTextBox", "x1");
-                Escribir(f, "NombreTextBox", "catalogo3 id cambiado");
+                Escribir(f, "NombreTextBox", "catalogo_prueba id cambiado");
                 Clic(f, "AddUpdateButton");
                 Assert.Equal("Error al indentificar el ID de servidor", Mensaje(f));
-                Assert.Null(Valor("SELECT 1 FROM servidores WHERE nombre = 'catalogo3 id cambiado'"));
+                Assert.Null(Valor("SELECT 1 FROM servidores WHERE nombre = 'catalogo_prueba id cambiado'"));
             }
         }
 
         [Fact]
         public void Servidores_eliminar_deja_sus_conexiones_sin_servidor()
         {
-            int s = Servidor("catalogo3 eliminar");
-            int c = Conexion("catalogo3 con huerfana", s);
+            int s = Servidor("catalogo_prueba eliminar");
+            int c = Conexion("catalogo_prueba con huerfana", s);
             using (var f = Abrir("Servidores"))
             {
-                Editar(f, "catalogo3 eliminar");
+                Editar(f, "catalogo_prueba eliminar");
                 Clic(f, "DeleteButton");
                 Assert.Equal("Servidor eliminado correctamente", Mensaje(f));
                 Assert.Null(Valor("SELECT 1 FROM servidores WHERE id_servidor = @p0", s));
@@ -207,16 +207,16 @@ namespace ImportadorBD.Tests
         [Fact]
         public void Conexiones_agregar_guarda_la_conexion_y_la_deja_en_edicion()
         {
-            int s = Servidor("catalogo3 destino");
+            int s = Servidor("catalogo_prueba destino");
             using (var f = Abrir("Conexiones"))
             {
                 Clic(f, "NewButton");
-                Escribir(f, "NombreTextBox", "catalogo3 nueva");
+                Escribir(f, "NombreTextBox", "catalogo_prueba nueva");
                 Control<ComboBox>(f.MainPanel_, "ServidorComboBox").SelectedValue = s;
                 Control<ComboBox>(f.MainPanel_, "DriverComboBox").SelectedValue = 1;
                 Clic(f, "AddUpdateButton");
                 Assert.Equal("Conexión agregada correctamente", Mensaje(f));
-                var id = Valor("SELECT id_conexion FROM conexiones WHERE nombre = 'catalogo3 nueva' AND id_servidor_destino = @p0 AND id_driver = 1", s);
+                var id = Valor("SELECT id_conexion FROM conexiones WHERE nombre = 'catalogo_prueba nueva' AND id_servidor_destino = @p0 AND id_driver = 1", s);
                 Assert.NotNull(id);
                 Assert.Equal("Guardar", Control<Button>(f.MainPanel_, "AddUpdateButton").Text);
                 Assert.Equal(id.ToString(), Control<TextBox>(f.MainPanel_, "IDTextBox").Text);
@@ -226,40 +226,40 @@ namespace ImportadorBD.Tests
         [Fact]
         public void Conexiones_sin_driver_faltan_campos()
         {
-            int s = Servidor("catalogo3 destino");
-            Sql("UPDATE conexiones SET id_driver = 1 WHERE id_conexion = @p0", Conexion("catalogo3 abierta", s));
+            int s = Servidor("catalogo_prueba destino");
+            Sql("UPDATE conexiones SET id_driver = 1 WHERE id_conexion = @p0", Conexion("catalogo_prueba abierta", s));
             using (var f = Abrir("Conexiones"))
             {
-                Editar(f, "catalogo3 abierta");
+                Editar(f, "catalogo_prueba abierta");
                 Clic(f, "NewButton");
-                Escribir(f, "NombreTextBox", "catalogo3 incompleta");
+                Escribir(f, "NombreTextBox", "catalogo_prueba incompleta");
                 Control<ComboBox>(f.MainPanel_, "ServidorComboBox").SelectedValue = s;
                 Clic(f, "AddUpdateButton");
                 Assert.Equal("Faltan campos por completar", Mensaje(f));
-                Assert.Null(Valor("SELECT 1 FROM conexiones WHERE nombre = 'catalogo3 incompleta'"));
+                Assert.Null(Valor("SELECT 1 FROM conexiones WHERE nombre = 'catalogo_prueba incompleta'"));
             }
         }
 
         [Fact]
         public void Conexiones_editar_y_guardar()
         {
-            int s = Servidor("catalogo3 destino");
-            int s2 = Servidor("catalogo3 destino 2");
-            int c = Conexion("catalogo3 editar", s);
+            int s = Servidor("catalogo_prueba destino");
+            int s2 = Servidor("catalogo_prueba destino 2");
+            int c = Conexion("catalogo_prueba editar", s);
             using (var f = Abrir("Conexiones"))
             {
-                Editar(f, "catalogo3 editar");
+                Editar(f, "catalogo_prueba editar");
                 Assert.Equal(s, Convert.ToInt32(Control<ComboBox>(f.MainPanel_, "ServidorComboBox").SelectedValue));
-                Escribir(f, "NombreTextBox", "catalogo3 editada");
+                Escribir(f, "NombreTextBox", "catalogo_prueba editada");
                 Control<ComboBox>(f.MainPanel_, "ServidorComboBox").SelectedValue = s2;
                 Control<ComboBox>(f.MainPanel_, "DriverComboBox").SelectedValue = 1;
                 Clic(f, "AddUpdateButton");
                 Assert.Equal("Conexión guardada correctamente", Mensaje(f));
-                Assert.Equal(new object[] { "catalogo3 editada", s2, 1 },
+                Assert.Equal(new object[] { "catalogo_prueba editada", s2, 1 },
                     Sql("SELECT nombre, id_servidor_destino, id_driver FROM conexiones WHERE id_conexion = @p0", c).Rows[0].ItemArray);
                 // Sin servidor (se borró en Servidores), abierta tras otra que lo tiene.
                 Sql("UPDATE conexiones SET id_servidor_destino = NULL WHERE id_conexion = @p0", c);
-                Editar(f, "catalogo3 editada");
+                Editar(f, "catalogo_prueba editada");
                 Assert.Equal(-1, Control<ComboBox>(f.MainPanel_, "ServidorComboBox").SelectedIndex);
             }
         }
@@ -267,12 +267,12 @@ namespace ImportadorBD.Tests
         [Fact]
         public void Conexiones_parametros_agregar_cambiar_y_eliminar()
         {
-            int c = Conexion("catalogo3 parametros", Servidor("catalogo3 destino"));
+            int c = Conexion("catalogo_prueba parametros", Servidor("catalogo_prueba destino"));
             Sql("INSERT INTO conexiones_parametros_valores VALUES (@p0, 1, '127.0.0.1')", c);
             Func<object> valor = () => Valor("SELECT valor FROM conexiones_parametros_valores WHERE id_conexion = @p0 AND id_parametro = 3", c);
             using (var f = Abrir("Conexiones"))
             {
-                Editar(f, "catalogo3 parametros");
+                Editar(f, "catalogo_prueba parametros");
                 var grid = Control<DataGridView>(f.MainPanel_, "ParametrosDataGridView");
                 Assert.True(Esperar(() => ((DataGridViewComboBoxColumn)grid.Columns["Parametro"]).DataSource != null));
                 int i = grid.NewRowIndex;
@@ -304,10 +304,10 @@ namespace ImportadorBD.Tests
         [Fact]
         public void Conexiones_modelo_Bak_se_guarda_al_marcar_y_desmarcar()
         {
-            int c = Conexion("catalogo3 bak", Servidor("catalogo3 destino"));
+            int c = Conexion("catalogo_prueba bak", Servidor("catalogo_prueba destino"));
             using (var f = Abrir("Conexiones"))
             {
-                Editar(f, "catalogo3 bak");
+                Editar(f, "catalogo_prueba bak");
                 var uc = f.MainPanel_.Controls.OfType<ConexionesUserControl>().Single();
                 var check = Campo<CheckBox>(uc, "ModeloBakCheck");
                 Assert.True(check.Visible);
@@ -322,14 +322,14 @@ namespace ImportadorBD.Tests
         [Fact]
         public void Conexiones_eliminar_en_uso_se_rechaza_con_la_lista()
         {
-            int s = Servidor("catalogo3 destino");
-            int c = Conexion("catalogo3 en uso", s);
-            Sql("INSERT INTO esquemas (id_conexion, nombre) VALUES (@p0, 'catalogo3_esq')", c);
-            Sql("INSERT INTO programas (nombre, fh_inicio, id_conexion, id_periodicidad) VALUES ('catalogo3 prog', NOW(), @p0, 2)", c);
+            int s = Servidor("catalogo_prueba destino");
+            int c = Conexion("catalogo_prueba en uso", s);
+            Sql("INSERT INTO esquemas (id_conexion, nombre) VALUES (@p0, 'catalogo_prueba_esq')", c);
+            Sql("INSERT INTO programas (nombre, fh_inicio, id_conexion, id_periodicidad) VALUES ('catalogo_prueba prog', NOW(), @p0, 2)", c);
             Sql("INSERT INTO conexiones_parametros_valores VALUES (@p0, 1, '127.0.0.1')", c);
             using (var f = Abrir("Conexiones"))
             {
-                Editar(f, "catalogo3 en uso");
+                Editar(f, "catalogo_prueba en uso");
                 var textos = Responder(DialogResult.OK);
                 Clic(f, "DeleteButton");
                 Assert.Single(textos);
@@ -344,11 +344,11 @@ namespace ImportadorBD.Tests
         [Fact]
         public void Conexiones_eliminar_confirmada_borra_tambien_sus_parametros()
         {
-            int c = Conexion("catalogo3 sin uso", Servidor("catalogo3 destino"));
+            int c = Conexion("catalogo_prueba sin uso", Servidor("catalogo_prueba destino"));
             Sql("INSERT INTO conexiones_parametros_valores VALUES (@p0, 1, '127.0.0.1'), (@p0, 3, 'ventas')", c);
             using (var f = Abrir("Conexiones"))
             {
-                Editar(f, "catalogo3 sin uso");
+                Editar(f, "catalogo_prueba sin uso");
                 var textos = Responder(DialogResult.Yes);
                 Clic(f, "DeleteButton");
                 Assert.Contains("solo tiene sus parámetros", textos.Single());
