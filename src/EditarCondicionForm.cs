@@ -435,12 +435,12 @@ namespace ImportadorBD.Presentacion
                 int id_Variable = int.Parse(VariableComboBox.SelectedValue.ToString());
                 if (MainF.conexionServidor.updateVariable(id_Variable, nombreVariable,valorVariable))
                 {
-                    MainF.showMsg("Variable guardada correctamente",2,true);
+                    MainF.showMsg("Variable guardada correctamente", (int)MainForm.tiposMsg.Informacion,true);
                     refreshVariablesComboBox(true);
                 }
                 else
                 {
-                    MainF.showMsg("Error al guardar la variable",4,true);
+                    MainF.showMsg("Error al guardar la variable", (int)MainForm.tiposMsg.Error,true);
                 }
             }
             else
@@ -450,17 +450,17 @@ namespace ImportadorBD.Presentacion
                 {
                     if (MainF.conexionServidor.addVariable(nombreVariable, valorVariable))
                     {
-                        MainF.showMsg("Variable agregada correctamente",2,true);
+                        MainF.showMsg("Variable agregada correctamente", (int)MainForm.tiposMsg.Informacion,true);
                         refreshVariablesComboBox(true);
                     }
                     else
                     {
-                        MainF.showMsg("Error al agregar la variable",4,true);
+                        MainF.showMsg("Error al agregar la variable", (int)MainForm.tiposMsg.Error,true);
                     }
                 }
                 else
                 {
-                    MainF.showMsg("Se debe definir un nombre para la variable",4,true);
+                    MainF.showMsg("Se debe definir un nombre para la variable", (int)MainForm.tiposMsg.Error,true);
                 }
             }
         }
@@ -524,13 +524,13 @@ namespace ImportadorBD.Presentacion
                 int id_Variable = int.Parse(VariableComboBox.SelectedValue.ToString());
                 if (MainF.conexionServidor.deleteVariable(id_Variable))
                 {
-                    MainF.showMsg("Variable eliminada correctamente",2,true);
+                    MainF.showMsg("Variable eliminada correctamente", (int)MainForm.tiposMsg.Informacion,true);
                     // There is no selection to keep, since the name no longer exists.
                     refreshVariablesComboBox();
                 }
                 else
                 {
-                    MainF.showMsg("Error al eliminar la variable",4,true);
+                    MainF.showMsg("Error al eliminar la variable", (int)MainForm.tiposMsg.Error,true);
                 }
             }
         }

@@ -137,9 +137,9 @@ namespace ImportadorBD.Presentacion
         {
             switch (tipo)
             {
-                case 2: return Color.FromArgb(198, 239, 206);
-                case 3: return Color.FromArgb(255, 235, 156);
-                case 4: return Color.FromArgb(255, 199, 206);
+                case (int)tiposMsg.Informacion: return Color.FromArgb(198, 239, 206);
+                case (int)tiposMsg.Aviso: return Color.FromArgb(255, 235, 156);
+                case (int)tiposMsg.Error: return Color.FromArgb(255, 199, 206);
                 default: return Color.FromArgb(221, 235, 247);
             }
         }

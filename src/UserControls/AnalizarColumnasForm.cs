@@ -357,7 +357,7 @@ namespace ImportadorBD.Presentacion.UserControls
             {
                 if (string.IsNullOrEmpty(err))
                 {
-                    MainF.showMsg((crear ? "Clave creada" : "Clave quitada") + " en destino.", 2, true);
+                    MainF.showMsg((crear ? "Clave creada" : "Clave quitada") + " en destino.", (int)MainForm.tiposMsg.Informacion, true);
                     // On success the comparison runs again, and that refresh turns the button back
                     // on. On error the button has to be turned on here instead.
                     CompararClaves();   // refresca para verla "Coincide" o ya sin sobrar
@@ -365,7 +365,7 @@ namespace ImportadorBD.Presentacion.UserControls
                 else
                 {
                     btnCompararClaves.Enabled = true;
-                    MainF.showMsg("No se pudo " + (crear ? "crear" : "quitar") + " la clave: " + err, 4, true);
+                    MainF.showMsg("No se pudo " + (crear ? "crear" : "quitar") + " la clave: " + err, (int)MainForm.tiposMsg.Error, true);
                 }
             });
         }
@@ -390,7 +390,7 @@ namespace ImportadorBD.Presentacion.UserControls
                 if (dt == null || dt.Rows.Count == 0)
                 {
                     lblEstado.Text = "No se pudo analizar (¿sin conexión o sin columnas?).";
-                    MainF.showMsg("No se pudo analizar las columnas (revisa conexión origen/destino).", 4, true);
+                    MainF.showMsg("No se pudo analizar las columnas (revisa conexión origen/destino).", (int)MainForm.tiposMsg.Error, true);
                     return;
                 }
                 vista = new System.Data.DataView(dt);
@@ -548,7 +548,7 @@ namespace ImportadorBD.Presentacion.UserControls
             }
             if (aExcluir.Count == 0)
             {
-                MainF.showMsg("No hay columnas desmarcadas para excluir.", 1, true);
+                MainF.showMsg("No hay columnas desmarcadas para excluir.", (int)MainForm.tiposMsg.Neutro, true);
                 return;
             }
             if (MessageBox.Show("Se van a EXCLUIR del volcado " + aExcluir.Count + " columna(s) desmarcadas.\r\n"
@@ -590,14 +590,14 @@ namespace ImportadorBD.Presentacion.UserControls
                 btnOrigen.Enabled = btnDestino.Enabled = true;
                 int filas = r == null ? 0 : r[0];
                 // A null result means the background work produced nothing, so every id is counted
-                // as failed and the message is shown at level 4 rather than 2.
+                // as failed and the message is shown as Error rather than Informacion.
                 int fallos = r == null ? aExcluir.Count : r[1];
                 int drop = r == null ? 0 : r[2];
                 MainF.showMsg("Columnas excluidas del volcado: " + filas
                     + (fallos > 0 ? " (fallaron " + fallos + ")" : "")
                     + (dropDestino ? " · eliminadas del destino: " + drop : "")
                     + ". Reejecuta el volcado para probar con las restantes.",
-                    fallos > 0 ? 4 : 2, true);
+                    fallos > 0 ? (int)MainForm.tiposMsg.Error : (int)MainForm.tiposMsg.Informacion, true);
                 // The analysis always runs again against SOURCE after an exclusion, even if the
                 // last analysis was TARGET, so the grid shows the new state of the dump.
                 Analizar(true);
@@ -623,7 +623,7 @@ namespace ImportadorBD.Presentacion.UserControls
             }
             if (aIncluir.Count == 0)
             {
-                MainF.showMsg("Marca (columna Incluir) las columnas NUEVAS que quieras añadir al volcado.", 1, true);
+                MainF.showMsg("Marca (columna Incluir) las columnas NUEVAS que quieras añadir al volcado.", (int)MainForm.tiposMsg.Neutro, true);
                 return;
             }
             if (MessageBox.Show("Se van a AÑADIR al volcado " + aIncluir.Count + " columna(s) del origen "
@@ -658,7 +658,7 @@ namespace ImportadorBD.Presentacion.UserControls
                 MainF.showMsg("Columnas añadidas al volcado: " + creadas
                     + (string.IsNullOrEmpty(avisos) ? "" : " (con avisos)")
                     + ". Crea/actualiza la tabla destino y reejecuta si procede.",
-                    string.IsNullOrEmpty(avisos) ? 2 : 4, true);
+                    string.IsNullOrEmpty(avisos) ? (int)MainForm.tiposMsg.Informacion : (int)MainForm.tiposMsg.Error, true);
                 // After new columns are added, the analysis runs again against SOURCE. That
                 // recount refreshes the columns that are still new.
                 Analizar(true);

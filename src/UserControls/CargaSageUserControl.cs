@@ -299,7 +299,7 @@ namespace ImportadorBD.Presentacion.UserControls
                 // Stays disabled until the continuation runs, so two generations never overlap
                 // within one dialog.
                 bAnalizar.Enabled = false;
-                MainF.showMsg(string.Format("Generando {0}/{1} para depurar…", ej, mes), 1, false);
+                MainF.showMsg(string.Format("Generando {0}/{1} para depurar…", ej, mes), (int)MainForm.tiposMsg.Neutro, false);
                 Task.Factory.StartNew(() => MainF.conexionServidor.generarConsultasAnalitica_EAR(0, ej, mes))
                     .ContinueWith(t =>
                     {
@@ -311,11 +311,11 @@ namespace ImportadorBD.Presentacion.UserControls
                         {
                             bAnalizar.Enabled = true;
                             if (t.IsFaulted)
-                                MainF.showMsg("Error generando: " + (t.Exception != null && t.Exception.InnerException != null ? t.Exception.InnerException.Message : "?"), 4, true);
+                                MainF.showMsg("Error generando: " + (t.Exception != null && t.Exception.InnerException != null ? t.Exception.InnerException.Message : "?"), (int)MainForm.tiposMsg.Error, true);
                             else
                             {
                                 pintar(ConstruirDiagAsuntos(t.Result, proyectosSage));
-                                MainF.showMsg(string.Format("Depuración {0}/{1} lista.", ej, mes), 2, true);
+                                MainF.showMsg(string.Format("Depuración {0}/{1} lista.", ej, mes), (int)MainForm.tiposMsg.Informacion, true);
                             }
                         });
                     });
@@ -453,7 +453,7 @@ namespace ImportadorBD.Presentacion.UserControls
                     cbo.ValueMember = "id_asunto";
                     cbo.DataSource = dt;
                 }
-                catch (Exception ex) { MainF.showMsg("No se pudieron cargar los analíticos: " + ex.Message, 4, true); }
+                catch (Exception ex) { MainF.showMsg("No se pudieron cargar los analíticos: " + ex.Message, (int)MainForm.tiposMsg.Error, true); }
             };
             bBuscar.Click += delegate { cargarCand(); };
             chkObras.CheckedChanged += delegate { cargarCand(); };
@@ -473,7 +473,7 @@ namespace ImportadorBD.Presentacion.UserControls
                 // tabs fall back to one month.
                 int mesesAtras = meses[cboAl.SelectedIndex < 0 ? 4 : cboAl.SelectedIndex];
                 try { gUso.DataSource = MainF.conexionServidor.getUsoAnaliticoGranel(mesesAtras); }
-                catch (Exception ex) { MainF.showMsg("Error uso: " + ex.Message, 4, true); }
+                catch (Exception ex) { MainF.showMsg("Error uso: " + ex.Message, (int)MainForm.tiposMsg.Error, true); }
             };
 
             // ----- analíticos requeridos vs Sage -----
@@ -485,7 +485,7 @@ namespace ImportadorBD.Presentacion.UserControls
                 // Read on the UI thread before the task starts, because the task must not read the
                 // checkbox.
                 bool soloFaltan = chkFaltan.Checked;
-                MainF.showMsg("Analizando analíticos requeridos vs Sage…", 1, false);
+                MainF.showMsg("Analizando analíticos requeridos vs Sage…", (int)MainForm.tiposMsg.Neutro, false);
                 Task.Factory.StartNew<DataTable>(delegate()
                 {
                     DataTable req = MainF.conexionServidor.getAnaliticosRequeridosGranel(mesesAtras);
@@ -531,11 +531,11 @@ namespace ImportadorBD.Presentacion.UserControls
                     {
                         bAnalizar.Enabled = true;
                         if (t.IsFaulted)
-                            MainF.showMsg("Error analizando: " + (t.Exception != null && t.Exception.InnerException != null ? t.Exception.InnerException.Message : "?"), 4, true);
+                            MainF.showMsg("Error analizando: " + (t.Exception != null && t.Exception.InnerException != null ? t.Exception.InnerException.Message : "?"), (int)MainForm.tiposMsg.Error, true);
                         else
                         {
                             gReq.DataSource = t.Result;
-                            MainF.showMsg("Analíticos: " + t.Result.Rows.Count + (chkFaltan.Checked ? " que faltan en Sage." : " requeridos."), 2, true);
+                            MainF.showMsg("Analíticos: " + t.Result.Rows.Count + (chkFaltan.Checked ? " que faltan en Sage." : " requeridos."), (int)MainForm.tiposMsg.Informacion, true);
                         }
                     });
                 });
@@ -555,31 +555,31 @@ namespace ImportadorBD.Presentacion.UserControls
             bMap.Click += delegate
             {
                 string code = codeSel();
-                if (string.IsNullOrWhiteSpace(code)) { MainF.showMsg("Selecciona un analítico de la lista.", 3, true); return; }
-                if (cbo.SelectedValue == null)       { MainF.showMsg("Elige a qué analítico existente mapearlo.", 3, true); return; }
+                if (string.IsNullOrWhiteSpace(code)) { MainF.showMsg("Selecciona un analítico de la lista.", (int)MainForm.tiposMsg.Aviso, true); return; }
+                if (cbo.SelectedValue == null)       { MainF.showMsg("Elige a qué analítico existente mapearlo.", (int)MainForm.tiposMsg.Aviso, true); return; }
                 // 0 means the code is not an intranet asunto, so no equivalence can be written.
                 // Creating the project is the only way to resolve it.
                 int idOrig = MainF.conexionServidor.getIdAsunto(code);
                 if (idOrig == 0)
-                { MainF.showMsg("'" + code + "' no es un asunto de intranet, no se puede mapear por equivalencia. Créalo en Sage.", 3, true); return; }
+                { MainF.showMsg("'" + code + "' no es un asunto de intranet, no se puede mapear por equivalencia. Créalo en Sage.", (int)MainForm.tiposMsg.Aviso, true); return; }
                 int idDest = Convert.ToInt32(cbo.SelectedValue);
                 string dest = Convert.ToString(cbo.Text);
                 if (MessageBox.Show("Mapear el analítico '" + code + "' → '" + dest + "' (equivalente en intranet.asuntos, también EAR).\r\nSus gastos se agruparán en ese centro de coste. ¿Continuar?", "Mapear a existente", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return;
                 // After a successful mapping the analysis is rerun so the list shows the new
                 // state.
                 try
-                { MainF.conexionServidor.setAsuntoAnaliticoEquiv(idOrig, idDest, true); MainF.showMsg("Mapeado '" + code + "' → '" + dest + "'.", 2, true); analizar(); }
-                catch (Exception ex) { MainF.showMsg("Error mapeando: " + ex.Message, 4, true); }
+                { MainF.conexionServidor.setAsuntoAnaliticoEquiv(idOrig, idDest, true); MainF.showMsg("Mapeado '" + code + "' → '" + dest + "'.", (int)MainForm.tiposMsg.Informacion, true); analizar(); }
+                catch (Exception ex) { MainF.showMsg("Error mapeando: " + ex.Message, (int)MainForm.tiposMsg.Error, true); }
             };
 
             // Crear en Sage: elige empresa por prefijo (SM/SE→1003; resto→1001).
             bCrear.Click += delegate
             {
                 string code = codeSel();
-                if (string.IsNullOrWhiteSpace(code)) { MainF.showMsg("Selecciona un analítico de la lista.", 3, true); return; }
+                if (string.IsNullOrWhiteSpace(code)) { MainF.showMsg("Selecciona un analítico de la lista.", (int)MainForm.tiposMsg.Aviso, true); return; }
                 // The company is chosen from the code prefix using the same rule as the list.
                 int emp = EmpresaAnalitico(code);
-                if (!AsegurarImportacionesODBC()) { MainF.showMsg("No se pudo conectar a Sage (ODBC).", 4, true); return; }
+                if (!AsegurarImportacionesODBC()) { MainF.showMsg("No se pudo conectar a Sage (ODBC).", (int)MainForm.tiposMsg.Error, true); return; }
                 if (MessageBox.Show("Crear el proyecto '" + code + "' en SAGE, empresa " + emp + " (dbo.Proyectos).\r\nSe simulará primero (rollback). ¿Continuar?", "Crear proyecto en Sage", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes) return;
                 try
                 {
@@ -588,10 +588,10 @@ namespace ImportadorBD.Presentacion.UserControls
                     int f = MainF.importaciones.crearProyectoSage(emp, code, "Alta automatica", false);   // simulación
                     if (MessageBox.Show("Simulación OK (insertaría " + f + " fila). ¿CREARLO de verdad en Sage empresa " + emp + "?", "Confirmar creación REAL", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes) return;
                     MainF.importaciones.crearProyectoSage(emp, code, "Alta automatica", true);           // REAL
-                    MainF.showMsg("Proyecto '" + code + "' creado en Sage empresa " + emp + ".", 2, true);
+                    MainF.showMsg("Proyecto '" + code + "' creado en Sage empresa " + emp + ".", (int)MainForm.tiposMsg.Informacion, true);
                     analizar();
                 }
-                catch (Exception ex) { MainF.showMsg("Error creando proyecto: " + (ex.InnerException ?? ex).Message, 4, true); }
+                catch (Exception ex) { MainF.showMsg("Error creando proyecto: " + (ex.InnerException ?? ex).Message, (int)MainForm.tiposMsg.Error, true); }
             };
 
             // Both panels load once as the dialog opens, before ShowDialog blocks.
@@ -605,7 +605,7 @@ namespace ImportadorBD.Presentacion.UserControls
             // Fills the history grid with per-period counts for the chosen scope and type. Refuses
             // to start while a load runs, and keeps the action buttons locked until the result is
             // back.
-            if (backgroundWorker1.IsBusy) { MainF.showMsg("Hay una carga en curso; espere a que termine.", 3, true); return; }
+            if (backgroundWorker1.IsBusy) { MainF.showMsg("Hay una carga en curso; espere a que termine.", (int)MainForm.tiposMsg.Aviso, true); return; }
             bool ear = string.Equals(tipo, "EAR", StringComparison.OrdinalIgnoreCase);
             ComboBox combo = ear ? comboAlcanceEAR : comboAlcancePerd;
             DataGridView grid = ear ? gridHistEAR : gridHistPerd;
@@ -614,7 +614,7 @@ namespace ImportadorBD.Presentacion.UserControls
             int mesesAtras = meses[(combo.SelectedIndex < 0 ? 0 : combo.SelectedIndex)];
 
             SetBotones(false);   // no lanzar otro proceso mientras verifica
-            MainF.showMsg("Verificando contra Sage…", 1, false);
+            MainF.showMsg("Verificando contra Sage…", (int)MainForm.tiposMsg.Neutro, false);
             Task.Factory.StartNew(() =>
                 MainF.conexionServidor.verificarAnaliticaResumen(mesesAtras, tipo))
                 .ContinueWith(t =>
@@ -628,14 +628,14 @@ namespace ImportadorBD.Presentacion.UserControls
                         {
                             SetBotones(true);
                             if (t.IsFaulted)
-                                MainF.showMsg("Error verificando: " + (t.Exception != null && t.Exception.InnerException != null ? t.Exception.InnerException.Message : "?"), 4, true);
+                                MainF.showMsg("Error verificando: " + (t.Exception != null && t.Exception.InnerException != null ? t.Exception.InnerException.Message : "?"), (int)MainForm.tiposMsg.Error, true);
                             else
                             {
                                 grid.DataSource = t.Result;
                                 // Header tooltips are reapplied because rebinding the grid
                                 // regenerates its columns.
                                 PonerTooltipsHistorico(grid);
-                                MainF.showMsg("Verificación completada: " + t.Result.Rows.Count + " periodo(s).", 2, true);
+                                MainF.showMsg("Verificación completada: " + t.Result.Rows.Count + " periodo(s).", (int)MainForm.tiposMsg.Informacion, true);
                             }
                         }));
                     }
@@ -651,7 +651,7 @@ namespace ImportadorBD.Presentacion.UserControls
         // materializar todo el histórico de Sage en memoria a la vez.
         private void ReconciliarEnGrid(string tipo)
         {
-            if (backgroundWorker1.IsBusy) { MainF.showMsg("Hay una carga en curso; espere a que termine.", 3, true); return; }
+            if (backgroundWorker1.IsBusy) { MainF.showMsg("Hay una carga en curso; espere a que termine.", (int)MainForm.tiposMsg.Aviso, true); return; }
             bool ear = string.Equals(tipo, "EAR", StringComparison.OrdinalIgnoreCase);
             ComboBox combo = ear ? comboAlcanceEAR : comboAlcancePerd;
             DataGridView grid = ear ? gridHistEAR : gridHistPerd;
@@ -664,7 +664,7 @@ namespace ImportadorBD.Presentacion.UserControls
             SetBotones(false);
             if (progressBarCargaSage != null) progressBarCargaSage.Value = 0;
             AppendLog("=== Reconciliación " + tipo + " (" + (mesesAtras > 0 ? "últimos " + mesesAtras + " meses" : "a origen") + ") — " + nSlots + " apunte(s) ===");
-            MainF.showMsg("Reconciliando contra Sage (faltan/editados)…", 1, false);
+            MainF.showMsg("Reconciliando contra Sage (faltan/editados)…", (int)MainForm.tiposMsg.Neutro, false);
 
             Task.Factory.StartNew(() =>
             {
@@ -724,7 +724,7 @@ namespace ImportadorBD.Presentacion.UserControls
                         // ended.
                         if (progressBarCargaSage != null) progressBarCargaSage.Value = 100;
                         if (t.IsFaulted)
-                        { AppendLog("ERROR: " + (t.Exception != null && t.Exception.InnerException != null ? t.Exception.InnerException.Message : "?")); MainF.showMsg("Error reconciliando.", 4, true); }
+                        { AppendLog("ERROR: " + (t.Exception != null && t.Exception.InnerException != null ? t.Exception.InnerException.Message : "?")); MainF.showMsg("Error reconciliando.", (int)MainForm.tiposMsg.Error, true); }
                         else
                         {
                             object[] res = t.Result;
@@ -735,7 +735,7 @@ namespace ImportadorBD.Presentacion.UserControls
                                 grid.Columns["Comentario"].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
                             AppendLog("=== FIN: " + tf + " faltan, " + te + " editados (" + (all == null ? 0 : all.Rows.Count) + " apuntes). Pulsa una fila para comparar previsto vs Sage. ===");
                             if (resultLabel != null) resultLabel.Text = tf + " faltan / " + te + " editados";
-                            MainF.showMsg("Reconciliación: " + tf + " faltan, " + te + " editados.", (tf + te) > 0 ? 3 : 2, true);
+                            MainF.showMsg("Reconciliación: " + tf + " faltan, " + te + " editados.", (tf + te) > 0 ? (int)MainForm.tiposMsg.Aviso : (int)MainForm.tiposMsg.Informacion, true);
                         }
                     }));
                 }
@@ -788,7 +788,7 @@ namespace ImportadorBD.Presentacion.UserControls
                     cotejo.ShowDialog(this);
                 }
             }
-            catch (Exception ex) { MainF.showMsg("No se pudo abrir el cotejo: " + ex.Message, 4, true); }
+            catch (Exception ex) { MainF.showMsg("No se pudo abrir el cotejo: " + ex.Message, (int)MainForm.tiposMsg.Error, true); }
         }
 
         // Ventana de cotejo: PREVISTO (log) a la izquierda, coincidencias en Sage a la derecha
@@ -921,12 +921,12 @@ namespace ImportadorBD.Presentacion.UserControls
         {
             // Only the first matching log row is used.
             DataTable info = MainF.conexionServidor.getApunteLogInfo(ejercicio, periodo, asiento, apunte, comentario);
-            if (info.Rows.Count == 0) { MainF.showMsg("No se encontró el apunte en el log.", 4, true); return false; }
+            if (info.Rows.Count == 0) { MainF.showMsg("No se encontró el apunte en el log.", (int)MainForm.tiposMsg.Error, true); return false; }
             long idLog = Convert.ToInt64(info.Rows[0]["id"]);
             string sq = Convert.ToString(info.Rows[0]["Sq"]);
             string colUid = Convert.ToString(info.Rows[0]["IdSageCol"]);
             // Without a stored statement there is nothing to replay.
-            if (string.IsNullOrWhiteSpace(sq)) { MainF.showMsg("El apunte no tiene sentencia SQL guardada; no se puede imputar.", 3, true); return false; }
+            if (string.IsNullOrWhiteSpace(sq)) { MainF.showMsg("El apunte no tiene sentencia SQL guardada; no se puede imputar.", (int)MainForm.tiposMsg.Aviso, true); return false; }
 
             // Closed periods get an extra confirmation with No as the default button, so pressing
             // Enter does not confirm.
@@ -937,14 +937,14 @@ namespace ImportadorBD.Presentacion.UserControls
             }
             if (MessageBox.Show("Se IMPUTARÁ este apunte en SAGE REAL (importe previsto).\r\nApunte: " + apunte + "  ·  " + ejercicio + "/" + periodo + (usaAsiento ? "  ·  asiento " + asiento : "") + "\r\n\r\nSe hará primero una SIMULACIÓN (rollback). ¿Continuar?",
                                 "Prevalece Doraemon — imputar en SAGE", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes) return false;
-            if (!AsegurarImportacionesODBC()) { MainF.showMsg("No se pudo conectar a SAGE (ODBC).", 4, true); return false; }
+            if (!AsegurarImportacionesODBC()) { MainF.showMsg("No se pudo conectar a SAGE (ODBC).", (int)MainForm.tiposMsg.Error, true); return false; }
 
             string uidSimulado;
             // Dry run with false. It must return the UID the insert would receive; otherwise
             // nothing is written.
             try { uidSimulado = MainF.importaciones.reimputarApunteSage(sq, false); }
-            catch (Exception ex) { MainF.showMsg("Error en la simulación: " + (ex.InnerException ?? ex).Message, 4, true); return false; }
-            if (string.IsNullOrEmpty(uidSimulado)) { MainF.showMsg("La simulación no capturó UID (revisar la sentencia del apunte).", 4, true); return false; }
+            catch (Exception ex) { MainF.showMsg("Error en la simulación: " + (ex.InnerException ?? ex).Message, (int)MainForm.tiposMsg.Error, true); return false; }
+            if (string.IsNullOrEmpty(uidSimulado)) { MainF.showMsg("La simulación no capturó UID (revisar la sentencia del apunte).", (int)MainForm.tiposMsg.Error, true); return false; }
             if (MessageBox.Show("Simulación OK. UID que generaría: " + Uid8(uidSimulado) + "\r\n\r\n¿INSERTAR de verdad en SAGE?", "Confirmar imputación REAL", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes) return false;
 
             // anti-duplicado: si ya está en Sage no se inserta
@@ -953,11 +953,11 @@ namespace ImportadorBD.Presentacion.UserControls
             // gap between counting and inserting as short as possible.
             try { existentes = MainF.importaciones.contarApunteSage(1001, ejercicio, periodo, proyecto, comentario, asiento, usaAsiento, usaProyecto); }
             catch { existentes = 0; }
-            if (existentes > 0) { MainF.showMsg("Ese apunte YA existe en Sage (" + existentes + "); NO se inserta (evitar duplicar). Vuelve a Reconciliar.", 3, true); return false; }
+            if (existentes > 0) { MainF.showMsg("Ese apunte YA existe en Sage (" + existentes + "); NO se inserta (evitar duplicar). Vuelve a Reconciliar.", (int)MainForm.tiposMsg.Aviso, true); return false; }
 
             string uid;
             try { uid = MainF.importaciones.reimputarApunteSage(sq, true); }
-            catch (Exception ex) { MainF.showMsg("Error imputando en SAGE: " + (ex.InnerException ?? ex).Message, 4, true); return false; }
+            catch (Exception ex) { MainF.showMsg("Error imputando en SAGE: " + (ex.InnerException ?? ex).Message, (int)MainForm.tiposMsg.Error, true); return false; }
             // The insert has already happened, so a failure to store the UID is only logged and
             // the method still returns true. The entry then counts as lacking a UID until the UIDs
             // are repaired.
@@ -966,7 +966,7 @@ namespace ImportadorBD.Presentacion.UserControls
 
             AppendLog("IMPUTADO en SAGE: " + apunte + " " + ejercicio + "/" + periodo + (usaAsiento ? " as=" + asiento : "") + " proy=" + proyecto + " -> UID " + Uid8(uid));
             ImportadorBD.Logica.ImportadorLogger.Info("[APP] Reconciliación: apunte imputado en SAGE id_log=" + idLog + " " + apunte + " " + ejercicio + "/" + periodo + " uid=" + uid);
-            MainF.showMsg("Apunte imputado en SAGE (UID " + Uid8(uid) + "). Vuelve a Reconciliar para refrescar.", 2, true);
+            MainF.showMsg("Apunte imputado en SAGE (UID " + Uid8(uid) + "). Vuelve a Reconciliar para refrescar.", (int)MainForm.tiposMsg.Informacion, true);
             return true;
         }
 
@@ -975,7 +975,7 @@ namespace ImportadorBD.Presentacion.UserControls
         private bool PrevaleceSage(string apunte, int ejercicio, int periodo, long asiento, string comentario, DataGridView gSage)
         {
             if (gSage == null || gSage.Rows.Count == 0)
-            { MainF.showMsg("No hay fila de Sage (este apunte FALTA). Usa 'Prevalece Doraemon' para imputarlo.", 3, true); return false; }
+            { MainF.showMsg("No hay fila de Sage (este apunte FALTA). Usa 'Prevalece Doraemon' para imputarlo.", (int)MainForm.tiposMsg.Aviso, true); return false; }
             // With no current row, the first Sage row is used.
             DataGridViewRow fila = gSage.CurrentRow ?? gSage.Rows[0];
             string uid = Convert.ToString(fila.Cells["AnalitPosicion"].Value);
@@ -984,7 +984,7 @@ namespace ImportadorBD.Presentacion.UserControls
             decimal importe = 0; try { importe = Convert.ToDecimal(fila.Cells["ImporteAsiento"].Value); } catch { }
 
             DataTable info = MainF.conexionServidor.getApunteLogInfo(ejercicio, periodo, asiento, apunte, comentario);
-            if (info.Rows.Count == 0) { MainF.showMsg("No se encontró el apunte en el log.", 4, true); return false; }
+            if (info.Rows.Count == 0) { MainF.showMsg("No se encontró el apunte en el log.", (int)MainForm.tiposMsg.Error, true); return false; }
             long idLog = Convert.ToInt64(info.Rows[0]["id"]);
             string colUid = Convert.ToString(info.Rows[0]["IdSageCol"]);
             // The log row itself names which of its columns hold the UID and the amount; neither
@@ -994,10 +994,10 @@ namespace ImportadorBD.Presentacion.UserControls
             if (MessageBox.Show("Se hará prevalecer SAGE (NO se toca Sage):\r\n· Enlace UID del log -> " + Uid8(uid) + "\r\n· Importe del log -> " + importe + "\r\n\r\n¿Continuar?",
                                 "Prevalece Sage", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return false;
             try { MainF.conexionServidor.resolverPrevaleceSage(idLog, colUid, colImporte, uid, importe); }
-            catch (Exception ex) { MainF.showMsg("Error aplicando 'Prevalece Sage': " + ex.Message, 4, true); return false; }
+            catch (Exception ex) { MainF.showMsg("Error aplicando 'Prevalece Sage': " + ex.Message, (int)MainForm.tiposMsg.Error, true); return false; }
 
             AppendLog("PREVALECE SAGE: " + apunte + " " + ejercicio + "/" + periodo + " -> UID " + Uid8(uid) + ", importe " + importe);
-            MainF.showMsg("Aplicado: el log queda enlazado a Sage. Vuelve a Reconciliar para refrescar.", 2, true);
+            MainF.showMsg("Aplicado: el log queda enlazado a Sage. Vuelve a Reconciliar para refrescar.", (int)MainForm.tiposMsg.Informacion, true);
             return true;
         }
 
@@ -1008,7 +1008,7 @@ namespace ImportadorBD.Presentacion.UserControls
             // Lines starting with "Granel" belong to the EPI/consumables variant; everything else
             // to loss/breakage.
             bool ear = apunte != null && apunte.StartsWith("Granel");
-            MainF.showMsg("Recalculando desde origen…", 1, false);
+            MainF.showMsg("Recalculando desde origen…", (int)MainForm.tiposMsg.Neutro, false);
             Task.Factory.StartNew(() =>
                 ear ? MainF.conexionServidor.generarConsultasAnalitica_EAR(0)
                     : MainF.conexionServidor.generarConsultasAnalitica(0))
@@ -1019,7 +1019,7 @@ namespace ImportadorBD.Presentacion.UserControls
                     {
                         if (t.IsFaulted)
                         {
-                            MainF.showMsg("Error recalculando: " + (t.Exception != null && t.Exception.InnerException != null ? t.Exception.InnerException.Message : "?"), 4, true);
+                            MainF.showMsg("Error recalculando: " + (t.Exception != null && t.Exception.InnerException != null ? t.Exception.InnerException.Message : "?"), (int)MainForm.tiposMsg.Error, true);
                             return;
                         }
                         DataTable origen = t.Result;
@@ -1159,7 +1159,7 @@ namespace ImportadorBD.Presentacion.UserControls
         // importes con tolerancia), limitado al alcance elegido. NO escribe en Sage (solo el log).
         private void RepararCasamiento(string tipo)
         {
-            if (backgroundWorker1.IsBusy) { MainF.showMsg("Hay una carga en curso; espere a que termine.", 3, true); return; }
+            if (backgroundWorker1.IsBusy) { MainF.showMsg("Hay una carga en curso; espere a que termine.", (int)MainForm.tiposMsg.Aviso, true); return; }
             bool ear = string.Equals(tipo, "EAR", StringComparison.OrdinalIgnoreCase);
             ComboBox combo = ear ? comboAlcanceEAR : comboAlcancePerd;
             int[] meses = new int[] { 1, 3, 6, 12, 0 };
@@ -1168,7 +1168,7 @@ namespace ImportadorBD.Presentacion.UserControls
             if (MessageBox.Show("¿Reparar el casamiento (rellenar UIDs de Sage vacíos) de " + alc + "?\r\n\r\nSolo rellena por coincidencia INEQUÍVOCA contra el espejo de Sage; NO escribe en Sage (solo el log).",
                                 "Reparar casamiento", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return;
             SetBotones(false);
-            MainF.showMsg("Reparando casamiento…", 1, false);
+            MainF.showMsg("Reparando casamiento…", (int)MainForm.tiposMsg.Neutro, false);
             Task.Factory.StartNew(() => MainF.conexionServidor.casarUidsAnalitica(mesesAtras, tipo))
                 .ContinueWith(t =>
                 {
@@ -1179,10 +1179,10 @@ namespace ImportadorBD.Presentacion.UserControls
                         {
                             SetBotones(true);
                             if (t.IsFaulted)
-                                MainF.showMsg("Error reparando casamiento: " + (t.Exception != null && t.Exception.InnerException != null ? t.Exception.InnerException.Message : "?"), 4, true);
+                                MainF.showMsg("Error reparando casamiento: " + (t.Exception != null && t.Exception.InnerException != null ? t.Exception.InnerException.Message : "?"), (int)MainForm.tiposMsg.Error, true);
                             else
                             {
-                                MainF.showMsg(t.Result, 2, true);
+                                MainF.showMsg(t.Result, (int)MainForm.tiposMsg.Informacion, true);
                                 // Refreshes the counts. VerificarEnGrid locks the buttons again
                                 // until its own result arrives.
                                 VerificarEnGrid(tipo);   // refresca el histórico con los contadores ya casados
@@ -1230,9 +1230,9 @@ namespace ImportadorBD.Presentacion.UserControls
         private void PreviewEnGrid(bool ear)
         {
             if (backgroundWorker1.IsBusy)
-            { MainF.showMsg("Hay una carga en curso; espere a que termine.", 3, true); return; }
+            { MainF.showMsg("Hay una carga en curso; espere a que termine.", (int)MainForm.tiposMsg.Aviso, true); return; }
             SetBotones(false);   // se reactiva en el ContinueWith
-            MainF.showMsg("Generando previsualización…", 1, false);
+            MainF.showMsg("Generando previsualización…", (int)MainForm.tiposMsg.Neutro, false);
             DataGridView grid = ear ? gridEAR : gridStd;
             Task.Factory.StartNew(() =>
                 ear ? MainF.conexionServidor.generarConsultasAnalitica_EAR(0)
@@ -1246,7 +1246,7 @@ namespace ImportadorBD.Presentacion.UserControls
                         {
                             SetBotones(true);
                             if (t.IsFaulted)
-                                MainF.showMsg("Error generando previsualización: " + (t.Exception != null && t.Exception.InnerException != null ? t.Exception.InnerException.Message : "?"), 4, true);
+                                MainF.showMsg("Error generando previsualización: " + (t.Exception != null && t.Exception.InnerException != null ? t.Exception.InnerException.Message : "?"), (int)MainForm.tiposMsg.Error, true);
                             else
                             {
                                 grid.DataSource = t.Result;
@@ -1299,9 +1299,9 @@ namespace ImportadorBD.Presentacion.UserControls
                                     }
                                 }
                                 if (nsa > 0)
-                                    MainF.showMsg("Previsualización: " + t.Result.Rows.Count + " asiento(s); ⚠ " + nsa + " SIN asunto resuelto (no se generará su SQL — depúralos en intranet antes de cargar).", 3, true);
+                                    MainF.showMsg("Previsualización: " + t.Result.Rows.Count + " asiento(s); ⚠ " + nsa + " SIN asunto resuelto (no se generará su SQL — depúralos en intranet antes de cargar).", (int)MainForm.tiposMsg.Aviso, true);
                                 else
-                                    MainF.showMsg("Previsualización: " + t.Result.Rows.Count + " asiento(s) pendiente(s). Todos con asunto resuelto.", 2, true);
+                                    MainF.showMsg("Previsualización: " + t.Result.Rows.Count + " asiento(s) pendiente(s). Todos con asunto resuelto.", (int)MainForm.tiposMsg.Informacion, true);
                             }
                         }));
                     }
@@ -1701,7 +1701,7 @@ namespace ImportadorBD.Presentacion.UserControls
         {
             // Clipboard.SetText rejects null or empty text, hence the check. Clipboard errors are
             // swallowed.
-            try { if (!string.IsNullOrEmpty(t)) { Clipboard.SetText(t); MainF.showMsg("Copiado al portapapeles.", 2, true); } }
+            try { if (!string.IsNullOrEmpty(t)) { Clipboard.SetText(t); MainF.showMsg("Copiado al portapapeles.", (int)MainForm.tiposMsg.Informacion, true); } }
             catch { }
         }
 
@@ -1713,7 +1713,7 @@ namespace ImportadorBD.Presentacion.UserControls
             try { backgroundWorker1.CancelAsync(); } catch { }
             // One request is enough; the button stays disabled until the next load starts.
             if (btnCancelar != null) btnCancelar.Enabled = false;
-            MainF.showMsg("Cancelando… se detendrá tras el asiento en curso.", 3, false);
+            MainF.showMsg("Cancelando… se detendrá tras el asiento en curso.", (int)MainForm.tiposMsg.Aviso, false);
         }
 
         // Lanza la carga en segundo plano. ear=true → EPIs/Consumibles; si no, Pérdida/Avería.
@@ -1879,10 +1879,10 @@ namespace ImportadorBD.Presentacion.UserControls
         private bool conectarDestino()
         {
             if (MainF.importaciones.isConnectedODBC) return true;
-            MainF.showMsg("Conectando al servidor destino...", 1, false);
+            MainF.showMsg("Conectando al servidor destino...", (int)MainForm.tiposMsg.Neutro, false);
             if (!MainF.importaciones.ConectarODBC())
             {
-                MainF.showMsg("Error al conectar al servidor destino", 4, true);
+                MainF.showMsg("Error al conectar al servidor destino", (int)MainForm.tiposMsg.Error, true);
                 return false;
             }
             return true;
@@ -1898,11 +1898,11 @@ namespace ImportadorBD.Presentacion.UserControls
             if (e.Error != null)
             {
                 ImportadorBD.Logica.ImportadorLogger.Error("[APP] Error en la carga analítica de Sage", e.Error);
-                MainF.showMsg("Error en la carga analítica de Sage: " + (e.Error.InnerException ?? e.Error).Message, 4, true);
+                MainF.showMsg("Error en la carga analítica de Sage: " + (e.Error.InnerException ?? e.Error).Message, (int)MainForm.tiposMsg.Error, true);
             }
             else if (e.Cancelled)
             {
-                MainF.showMsg("Carga analítica CANCELADA: rollback total, SAGE queda intacto.", 3, true);
+                MainF.showMsg("Carga analítica CANCELADA: rollback total, SAGE queda intacto.", (int)MainForm.tiposMsg.Aviso, true);
             }
             else if (e.Result is CargaAnaliticaMotor.Resultado)
             {
@@ -1911,17 +1911,17 @@ namespace ImportadorBD.Presentacion.UserControls
                 // other failure just shows its message.
                 if (!res.Ok && res.Faltantes != null && res.Faltantes.Rows.Count > 0)
                 {
-                    MainF.showMsg("Carga BLOQUEADA: " + res.Faltantes.Rows.Count + " asunto(s) del plan no existen en SAGE. Resuélvelos y vuelve a cargar.", 3, true);
+                    MainF.showMsg("Carga BLOQUEADA: " + res.Faltantes.Rows.Count + " asunto(s) del plan no existen en SAGE. Resuélvelos y vuelve a cargar.", (int)MainForm.tiposMsg.Aviso, true);
                     MostrarPreCheckAsuntos(res.Faltantes);
                 }
                 else if (!res.Ok)
-                    MainF.showMsg(res.Mensaje, 3, true);
+                    MainF.showMsg(res.Mensaje, (int)MainForm.tiposMsg.Aviso, true);
                 else
-                    MainF.showMsg("Carga analítica: " + res.Mensaje, 2, true);
+                    MainF.showMsg("Carga analítica: " + res.Mensaje, (int)MainForm.tiposMsg.Informacion, true);
             }
             else
             {
-                MainF.showMsg("Carga analítica realizada.", 2, true);
+                MainF.showMsg("Carga analítica realizada.", (int)MainForm.tiposMsg.Informacion, true);
             }
         }
 
@@ -1965,9 +1965,9 @@ namespace ImportadorBD.Presentacion.UserControls
                     // Writes directly to company 1001 with true, skipping the dry run used in
                     // AbrirGestionAsuntos. The code is also passed as the description.
                     MainF.importaciones.crearProyectoSage(1001, proyecto, proyecto, true);
-                    MainF.showMsg("Proyecto '" + proyecto + "' creado en SAGE. Vuelve a pulsar Cargar.", 2, true);
+                    MainF.showMsg("Proyecto '" + proyecto + "' creado en SAGE. Vuelve a pulsar Cargar.", (int)MainForm.tiposMsg.Informacion, true);
                 }
-                catch (Exception ex) { MainF.showMsg("No se pudo crear '" + proyecto + "': " + ex.Message, 4, true); }
+                catch (Exception ex) { MainF.showMsg("No se pudo crear '" + proyecto + "': " + ex.Message, (int)MainForm.tiposMsg.Error, true); }
             };
 
             Button bCerrar = new Button(); bCerrar.Text = "Cerrar"; bCerrar.AutoSize = true;

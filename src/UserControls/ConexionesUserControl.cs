@@ -81,7 +81,7 @@ namespace ImportadorBD.Presentacion.UserControls
                     MainF.conexionServidor.setModeloBak(lastIDUpdate.Value, ModeloBakCheck.Checked);
                     MainF.showMsg(ModeloBakCheck.Checked
                         ? "Conexión marcada como modelo _Bak: los nuevos volcados autoconfiguran el incremental."
-                        : "Conexión ya no usa el modelo _Bak.", 1);
+                        : "Conexión ya no usa el modelo _Bak.", (int)MainForm.tiposMsg.Neutro);
                 };
                 if (DriverComboBox.Parent != null)
                 {

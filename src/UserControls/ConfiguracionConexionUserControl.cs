@@ -435,7 +435,7 @@ namespace ImportadorBD.Presentacion.UserControls
             }
             else
             {
-                MainF.showMsg.Invoke("No existen esquemas descubiertos para esta conexión", 1, true);
+                MainF.showMsg.Invoke("No existen esquemas descubiertos para esta conexión", (int)MainForm.tiposMsg.Neutro, true);
             }
         }
 
@@ -446,12 +446,12 @@ namespace ImportadorBD.Presentacion.UserControls
         {
             if (MainF.conexionServidor.deleteAllEsquemas(IdConexion))
             {
-                MainF.showMsg.Invoke("Esquemas eliminados correctamente", 2, true);
+                MainF.showMsg.Invoke("Esquemas eliminados correctamente", (int)MainForm.tiposMsg.Informacion, true);
                 return true;
             }
             else
             {
-                MainF.showMsg.Invoke("Error al eliminar los esquemas", 4, true);
+                MainF.showMsg.Invoke("Error al eliminar los esquemas", (int)MainForm.tiposMsg.Error, true);
                 return false;
             }
         }
@@ -463,11 +463,11 @@ namespace ImportadorBD.Presentacion.UserControls
             // attempt, so a failed connect returns false after the error message.
             if (!MainF.importaciones.isConnectedODBC)
             {
-                MainF.showMsg.Invoke("Conectando al controlador ODBC...", 1, true);
+                MainF.showMsg.Invoke("Conectando al controlador ODBC...", (int)MainForm.tiposMsg.Neutro, true);
 
                 if (!MainF.importaciones.ConectarODBC())
                 {
-                    MainF.showMsg.Invoke("Error al conectar ODBC", 4, true);
+                    MainF.showMsg.Invoke("Error al conectar ODBC", (int)MainForm.tiposMsg.Error, true);
                 }
             }
             return MainF.importaciones.isConnectedODBC;
@@ -603,12 +603,12 @@ namespace ImportadorBD.Presentacion.UserControls
                 // A cancelled run returns false with no error, so no message is shown.
                 if (ok)
                 {
-                    MainF.showMsg.Invoke("Descubrimiento realizado correctamente", 2, true);
+                    MainF.showMsg.Invoke("Descubrimiento realizado correctamente", (int)MainForm.tiposMsg.Informacion, true);
                     refreshTable.Invoke(this.IdConexion);
                 }
                 else if (err != null)
                 {
-                    MainF.showMsg.Invoke("Error al descubrir: " + err, 4, true);
+                    MainF.showMsg.Invoke("Error al descubrir: " + err, (int)MainForm.tiposMsg.Error, true);
                 }
             }));
             // Background thread: it does not keep the process alive when the main form closes.
@@ -637,16 +637,16 @@ namespace ImportadorBD.Presentacion.UserControls
             if (!ConectarODBC()) return;
             lockAllButtons.Invoke(false);
 
-            MainF.showMsg.Invoke("Iniciando descubrimiento...", 1, false);
+            MainF.showMsg.Invoke("Iniciando descubrimiento...", (int)MainForm.tiposMsg.Neutro, false);
 
             if (MainF.importaciones.DescubrirEsquemas())
             {
-                MainF.showMsg.Invoke("Descubrimiento realizado correctamente", 2, true);
+                MainF.showMsg.Invoke("Descubrimiento realizado correctamente", (int)MainForm.tiposMsg.Informacion, true);
                 refreshEsquemas();
             }
             else
             {
-                MainF.showMsg.Invoke("Error al realizar el descubrimiento", 4, true);
+                MainF.showMsg.Invoke("Error al realizar el descubrimiento", (int)MainForm.tiposMsg.Error, true);
             }
 
             lockAllButtons.Invoke(true);
@@ -1547,7 +1547,7 @@ namespace ImportadorBD.Presentacion.UserControls
                     return;
                 }
             }
-            MainF.showMsg.Invoke("La tabla '" + sel.Tabla + "' no está en el árbol (quizá no descubierta en esta conexión).", 1, true);
+            MainF.showMsg.Invoke("La tabla '" + sel.Tabla + "' no está en el árbol (quizá no descubierta en esta conexión).", (int)MainForm.tiposMsg.Neutro, true);
         }
 
         #endregion

@@ -137,7 +137,7 @@ namespace ImportadorBD.Presentacion.UserControls {
               borrarCredBtn.Enabled = false;
               // If the main form's message fails, a plain MessageBox shows the same text.
               try {
-                 MainF.showMsg("Credenciales guardadas borradas de este equipo.", 2, true);
+                 MainF.showMsg("Credenciales guardadas borradas de este equipo.", (int)MainForm.tiposMsg.Informacion, true);
               } catch {
                  MessageBox.Show("Credenciales guardadas borradas de este equipo.", "BBDD_Sync");
               }

@@ -162,7 +162,7 @@ namespace ImportadorBD.Presentacion.UserControls
                 {
                     // A null table means the read failed; the grid keeps its previous rows instead
                     // of being cleared.
-                    if (dt == null) { MainF.showMsg.Invoke("No se pudo leer el log de errores (ver traza).", 4, true); return; }
+                    if (dt == null) { MainF.showMsg.Invoke("No se pudo leer el log de errores (ver traza).", (int)MainForm.tiposMsg.Error, true); return; }
                     grid.DataSource = dt;
                     // The 500 passed to getLogErrores is the row limit, so a count of 500 may mean
                     // that there are more entries.
@@ -205,7 +205,7 @@ namespace ImportadorBD.Presentacion.UserControls
             }
             catch (Exception ex)
             {
-                MainF.showMsg.Invoke("No se pudieron borrar los logs: " + ex.Message, 4, true);
+                MainF.showMsg.Invoke("No se pudieron borrar los logs: " + ex.Message, (int)MainForm.tiposMsg.Error, true);
                 return;
             }
             finally
@@ -216,9 +216,9 @@ namespace ImportadorBD.Presentacion.UserControls
             // A negative count is a failure reported by borrarLogErrores itself, not by an
             // exception.
             if (borrados < 0)
-                MainF.showMsg.Invoke("No se pudieron borrar los logs (ver log).", 4, true);
+                MainF.showMsg.Invoke("No se pudieron borrar los logs (ver log).", (int)MainForm.tiposMsg.Error, true);
             else
-                MainF.showMsg.Invoke("Borrados " + borrados + " registro(s) del log.", 2, true);
+                MainF.showMsg.Invoke("Borrados " + borrados + " registro(s) del log.", (int)MainForm.tiposMsg.Informacion, true);
             // The grid is refreshed after every outcome, including a failure reported by a
             // negative count; it is skipped only when an exception returns early.
             Refrescar();
@@ -269,8 +269,8 @@ namespace ImportadorBD.Presentacion.UserControls
                 }
                 catch { /* carpeta inaccesible: se omite */ }
             }
-            // The message uses level 1 if any file failed and level 2 if all succeeded.
-            MainF.showMsg.Invoke("Ficheros de log locales borrados: " + borrados + (fallidos > 0 ? " (no se pudieron " + fallidos + ", en uso)" : "") + ".", fallidos > 0 ? 1 : 2, true);
+            // The message is Neutro if any file failed and Informacion if all succeeded.
+            MainF.showMsg.Invoke("Ficheros de log locales borrados: " + borrados + (fallidos > 0 ? " (no se pudieron " + fallidos + ", en uso)" : "") + ".", fallidos > 0 ? (int)MainForm.tiposMsg.Neutro : (int)MainForm.tiposMsg.Informacion, true);
         }
 
         private void Grid_DataBindingComplete(object sender, DataGridViewBindingCompleteEventArgs e)

@@ -209,7 +209,7 @@ namespace ImportadorBD.Presentacion.UserControls
                 if (MainF.conexionServidor.hayImportacionEnProceso())
                 {
                     if (MainF.toast != null)
-                        MainF.toast.Mostrar($"Servicio desactualizado (v{versionServicio}). Se actualizará a v{versionApp} en cuanto termine la importación en curso.", 3, 4500);
+                        MainF.toast.Mostrar($"Servicio desactualizado (v{versionServicio}). Se actualizará a v{versionApp} en cuanto termine la importación en curso.", (int)MainForm.tiposMsg.Aviso, 4500);
                     ProgramarReintentoAutoUpdate();
                     return;
                 }
@@ -219,7 +219,7 @@ namespace ImportadorBD.Presentacion.UserControls
                 if (_autoUpdateLanzado) return;
                 _autoUpdateLanzado = true;
                 if (MainF.toast != null)
-                    MainF.toast.Mostrar($"Actualizando el servicio a la versión {versionApp}…", 1, 4500);
+                    MainF.toast.Mostrar($"Actualizando el servicio a la versión {versionApp}…", (int)MainForm.tiposMsg.Neutro, 4500);
 
                 // Reinstala el servicio.
                 InstalarServicioConFeedback();
@@ -313,7 +313,7 @@ namespace ImportadorBD.Presentacion.UserControls
             MainF.showMsg(arrancado
                 ? "Servicio BBDD_Sync instalado e iniciado correctamente."
                 : "Servicio BBDD_Sync instalado. No se confirmó el arranque automático; use 'Iniciar' para arrancarlo.",
-                arrancado ? 2 : 3, true);
+                arrancado ? (int)MainForm.tiposMsg.Informacion : (int)MainForm.tiposMsg.Aviso, true);
 
             // El recién arrancado puede tardar unos segundos en verse RUNNING.
             // Reintenta actualizar hasta que esté arriba (o 12s) para que la pantalla
@@ -448,7 +448,7 @@ namespace ImportadorBD.Presentacion.UserControls
         {
             if (!MainF.operacionesWindows.existeServicio(ServicioMachinenameTextBox.Text))
             {
-                MainF.showMsg("El servicio no está instalado.", 1, true);
+                MainF.showMsg("El servicio no está instalado.", (int)MainForm.tiposMsg.Neutro, true);
                 return;
             }
             Cursor.Current = Cursors.WaitCursor;
@@ -472,7 +472,7 @@ namespace ImportadorBD.Presentacion.UserControls
             }
             else
             {
-                MainF.showMsg("Servicio reiniciándose…", 1, true);
+                MainF.showMsg("Servicio reiniciándose…", (int)MainForm.tiposMsg.Neutro, true);
             }
         }
 

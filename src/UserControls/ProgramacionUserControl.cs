@@ -457,11 +457,11 @@ namespace ImportadorBD.Presentacion.UserControls
                 // rejected too.
                 if (FinCheckBox.Checked && FinDateTimePicker.Value <= InicioDateTimePicker.Value)
                 {
-                    MainF.showMsg("La fecha de finalización no puede ser inferior a la fecha de inicio", 4, true);
+                    MainF.showMsg("La fecha de finalización no puede ser inferior a la fecha de inicio", (int)MainForm.tiposMsg.Error, true);
                 }
                 else if (PeriocidadComboBox.SelectedValue.ToString() == "1" && HoraHastaDateTimePicker.Value <= HoraDesdeDateTimePicker.Value)
                 {
-                    MainF.showMsg("La hora desde la que se ejecuta una tarea intradiaria debe ser inferior a la hora hasta", 4, true);
+                    MainF.showMsg("La hora desde la que se ejecuta una tarea intradiaria debe ser inferior a la hora hasta", (int)MainForm.tiposMsg.Error, true);
                 }
                 else if (AddUpdateButton.Text == "Agregar")
                 {
@@ -470,7 +470,7 @@ namespace ImportadorBD.Presentacion.UserControls
                                                         p_is_verificacion, p_procedimiento, p_fh_fin, p_intradiario_intervalo_minutos,
                                                         p_intradiario_hora_desde, p_intradiario_hora_hasta, p_id_programa))
                     {
-                        MainF.showMsg("Programa agregado correctamente", 2, true);
+                        MainF.showMsg("Programa agregado correctamente", (int)MainForm.tiposMsg.Informacion, true);
                         // After adding, the form is cleared for another new program and the list
                         // is deselected.
                         refreshTable(true);
@@ -478,7 +478,7 @@ namespace ImportadorBD.Presentacion.UserControls
                     }
                     else
                     {
-                        MainF.showMsg("Error al agregar el programa", 4, true);
+                        MainF.showMsg("Error al agregar el programa", (int)MainForm.tiposMsg.Error, true);
                     }
                 }
                 else if (AddUpdateButton.Text == "Guardar")
@@ -490,7 +490,7 @@ namespace ImportadorBD.Presentacion.UserControls
                                                         p_procedimiento, p_fh_fin, p_intradiario_intervalo_minutos, p_intradiario_hora_desde,
                                                         p_intradiario_hora_hasta, p_id_programa))
                     {
-                        MainF.showMsg("Programa guardado correctamente", 2, true);
+                        MainF.showMsg("Programa guardado correctamente", (int)MainForm.tiposMsg.Informacion, true);
                         // The id is kept in a local so reselecting the row and reloading the
                         // detail both target the edited program.
                         int idEditado = lastIDUpdate.Value;
@@ -499,13 +499,13 @@ namespace ImportadorBD.Presentacion.UserControls
                     }
                     else
                     {
-                        MainF.showMsg("Error al guardar el programa", 4, true);
+                        MainF.showMsg("Error al guardar el programa", (int)MainForm.tiposMsg.Error, true);
                     }
                 }
             }
             else
             {
-                MainF.showMsg("Se debe seleccionar una conexión y una periodicidad", 4, true);
+                MainF.showMsg("Se debe seleccionar una conexión y una periodicidad", (int)MainForm.tiposMsg.Error, true);
             }
         }
 
@@ -619,13 +619,13 @@ namespace ImportadorBD.Presentacion.UserControls
             // Assumes a program is loaded. The delete button is only visible in edit mode.
             if (MainF.conexionServidor.deletePrograma(lastIDUpdate.Value))
             {
-                MainF.showMsg("Programa eliminado correctamente", 2, true);
+                MainF.showMsg("Programa eliminado correctamente", (int)MainForm.tiposMsg.Informacion, true);
                 refreshTable();
                 hidePanel();
             }
             else
             {
-                MainF.showMsg("Error al eliminar el programa", 4, true);
+                MainF.showMsg("Error al eliminar el programa", (int)MainForm.tiposMsg.Error, true);
             }
         }
 
@@ -635,12 +635,12 @@ namespace ImportadorBD.Presentacion.UserControls
             // visible in edit mode.
             if (MainF.conexionServidor.addAllProgramasVolcados(int.Parse(lastIDUpdate.ToString())))
             {
-                MainF.showMsg("Se han agregado todos los volcados correctamente", 2, true);
+                MainF.showMsg("Se han agregado todos los volcados correctamente", (int)MainForm.tiposMsg.Informacion, true);
                 refreshTableVolcados();
             }
             else
             {
-                MainF.showMsg("Error al añadir todos los volcados", 4, true);
+                MainF.showMsg("Error al añadir todos los volcados", (int)MainForm.tiposMsg.Error, true);
             }
         }
 
@@ -648,12 +648,12 @@ namespace ImportadorBD.Presentacion.UserControls
         {
             if (MainF.conexionServidor.deleteAllProgramasVolcados(int.Parse(lastIDUpdate.ToString())))
             {
-                MainF.showMsg("Se han eliminado todos los volcados correctamente", 2, true);
+                MainF.showMsg("Se han eliminado todos los volcados correctamente", (int)MainForm.tiposMsg.Informacion, true);
                 refreshTableVolcados();
             }
             else
             {
-                MainF.showMsg("Error al eliminar todos los volcados", 4, true);
+                MainF.showMsg("Error al eliminar todos los volcados", (int)MainForm.tiposMsg.Error, true);
             }
         }
 
@@ -663,11 +663,11 @@ namespace ImportadorBD.Presentacion.UserControls
             {
                 if (MainF.conexionServidor.addProgramaVolcado(int.Parse(lastIDUpdate.ToString()), int.Parse(VolcadosProgramasDataGridView.Rows[e.RowIndex].Cells["Id"].Value.ToString())))
                 {
-                    MainF.showMsg("Volcado agregado", 2, true);
+                    MainF.showMsg("Volcado agregado", (int)MainForm.tiposMsg.Informacion, true);
                 }
                 else
                 {
-                    MainF.showMsg("Error al añadir el volcado", 4, true);
+                    MainF.showMsg("Error al añadir el volcado", (int)MainForm.tiposMsg.Error, true);
                 }
 
             }
@@ -675,11 +675,11 @@ namespace ImportadorBD.Presentacion.UserControls
             {
                 if (MainF.conexionServidor.deleteProgramaVolcado(lastIDUpdate.Value, int.Parse(VolcadosProgramasDataGridView.Rows[e.RowIndex].Cells["Id"].Value.ToString())))
                 {
-                    MainF.showMsg("Volcado eliminado", 2, true);
+                    MainF.showMsg("Volcado eliminado", (int)MainForm.tiposMsg.Informacion, true);
                 }
                 else
                 {
-                    MainF.showMsg("Error al eliminar el volcado", 4, true);
+                    MainF.showMsg("Error al eliminar el volcado", (int)MainForm.tiposMsg.Error, true);
                 }
             }
         }
@@ -772,7 +772,7 @@ namespace ImportadorBD.Presentacion.UserControls
                 MainF.conexionServidor.updateProgramaContinuarSiError(lastIDUpdate.Value, ContinuarSiErrorCheck.Checked);
                 MainF.showMsg(ContinuarSiErrorCheck.Checked
                     ? "El programa continuará aunque falle un volcado."
-                    : "El programa se detendrá en el primer volcado que falle.", 1, true);
+                    : "El programa se detendrá en el primer volcado que falle.", (int)MainForm.tiposMsg.Neutro, true);
             };
             // Placed in the detail panel next to run_prog, so they collapse with the detail.
             if (run_prog.Parent != null)
@@ -796,7 +796,7 @@ namespace ImportadorBD.Presentacion.UserControls
                 MainF.conexionServidor.updateProgramaForzarBorradoPrevio(lastIDUpdate.Value, ForzarBorradoPrevioCheck.Checked);
                 MainF.showMsg(ForzarBorradoPrevioCheck.Checked
                     ? "Este programa forzará BORRADO PREVIO (recarga completa) en TODOS sus volcados, incluso los programados (cada vez que se ejecute, automática o manualmente)."
-                    : "Este programa respetará el borrado previo configurado en cada volcado.", 1, true);
+                    : "Este programa respetará el borrado previo configurado en cada volcado.", (int)MainForm.tiposMsg.Neutro, true);
             };
             if (run_prog.Parent != null)
             {
@@ -829,7 +829,7 @@ namespace ImportadorBD.Presentacion.UserControls
             }
             if (programasEjec.Count == 0)
             {
-                MainF.showMsg("Selecciona uno o más programas en la lista.", 3, true);
+                MainF.showMsg("Selecciona uno o más programas en la lista.", (int)MainForm.tiposMsg.Aviso, true);
                 return;
             }
 
@@ -862,11 +862,11 @@ namespace ImportadorBD.Presentacion.UserControls
             Importar.ConectarODBC();
             if (Importar.VerificacionProgramada(p_id_programa.Value))
             {
-                MainF.showMsg("Iniciando verificación ", 1, true);
+                MainF.showMsg("Iniciando verificación ", (int)MainForm.tiposMsg.Neutro, true);
             }
             else
             {
-                MainF.showMsg("Error ejecutar verificación ", 4, true);
+                MainF.showMsg("Error ejecutar verificación ", (int)MainForm.tiposMsg.Error, true);
             }
         }
     }
