@@ -375,15 +375,15 @@ namespace ImportadorBD.Presentacion.UserControls
             lReq.Font = new System.Drawing.Font("Segoe UI", 8.5f, System.Drawing.FontStyle.Bold);
             lReq.Text = "Analíticos REQUERIDOS por EPIs/Consumibles (granel) y si existen en Sage para su empresa (SM/SE→1003 SOLVIREL-PT, resto→1001).\r\nSelecciona un FALTA y resuélvelo abajo: mapear a un proyecto que sí exista, o crearlo en Sage.";
             Panel reqBar = new Panel(); reqBar.Dock = DockStyle.Top; reqBar.Height = 30;
-            Label lAlR = new Label(); lAlR.Text = "Alcance:"; lAlR.AutoSize = true; lAlR.Dock = DockStyle.Left; lAlR.Padding = new Padding(2, 6, 2, 0);
-            ComboBox cboAlL = NuevoComboAlcance();
-            cboAlL.SelectedIndex = 4;   // a origen (todo)
+            Label lAlReq = new Label(); lAlReq.Text = "Alcance:"; lAlReq.AutoSize = true; lAlReq.Dock = DockStyle.Left; lAlReq.Padding = new Padding(2, 6, 2, 0);
+            ComboBox cboAlReq = NuevoComboAlcance();
+            cboAlReq.SelectedIndex = 4;   // a origen (todo)
             // Por defecto solo los que faltan en Sage.
             CheckBox chkFaltan = new CheckBox(); chkFaltan.Text = "Solo los que FALTAN en Sage"; chkFaltan.AutoSize = true; chkFaltan.Dock = DockStyle.Left; chkFaltan.Padding = new Padding(8, 4, 0, 0); chkFaltan.Checked = true;
             Button bAnalizar = new Button(); bAnalizar.Text = "Analizar"; bAnalizar.AutoSize = true; bAnalizar.Dock = DockStyle.Left;
             // Same reverse rule: label, scope combo, checkbox and button appear from left to
             // right.
-            reqBar.Controls.Add(bAnalizar); reqBar.Controls.Add(chkFaltan); reqBar.Controls.Add(cboAlL); reqBar.Controls.Add(lAlR);
+            reqBar.Controls.Add(bAnalizar); reqBar.Controls.Add(chkFaltan); reqBar.Controls.Add(cboAlReq); reqBar.Controls.Add(lAlReq);
 
             Panel cands = new Panel(); cands.Dock = DockStyle.Bottom; cands.Height = 34; cands.Padding = new Padding(0, 4, 0, 0);
             Label lCand = new Label(); lCand.Text = "Mapear a:"; lCand.AutoSize = true; lCand.Dock = DockStyle.Left; lCand.Padding = new Padding(2, 6, 2, 0);
@@ -419,10 +419,10 @@ namespace ImportadorBD.Presentacion.UserControls
             lUso.Font = new System.Drawing.Font("Segoe UI", 8.5f, System.Drawing.FontStyle.Bold);
             lUso.Text = "Uso agrupado del granel: analítico ORIGEN → re-imputado a DESTINO (por equivalencia) + importe.";
             Panel usoBar = new Panel(); usoBar.Dock = DockStyle.Top; usoBar.Height = 30;
-            Label lAl = new Label(); lAl.Text = "Alcance:"; lAl.AutoSize = true; lAl.Dock = DockStyle.Left; lAl.Padding = new Padding(2, 6, 2, 0);
-            ComboBox cboAl = NuevoComboAlcance();
+            Label lAlUso = new Label(); lAlUso.Text = "Alcance:"; lAlUso.AutoSize = true; lAlUso.Dock = DockStyle.Left; lAlUso.Padding = new Padding(2, 6, 2, 0);
+            ComboBox cboAlUso = NuevoComboAlcance();
             Button bUso = new Button(); bUso.Text = "Actualizar uso"; bUso.AutoSize = true; bUso.Dock = DockStyle.Left;
-            usoBar.Controls.Add(bUso); usoBar.Controls.Add(cboAl); usoBar.Controls.Add(lAl);
+            usoBar.Controls.Add(bUso); usoBar.Controls.Add(cboAlUso); usoBar.Controls.Add(lAlUso);
 
             DataGridView gUso = NuevoGrid();
             right.Controls.Add(gUso);
@@ -471,7 +471,7 @@ namespace ImportadorBD.Presentacion.UserControls
             {
                 // An unselected combo falls back to the whole history here, whereas the history
                 // tabs fall back to one month.
-                int mesesAtras = meses[cboAl.SelectedIndex < 0 ? 4 : cboAl.SelectedIndex];
+                int mesesAtras = meses[cboAlUso.SelectedIndex < 0 ? 4 : cboAlUso.SelectedIndex];
                 try { gUso.DataSource = MainF.conexionServidor.getUsoAnaliticoGranel(mesesAtras); }
                 catch (Exception ex) { MainF.showMsg("Error uso: " + ex.Message, (int)MainForm.tiposMsg.Error, true); }
             };
@@ -481,7 +481,7 @@ namespace ImportadorBD.Presentacion.UserControls
             Action analizar = delegate()
             {
                 bAnalizar.Enabled = false;
-                int mesesAtras = meses[cboAlL.SelectedIndex < 0 ? 4 : cboAlL.SelectedIndex];
+                int mesesAtras = meses[cboAlReq.SelectedIndex < 0 ? 4 : cboAlReq.SelectedIndex];
                 // Read on the UI thread before the task starts, because the task must not read the
                 // checkbox.
                 bool soloFaltan = chkFaltan.Checked;
@@ -563,7 +563,7 @@ namespace ImportadorBD.Presentacion.UserControls
                 if (idOrig == 0)
                 { MainF.showMsg("'" + code + "' no es un asunto de intranet, no se puede mapear por equivalencia. Créalo en Sage.", (int)MainForm.tiposMsg.Aviso, true); return; }
                 int idDest = Convert.ToInt32(cbo.SelectedValue);
-                string dest = Convert.ToString(cbo.Text);
+                string dest = cbo.Text;
                 if (MessageBox.Show("Mapear el analítico '" + code + "' → '" + dest + "' (equivalente en intranet.asuntos, también EAR).\r\nSus gastos se agruparán en ese centro de coste. ¿Continuar?", "Mapear a existente", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return;
                 // After a successful mapping the analysis is rerun so the list shows the new
                 // state.
@@ -676,15 +676,15 @@ namespace ImportadorBD.Presentacion.UserControls
                     string label = MainF.conexionServidor.reconSlotLabel(tipo, i);
                     // A for-loop variable is one variable shared by every iteration. A closure
                     // reading i would see its value when the UI thread finally runs the callback,
-                    // not the value from the pass that queued it. num and label are fresh locals
+                    // not the value from the pass that queued it. vuelta and label are fresh locals
                     // on each pass and keep the right values, so any new value used in these
                     // callbacks should also be copied into a per-pass local.
-                    int num = i + 1;   // número de esta vuelta, capturado por valor
+                    int vuelta = i + 1;   // número de esta vuelta, capturado por valor
                     // Progress is posted with BeginInvoke, so the loop never waits for the UI.
                     BeginInvoke((Action)(() =>
                     {
-                        AppendLog("  · " + label + "… (" + num + "/" + nSlots + ")");
-                        if (resultLabel != null) resultLabel.Text = "Reconciliando " + num + "/" + nSlots;
+                        AppendLog("  · " + label + "… (" + vuelta + "/" + nSlots + ")");
+                        if (resultLabel != null) resultLabel.Text = "Reconciliando " + vuelta + "/" + nSlots;
                     }));
                     DataTable one = MainF.conexionServidor.reconciliarAnalitica(mesesAtras, tipo, i);
                     int f = 0, e = 0;
@@ -755,7 +755,7 @@ namespace ImportadorBD.Presentacion.UserControls
         }
 
         // Doble clic en una fila de la reconciliación: abre el cotejo previsto vs Sage.
-        private void ReconGridClick(object sender, DataGridViewCellEventArgs e)
+        private void ReconGridDobleClic(object sender, DataGridViewCellEventArgs e)
         {
             DataGridView g = sender as DataGridView;
             // Only a result with an Estado column opens the comparison; double-clicks on any other
@@ -782,7 +782,7 @@ namespace ImportadorBD.Presentacion.UserControls
                 bool usaAsiento = !granel;
                 bool usaProyecto = apunte != "Granel contrap.";
                 // Runs on the UI thread, so the window waits for the query.
-                DataTable ladoSage = MainF.conexionServidor.getCotejoApunteSage(1001, ejercicio, periodo, proyecto, comentario, asiento, usaAsiento, usaProyecto);
+                DataTable ladoSage = MainF.conexionServidor.getCotejoApunteSage(CargaAnaliticaMotor.Empresa, ejercicio, periodo, proyecto, comentario, asiento, usaAsiento, usaProyecto);
                 using (Form cotejo = ConstruirCotejoForm(apunte, estado, ejercicio, periodo, asiento, proyecto, comentario, previsto, enSage, ladoSage, usaAsiento, usaProyecto))
                 {
                     cotejo.ShowDialog(this);
@@ -886,9 +886,9 @@ namespace ImportadorBD.Presentacion.UserControls
             // period is closed when it is at least two months back. In March, January is closed
             // and February is not; in January, November of the year before is closed and December
             // is not.
-            int actual = DateTime.Now.Year * 12 + DateTime.Now.Month;
-            int apunte = ejercicio * 12 + periodo;
-            return apunte <= actual - 2;
+            int mesActual = DateTime.Now.Year * 12 + DateTime.Now.Month;
+            int mesApunte = ejercicio * 12 + periodo;
+            return mesApunte <= mesActual - 2;
         }
 
         // Crea (si hace falta) las importaciones de la conexión de la carga y conecta por ODBC a Sage.
@@ -951,7 +951,7 @@ namespace ImportadorBD.Presentacion.UserControls
             int existentes;
             // The count runs after all confirmations, right before the real insert, to keep the
             // gap between counting and inserting as short as possible.
-            try { existentes = MainF.importaciones.contarApunteSage(1001, ejercicio, periodo, proyecto, comentario, asiento, usaAsiento, usaProyecto); }
+            try { existentes = MainF.importaciones.contarApunteSage(CargaAnaliticaMotor.Empresa, ejercicio, periodo, proyecto, comentario, asiento, usaAsiento, usaProyecto); }
             catch { existentes = 0; }
             if (existentes > 0) { MainF.showMsg("Ese apunte YA existe en Sage (" + existentes + "); NO se inserta (evitar duplicar). Vuelve a Reconciliar.", (int)MainForm.tiposMsg.Aviso, true); return false; }
 
@@ -1377,7 +1377,7 @@ namespace ImportadorBD.Presentacion.UserControls
             gridHistEAR = NuevoGrid();
             // resalta Falta / Faltan>0 / Sin UID>0 / Editado y deja en blanco los 0
             gridHistEAR.CellFormatting += FormatoHistorico;
-            gridHistEAR.CellDoubleClick += ReconGridClick;
+            gridHistEAR.CellDoubleClick += ReconGridDobleClic;
             comboAlcanceEAR = NuevoComboAlcance();
             // VERIFICAR: contador POR PERIODO (Doraemon vs Sage por identidad). La pestaña
             // sirve para verificar Y completar el cierre mensual.
@@ -1395,7 +1395,7 @@ namespace ImportadorBD.Presentacion.UserControls
             TabPage tabHistEAR = ConstruirTabHistorico("Histórico EPIs y Consumibles", gridHistEAR, comboAlcanceEAR, btnVerEAR, btnCasarEAR, btnReconEAR);
 
             gridHistPerd = NuevoGrid();
-            gridHistPerd.CellFormatting += FormatoHistorico; gridHistPerd.CellDoubleClick += ReconGridClick;
+            gridHistPerd.CellFormatting += FormatoHistorico; gridHistPerd.CellDoubleClick += ReconGridDobleClic;
             comboAlcancePerd = NuevoComboAlcance();
             Button btnVerPerd = new Button();
             btnVerPerd.Text = "Verificar contra Sage"; btnVerPerd.AutoSize = true; btnVerPerd.Dock = DockStyle.Left; btnVerPerd.Margin = new Padding(4);
@@ -1546,12 +1546,12 @@ namespace ImportadorBD.Presentacion.UserControls
             ttHist.ShowAlways = true; ttHist.InitialDelay = 350; ttHist.ReshowDelay = 100; ttHist.AutoPopDelay = 30000;
             // explicación de cada opción del rejón de verificación (EAR y Pérdida/Avería)
             string verTip = "Cuenta por periodo cuántos apuntes deberían estar, cuántos están en Sage (por identidad), cuántos con UID enlazado y cuántos faltan/sin UID. Solo lectura.";
-            string mapTip = "Rellena en el LOG los UID (AnalitPosicion) de Sage que quedaron vacíos, casando por identidad SOLO cuando la coincidencia es única (deja las ambiguas). NO escribe en Sage.";
+            string casarTip = "Rellena en el LOG los UID (AnalitPosicion) de Sage que quedaron vacíos, casando por identidad SOLO cuando la coincidencia es única (deja las ambiguas). NO escribe en Sage.";
             string reconTip = "Compara apunte a apunte lo PREVISTO contra Sage y lista los que FALTAN (no están) o están EDITADOS (importe distinto). Doble-clic en una fila para cotejar y resolver.";
             ttHist.SetToolTip(btnVerEAR, verTip);
             ttHist.SetToolTip(btnVerPerd, verTip);
-            ttHist.SetToolTip(btnCasarEAR, mapTip);
-            ttHist.SetToolTip(btnCasarPerd, mapTip);
+            ttHist.SetToolTip(btnCasarEAR, casarTip);
+            ttHist.SetToolTip(btnCasarPerd, casarTip);
             ttHist.SetToolTip(btnReconEAR, reconTip);
             ttHist.SetToolTip(btnReconPerd, reconTip);
             ttHist.SetToolTip(btnRefrescar, "Vuelve a calcular y previsualizar lo pendiente de cargar de esta pestaña (con sus subtotales por proyecto).");
@@ -1964,7 +1964,7 @@ namespace ImportadorBD.Presentacion.UserControls
                 {
                     // Writes directly to company 1001 with true, skipping the dry run used in
                     // AbrirGestionAsuntos. The code is also passed as the description.
-                    MainF.importaciones.crearProyectoSage(1001, proyecto, proyecto, true);
+                    MainF.importaciones.crearProyectoSage(CargaAnaliticaMotor.Empresa, proyecto, proyecto, true);
                     MainF.showMsg("Proyecto '" + proyecto + "' creado en SAGE. Vuelve a pulsar Cargar.", (int)MainForm.tiposMsg.Informacion, true);
                 }
                 catch (Exception ex) { MainF.showMsg("No se pudo crear '" + proyecto + "': " + ex.Message, (int)MainForm.tiposMsg.Error, true); }
