@@ -18,12 +18,12 @@ namespace ImportadorBD.Presentacion.UserControls
 
         private MainForm MainF = null;
         private int IdConexion;
-        private Thread T;
+        private Thread hiloDescubrimiento;
 
         public delegate void refreshTableMethod(int id_conexion);
         public refreshTableMethod refreshTable;
 
-        private Hashtable t;
+        private Hashtable esquemasMarcados;
 
         public delegate void addNodeMethod(TreeNodeCollection nodoPadre, TreeNode nodoHijo);
         public addNodeMethod addNode;
@@ -31,7 +31,7 @@ namespace ImportadorBD.Presentacion.UserControls
         public delegate void delNodesMethod(TreeView tv);
         public delNodesMethod delNodes;
 
-        public delegate void lockAllButtonsMethod(bool locked);
+        public delegate void lockAllButtonsMethod(bool habilitar);
         public lockAllButtonsMethod lockAllButtons;
 
         public List<Button> buttons;
@@ -289,22 +289,22 @@ namespace ImportadorBD.Presentacion.UserControls
                     TreeNode tn = CrearNodoTabla(tm);
                     if (hayEsquema)
                     {
-                        string tser = string.IsNullOrEmpty(tm.EsquemaSql) ? "(sin esquema)" : tm.EsquemaSql;
-                        TreeNode sp;
-                        if (!porEsquema.TryGetValue(tser, out sp))
+                        string esquemaSql = string.IsNullOrEmpty(tm.EsquemaSql) ? "(sin esquema)" : tm.EsquemaSql;
+                        TreeNode carpeta;
+                        if (!porEsquema.TryGetValue(esquemaSql, out carpeta))
                         {
-                            sp = new TreeNode();
+                            carpeta = new TreeNode();
                             // The "SCHEMA:" prefix keeps folder names apart from numeric table ids
                             // in the expanded set and in RecogerChecks.
-                            sp.Name = "SCHEMA:" + tser;
-                            sp.Text = tser;                 // nombre del esquema SQL
-                            sp.ImageIndex = 2;
-                            sp.SelectedImageIndex = 2;
-                            sp.Checked = false;
-                            porEsquema[tser] = sp;
-                            en.Nodes.Add(sp);               // cuelga del nodo del esquema
+                            carpeta.Name = "SCHEMA:" + esquemaSql;
+                            carpeta.Text = esquemaSql;                 // nombre del esquema SQL
+                            carpeta.ImageIndex = 2;
+                            carpeta.SelectedImageIndex = 2;
+                            carpeta.Checked = false;
+                            porEsquema[esquemaSql] = carpeta;
+                            en.Nodes.Add(carpeta);               // cuelga del nodo del esquema
                         }
-                        sp.Nodes.Add(tn);
+                        carpeta.Nodes.Add(tn);
                     }
                     else { en.Nodes.Add(tn); }              // sin esquema SQL: cuelga directo del esquema
                 }
@@ -395,7 +395,7 @@ namespace ImportadorBD.Presentacion.UserControls
             if (EsquemasTablasTreeView.InvokeRequired)
             {
                 addNodeMethod a = new addNodeMethod(this.addNode_);
-                this.Invoke((addNodeMethod)a, new object[] { nodoPadre, nodoHijo });
+                this.Invoke(a, new object[] { nodoPadre, nodoHijo });
             }
             else
             {
@@ -411,7 +411,7 @@ namespace ImportadorBD.Presentacion.UserControls
             if (tv.InvokeRequired)
             {
                 delNodesMethod d = new delNodesMethod(this.delNodes_);
-                this.Invoke((delNodesMethod)d, new object[] { tv });
+                this.Invoke(d, new object[] { tv });
             }
             else
             {
@@ -420,13 +420,11 @@ namespace ImportadorBD.Presentacion.UserControls
         }
 
         //
-        // Evento m_bEliminar: elimina esquemas/tablas/campos descubiertos.
+        // Evento EliminarButton: elimina esquemas/tablas/campos descubiertos.
         //
         private void EliminarButton_Click(object sender, EventArgs e)
         {
-            bool b = MainF.conexionServidor.hasEsquemas(this.IdConexion);
-
-            if (b)
+            if (MainF.conexionServidor.hasEsquemas(this.IdConexion))
             {
                 if (EliminarEsquemas())
                 {
@@ -479,7 +477,7 @@ namespace ImportadorBD.Presentacion.UserControls
         private void DescubrirTodo()
         {
             // Ya hay uno en marcha -> no lanzar otro
-            if (this.T != null && this.T.IsAlive)
+            if (this.hiloDescubrimiento != null && this.hiloDescubrimiento.IsAlive)
             {
                 return;
             }
@@ -505,7 +503,7 @@ namespace ImportadorBD.Presentacion.UserControls
             pnl.Dock = DockStyle.Bottom; pnl.Height = 40;
             Button cancelar = new Button();
             cancelar.Text = "Cancelar"; cancelar.Width = 110; cancelar.Height = 26;
-            cancelar.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Right);
+            cancelar.Anchor = AnchorStyles.Top | AnchorStyles.Right;
             cancelar.Location = new System.Drawing.Point(pnl.Width - cancelar.Width - 14, 7);
             cancelar.Click += delegate
             {
@@ -551,7 +549,7 @@ namespace ImportadorBD.Presentacion.UserControls
                 catch { }
             };
 
-            this.T = new Thread(new ThreadStart(delegate
+            this.hiloDescubrimiento = new Thread(new ThreadStart(delegate
             {
                 bool ok = false;
                 String err = null;
@@ -612,23 +610,23 @@ namespace ImportadorBD.Presentacion.UserControls
                 }
             }));
             // Background thread: it does not keep the process alive when the main form closes.
-            this.T.IsBackground = true;
-            this.T.Start();
+            this.hiloDescubrimiento.IsBackground = true;
+            this.hiloDescubrimiento.Start();
             // Non-modal and owned by MainF, so this method returns while discovery is still
             // running.
             prog.Show(MainF);
         }
 
         //
-        // Evento m_bDescubrirEsquemas
+        // Evento DescubrirEsquemasButton
         // Lanza el descubrimiento en un nuevo hilo.
         //
         private void DescubrirEsquemas()
         {
-            if (this.T == null || !this.T.IsAlive)
+            if (this.hiloDescubrimiento == null || !this.hiloDescubrimiento.IsAlive)
             {
-                this.T = new Thread(new ThreadStart(DescubrirEsquemasTarea));
-                this.T.Start();
+                this.hiloDescubrimiento = new Thread(new ThreadStart(DescubrirEsquemasTarea));
+                this.hiloDescubrimiento.Start();
             }
         }
 
@@ -653,15 +651,15 @@ namespace ImportadorBD.Presentacion.UserControls
         }
 
         //
-        // Evento m_bListadoTablas
+        // Evento DescubrirTablasButton
         // Lanza el descubrimiento de tablas de esquemas en un nuevo hilo.
         //
         private void DescubrirTablas()
         {
-            if (this.T == null || !this.T.IsAlive)
+            if (this.hiloDescubrimiento == null || !this.hiloDescubrimiento.IsAlive)
             {
-                this.T = new Thread(new ThreadStart(DescubrirTablasTarea));
-                this.T.Start();
+                this.hiloDescubrimiento = new Thread(new ThreadStart(DescubrirTablasTarea));
+                this.hiloDescubrimiento.Start();
             }
         }
 
@@ -671,21 +669,21 @@ namespace ImportadorBD.Presentacion.UserControls
             lockAllButtons.Invoke(false);
 
             // Lista de checked esquemas
-            t = new Hashtable();
+            esquemasMarcados = new Hashtable();
             foreach (TreeNode n in EsquemasTablasTreeView.Nodes)
             {
                 if (n.Checked)
                 {
                     // Maps schema name to schema id for DescubrirTablas. Only top-level schema
                     // nodes are read.
-                    t.Add(n.Text, n.Name);
+                    esquemasMarcados.Add(n.Text, n.Name);
                 }
             }
 
             // Descubrimiento
-            if (t.Count > 0)
+            if (esquemasMarcados.Count > 0)
             {
-                MainF.importaciones.DescubrirTablas(t);
+                MainF.importaciones.DescubrirTablas(esquemasMarcados);
                 refreshEsquemasTablas();
             }
 
@@ -693,15 +691,15 @@ namespace ImportadorBD.Presentacion.UserControls
         }
 
         //
-        // Evento m_bListadoDescubrirCampos
+        // Evento DescubrirCamposButton
         // Lanza el descubrimiento de campos de tablas en un nuevo hilo.
         //
         private void DescubrirCampos()
         {
-            if (this.T == null || !this.T.IsAlive)
+            if (this.hiloDescubrimiento == null || !this.hiloDescubrimiento.IsAlive)
             {
-                this.T = new Thread(new ThreadStart(DescubrirCamposTarea));
-                this.T.Start();
+                this.hiloDescubrimiento = new Thread(new ThreadStart(DescubrirCamposTarea));
+                this.hiloDescubrimiento.Start();
             }
         }
 
@@ -781,9 +779,9 @@ namespace ImportadorBD.Presentacion.UserControls
         //
         // Método que habilita o bloquea los botones de la lista buttons
         //
-        private void lockAllButtons_(bool locked)
+        private void lockAllButtons_(bool habilitar)
         {
-            bool b = false;
+            bool requiereInvoke = false;
             foreach (Button bt in this.buttons)
             {
                 // All buttons belong to the UI thread. When called from a worker, the first button
@@ -791,16 +789,16 @@ namespace ImportadorBD.Presentacion.UserControls
                 // again on the UI thread.
                 if (bt.InvokeRequired)
                 {
-                    b = true;
+                    requiereInvoke = true;
                     break;
                 }
-                bt.Enabled = locked;
+                bt.Enabled = habilitar;
 
             }
-            if (b)
+            if (requiereInvoke)
             {
                 lockAllButtonsMethod l = new lockAllButtonsMethod(this.lockAllButtons_);
-                this.Invoke((lockAllButtonsMethod)l, new object[] { locked });
+                this.Invoke(l, new object[] { habilitar });
             }
         }
 
@@ -822,7 +820,7 @@ namespace ImportadorBD.Presentacion.UserControls
         }
 
         //
-        // Evento = click en m_bDescubrirTablas.
+        // Evento = click en DescubrirTablasButton.
         // Lanzar descubrimiento de tablas de esquemas
         //
         private void DescubrirTablasButton_Click(object sender, EventArgs e)
@@ -846,7 +844,7 @@ namespace ImportadorBD.Presentacion.UserControls
         #region Descubrimiento Completo
 
         //
-        // Evento = click en m_bListadoDescubrirTodoEsquemas
+        // Evento = click en DescubrirTodoButton
         // Lanza el descubrimiento completo.
         //
         private void DescubrirTodoButton_Click(object sender, EventArgs e)
@@ -968,7 +966,7 @@ namespace ImportadorBD.Presentacion.UserControls
         private void ConstruirUIMetadatos()
         {
             // El árbol se estrecha para ceder el resto del ancho al panel de metadatos.
-            EsquemasTablasTreeView.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left);
+            EsquemasTablasTreeView.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left;
             EsquemasTablasTreeView.Width = 340;
 
             MetaPanel = new Panel();
@@ -978,14 +976,14 @@ namespace ImportadorBD.Presentacion.UserControls
             // example, a Panel1 600 px wide with the tree ending at x = 343 gives 600 − 351 − 3 =
             // 246 px.
             MetaPanel.Size = new Size(Math.Max(220, SplitContainer.Panel1.ClientSize.Width - fx - 3), EsquemasTablasTreeView.Height);
-            MetaPanel.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+            MetaPanel.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             MetaPanel.Visible = false;
 
             // Filtro por nombre: se aplica cuando se deja de teclear
             FiltroTextBox = new TextBox();
             FiltroTextBox.Location = new Point(0, 2);
             FiltroTextBox.Size = new Size(175, 21);
-            FiltroTextBox.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right);
+            FiltroTextBox.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             _filtroTimer = new System.Windows.Forms.Timer();
             _filtroTimer.Interval = 350;
             // Debounce: each keystroke restarts the 350 ms timer, so the tree is rebuilt once
@@ -997,7 +995,7 @@ namespace ImportadorBD.Presentacion.UserControls
             OcultarVaciasCheck.Text = "Ocultar vacías";
             OcultarVaciasCheck.AutoSize = true;
             OcultarVaciasCheck.Location = new Point(181, 4);
-            OcultarVaciasCheck.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Right);
+            OcultarVaciasCheck.Anchor = AnchorStyles.Top | AnchorStyles.Right;
             OcultarVaciasCheck.CheckedChanged += delegate
             {
                 // Queue every table first so the worker can count rows. The filter alone can hide
@@ -1010,7 +1008,7 @@ namespace ImportadorBD.Presentacion.UserControls
             MetaTitulo = new Label();
             MetaTitulo.Location = new Point(0, 28);
             MetaTitulo.Size = new Size(MetaPanel.Width, 18);
-            MetaTitulo.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right);
+            MetaTitulo.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             MetaTitulo.Font = new Font(this.Font, FontStyle.Bold);
             MetaTitulo.Text = "Selecciona una tabla para ver sus metadatos";
 
@@ -1018,7 +1016,7 @@ namespace ImportadorBD.Presentacion.UserControls
             MetaTexto = new TextBox();
             MetaTexto.Location = new Point(0, 48);
             MetaTexto.Size = new Size(MetaPanel.Width, 190);
-            MetaTexto.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right);
+            MetaTexto.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             MetaTexto.Multiline = true;
             MetaTexto.ReadOnly = true;
             MetaTexto.ScrollBars = ScrollBars.Vertical;
@@ -1027,7 +1025,7 @@ namespace ImportadorBD.Presentacion.UserControls
             FkLabel = new Label();
             FkLabel.Location = new Point(0, 242);
             FkLabel.Size = new Size(MetaPanel.Width, 16);
-            FkLabel.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right);
+            FkLabel.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             FkLabel.Text = "Relaciones FK (doble clic para ir a la tabla):";
 
             FkListBox = new ListBox();
@@ -1035,7 +1033,7 @@ namespace ImportadorBD.Presentacion.UserControls
             // Fills the height left below y = 260, leaving a 2 px margin at the bottom of the
             // panel.
             FkListBox.Size = new Size(MetaPanel.Width, MetaPanel.Height - 262);
-            FkListBox.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+            FkListBox.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             FkListBox.DoubleClick += new EventHandler(FkListBox_DoubleClick);
 
             // Grid de las tablas y vistas de un nivel: ordenación por cabeceras y doble clic
@@ -1045,7 +1043,7 @@ namespace ImportadorBD.Presentacion.UserControls
             // It occupies the same area as the detail controls from y = 48. ModoDetalleTabla shows
             // either the grid or the detail, never both.
             GridNivel.Size = new Size(MetaPanel.Width, MetaPanel.Height - 50);
-            GridNivel.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+            GridNivel.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             GridNivel.ReadOnly = true;
             GridNivel.AllowUserToAddRows = false;
             GridNivel.AllowUserToDeleteRows = false;
@@ -1323,12 +1321,8 @@ namespace ImportadorBD.Presentacion.UserControls
         {
             if (e.Node == null) { return; }
             int id;
-            // int.TryParse inside && leaves id not definitely assigned for the compiler, so it is
-            // parsed again below once esTabla is known to be true.
-            bool esTabla = (e.Node.Tag is TablaModelo) && int.TryParse(e.Node.Name, out id);
-            if (esTabla)
+            if ((e.Node.Tag is TablaModelo) && int.TryParse(e.Node.Name, out id))
             {
-                int.TryParse(e.Node.Name, out id);
                 MostrarMetadatos(id, e.Node.Text);
                 return;
             }
@@ -1516,7 +1510,7 @@ namespace ImportadorBD.Presentacion.UserControls
         {
             public string Texto;
             public string Tabla;
-            public FkItem(string t, string tabla) { Texto = t; Tabla = tabla; }
+            public FkItem(string texto, string tabla) { Texto = texto; Tabla = tabla; }
             public override string ToString() { return Texto; }
         }
 
@@ -1601,10 +1595,10 @@ namespace ImportadorBD.Presentacion.UserControls
             foreach (EsqModelo e in _modelo)
                 foreach (TablaModelo m in e.Tablas)
                 {
-                    bool b;
+                    bool marcado;
                     // Tables hidden by the current filter have no node, so their model check is
                     // left as it was.
-                    if (checks.TryGetValue(m.Id, out b)) m.Checked = b;   // las que no cuelgan del filtro actual se quedan como estaban
+                    if (checks.TryGetValue(m.Id, out marcado)) m.Checked = marcado;   // las que no cuelgan del filtro actual se quedan como estaban
                 }
         }
 
