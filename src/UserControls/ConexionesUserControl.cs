@@ -175,7 +175,7 @@ namespace ImportadorBD.Presentacion.UserControls
             // Copy the ID into a local so the background query and the orphan deletes below use
             // the connection that was current when the refresh started, even if lastIDUpdate
             // changes meanwhile.
-            int idc = int.Parse(lastIDUpdate.ToString());
+            int idc = lastIDUpdate.Value;
             // UI sin congelar: los catálogos de parámetros van en segundo plano.
             UIAsync.Ejecutar(this, () =>
             {
@@ -340,14 +340,14 @@ namespace ImportadorBD.Presentacion.UserControls
             // literals and these comparisons must stay identical.
             if (AddUpdateButton.Text == "Agregar")
             {
-                int? nullId = null;
+                int? idTecleado = null;
                 // In Add mode an ID typed by the user is passed on. Empty or non-numeric text
                 // becomes null.
                 if (int.TryParse(IDTextBox.Text, out int idparse))
-                    nullId = idparse;
+                    idTecleado = idparse;
                 if (NombreTextBox.Text != "" && ServidorComboBox.SelectedIndex != -1 && DriverComboBox.SelectedIndex != -1)
                 {
-                    if (MainF.conexionServidor.addConexion(NombreTextBox.Text, int.Parse(ServidorComboBox.SelectedValue.ToString()), int.Parse(DriverComboBox.SelectedValue.ToString()), nullId))
+                    if (MainF.conexionServidor.addConexion(NombreTextBox.Text, int.Parse(ServidorComboBox.SelectedValue.ToString()), int.Parse(DriverComboBox.SelectedValue.ToString()), idTecleado))
                     {
                         MainF.showMsg("Conexión agregada correctamente", (int)MainForm.tiposMsg.Informacion);
                         // La lista se carga aquí sin esperar, para encontrar en ella la conexión nueva.
@@ -424,7 +424,7 @@ namespace ImportadorBD.Presentacion.UserControls
         private void DeleteButton_Click(object sender, EventArgs e)
         {
             // The delete button is only visible in edit mode, after lastIDUpdate has been set.
-            int idc = (int)lastIDUpdate.Value;
+            int idc = lastIDUpdate.Value;
             DataTable dep = MainF.conexionServidor.getDependenciasConexion(idc);
             long nEsq = 0, nProg = 0, nParam = 0;
             var detalle = new System.Text.StringBuilder();
@@ -480,7 +480,7 @@ namespace ImportadorBD.Presentacion.UserControls
         private void ConfiguracionButton_Click(object sender, EventArgs e)
         {
             initDescubrimiento();
-            new ConfiguracionConexionUserControl(MainF, int.Parse(lastIDUpdate.ToString()));
+            new ConfiguracionConexionUserControl(MainF, lastIDUpdate.Value);
         }
 
         /// <summary>
@@ -492,8 +492,7 @@ namespace ImportadorBD.Presentacion.UserControls
             if (e.Row.Cells["Parametro"].Value != null && e.Row.Cells["Valor"].Value != null)
             {
                 int parametro = int.Parse(e.Row.Cells["Parametro"].Value.ToString());
-                string valor = e.Row.Cells["Valor"].Value.ToString();
-                if (MainF.conexionServidor.deleteParametroValor(int.Parse(lastIDUpdate.ToString()), parametro))
+                if (MainF.conexionServidor.deleteParametroValor(lastIDUpdate.Value, parametro))
                 {
                     MainF.showMsg("Parámetro eliminado correctamente", (int)MainForm.tiposMsg.Informacion);
                     // Tras el evento: las demás filas seleccionadas siguen en la rejilla hasta borrarse.
@@ -520,7 +519,7 @@ namespace ImportadorBD.Presentacion.UserControls
             {
                 int parametro = int.Parse(ParametrosDataGridView.Rows[e.RowIndex].Cells["Parametro"].Value.ToString());
                 string valor = ParametrosDataGridView.Rows[e.RowIndex].Cells["Valor"].Value.ToString();
-                if (MainF.conexionServidor.addParametroValor(int.Parse(lastIDUpdate.ToString()), parametro, valor))
+                if (MainF.conexionServidor.addParametroValor(lastIDUpdate.Value, parametro, valor))
                 {
                     MainF.showMsg("Parámetro agregado correctamente", (int)MainForm.tiposMsg.Informacion);
                     // Tras el evento: vaciar la rejilla mientras la celda aún se confirma falla en Mono.
@@ -562,8 +561,7 @@ namespace ImportadorBD.Presentacion.UserControls
             initDescubrimiento();
             try
             {
-                var conn = MainF.importaciones.ConectarODBC();
-                if (conn)
+                if (MainF.importaciones.ConectarODBC())
                     MainF.showMsg("Conexión ODBC correcta", (int)MainForm.tiposMsg.Informacion);
                 else
                     MainF.showMsg("Error al conectar ODBC", (int)MainForm.tiposMsg.Error);
@@ -605,7 +603,7 @@ namespace ImportadorBD.Presentacion.UserControls
         private void VolcadosButton_Click(object sender, EventArgs e)
         {
             initDescubrimiento();
-            new VolcadosUserControl(MainF, int.Parse(lastIDUpdate.ToString()));
+            new VolcadosUserControl(MainF, lastIDUpdate.Value);
         }
 
         private void conexiónJDBCToolStripMenuItem_Click(object sender, EventArgs e)

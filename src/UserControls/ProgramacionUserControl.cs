@@ -346,15 +346,14 @@ namespace ImportadorBD.Presentacion.UserControls
                     FinCheckBox.Checked = true;
                     FinCheckBox.Checked = false;
                 }
-                string k = "id_periodicidad";
                 ConexionComboBox.SelectedValue = dt.Rows[0]["id_conexion"];
                 Utilidades.Elegir(combo_servidores, dt.Rows[0]["id_servidor_ejecucion"]);
-                PeriocidadComboBox.SelectedValue = dt.Rows[0][k];
+                PeriocidadComboBox.SelectedValue = dt.Rows[0]["id_periodicidad"];
                 // Periodicity "1" is the only value that shows the intraday panel and saves the
                 // interval and hours. The same test appears in
                 // PeriocidadComboBox_SelectedValueChanged and AddUpdateButton_Click, so all of
                 // them must agree.
-                if (dt.Rows[0][k].ToString() == "1")
+                if (dt.Rows[0]["id_periodicidad"].ToString() == "1")
                 {
                     // For periodicity "1" the three intraday columns must hold parseable values;
                     // int.Parse and DateTime.Parse throw on empty text.
@@ -444,14 +443,14 @@ namespace ImportadorBD.Presentacion.UserControls
             // may go through as 0.
             if (p_id_conexion != 0 && p_id_periodicidad != 0)
             {
-                p_fh_fin = FinCheckBox.Checked ? FinDateTimePicker.Value : p_fh_fin as DateTime?;
+                p_fh_fin = FinCheckBox.Checked ? FinDateTimePicker.Value : p_fh_fin;
                 // The up-down has no decimals and a range of 1 to 1439, so the text parses as a
                 // whole number of minutes. 1439 is 23 h 59 min.
-                p_intradiario_intervalo_minutos = PeriocidadComboBox.SelectedValue.ToString() == "1" ? int.Parse(IntervaloNumericUpDown.Value.ToString()) : p_intradiario_intervalo_minutos as int?;
-                p_intradiario_hora_desde = PeriocidadComboBox.SelectedValue.ToString() == "1" ? HoraDesdeDateTimePicker.Value.TimeOfDay : p_intradiario_hora_desde as TimeSpan?;
-                p_intradiario_hora_hasta = PeriocidadComboBox.SelectedValue.ToString() == "1" ? HoraHastaDateTimePicker.Value.TimeOfDay : p_intradiario_hora_hasta as TimeSpan?;
+                p_intradiario_intervalo_minutos = PeriocidadComboBox.SelectedValue.ToString() == "1" ? int.Parse(IntervaloNumericUpDown.Value.ToString()) : p_intradiario_intervalo_minutos;
+                p_intradiario_hora_desde = PeriocidadComboBox.SelectedValue.ToString() == "1" ? HoraDesdeDateTimePicker.Value.TimeOfDay : p_intradiario_hora_desde;
+                p_intradiario_hora_hasta = PeriocidadComboBox.SelectedValue.ToString() == "1" ? HoraHastaDateTimePicker.Value.TimeOfDay : p_intradiario_hora_hasta;
                 // An empty or non-numeric ID box gives null.
-                p_id_programa = (IDTextBox.Text != "" && int.TryParse(IDTextBox.Text, out int id)) ? id : p_id_programa as int?;
+                p_id_programa = (IDTextBox.Text != "" && int.TryParse(IDTextBox.Text, out int id)) ? id : p_id_programa;
 
                 // The end must be strictly later than the start. An end equal to the start is
                 // rejected too.
@@ -633,7 +632,7 @@ namespace ImportadorBD.Presentacion.UserControls
         {
             // Requires a loaded program. The context menu sits on the dumps grid, which is only
             // visible in edit mode.
-            if (MainF.conexionServidor.addAllProgramasVolcados(int.Parse(lastIDUpdate.ToString())))
+            if (MainF.conexionServidor.addAllProgramasVolcados(lastIDUpdate.Value))
             {
                 MainF.showMsg("Se han agregado todos los volcados correctamente", (int)MainForm.tiposMsg.Informacion, true);
                 refreshTableVolcados();
@@ -646,7 +645,7 @@ namespace ImportadorBD.Presentacion.UserControls
 
         private void EliminarTodosToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            if (MainF.conexionServidor.deleteAllProgramasVolcados(int.Parse(lastIDUpdate.ToString())))
+            if (MainF.conexionServidor.deleteAllProgramasVolcados(lastIDUpdate.Value))
             {
                 MainF.showMsg("Se han eliminado todos los volcados correctamente", (int)MainForm.tiposMsg.Informacion, true);
                 refreshTableVolcados();
@@ -661,7 +660,7 @@ namespace ImportadorBD.Presentacion.UserControls
         {
             if ((bool)VolcadosProgramasDataGridView.Rows[e.RowIndex].Cells["S"].Value)
             {
-                if (MainF.conexionServidor.addProgramaVolcado(int.Parse(lastIDUpdate.ToString()), int.Parse(VolcadosProgramasDataGridView.Rows[e.RowIndex].Cells["Id"].Value.ToString())))
+                if (MainF.conexionServidor.addProgramaVolcado(lastIDUpdate.Value, int.Parse(VolcadosProgramasDataGridView.Rows[e.RowIndex].Cells["Id"].Value.ToString())))
                 {
                     MainF.showMsg("Volcado agregado", (int)MainForm.tiposMsg.Informacion, true);
                 }
@@ -854,7 +853,7 @@ namespace ImportadorBD.Presentacion.UserControls
             int id;
             // The button is only shown for loaded verification programs, so the ID box is expected
             // to hold a number here.
-            p_id_programa = (IDTextBox.Text != "" && int.TryParse(IDTextBox.Text, out id)) ? id : p_id_programa as int?;
+            p_id_programa = (IDTextBox.Text != "" && int.TryParse(IDTextBox.Text, out id)) ? id : p_id_programa;
             int id_conexion = ConexionComboBox.SelectedValue != null ? int.Parse(ConexionComboBox.SelectedValue.ToString()) : 0;
             // Opens the destination and then the ODBC connection before starting the verification.
             Importaciones Importar = new Importaciones(MainF.conexionServidor, id_conexion);
