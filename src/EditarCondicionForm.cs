@@ -24,7 +24,7 @@ namespace ImportadorBD.Presentacion
         /// be unique, since Hashtable.Add throws on a repeated key. Lookups are exact and
         /// case-sensitive.
         /// </summary>
-        Hashtable VT;
+        Hashtable variablesPorNombre;
 
         private System.Windows.Forms.ComboBox CamposComboBox;
         private System.Windows.Forms.Button AceptarButton;
@@ -41,7 +41,7 @@ namespace ImportadorBD.Presentacion
         public EditarCondicionForm(MainForm MainF_)
         {
             MainF = MainF_;
-            VT = new Hashtable();
+            variablesPorNombre = new Hashtable();
             
             //
             // Required for Windows Form Designer support
@@ -214,10 +214,10 @@ namespace ImportadorBD.Presentacion
             // Binding selects the first row, and -1 leaves no variable chosen.
             VariableComboBox.SelectedIndex = -1;
 
-            VT.Clear();
+            variablesPorNombre.Clear();
             foreach (DataRow dr in variablesDS.Rows)
             {
-                VT.Add(dr["nombre"].ToString(), dr);
+                variablesPorNombre.Add(dr["nombre"].ToString(), dr);
             }
 
             if (mantener_seleccion)
@@ -474,23 +474,23 @@ namespace ImportadorBD.Presentacion
         /// </summary>
         private void VerificarVariable()
         {
-            if (VT.ContainsKey(VariableComboBox.Text))
+            if (variablesPorNombre.ContainsKey(VariableComboBox.Text))
             {
                 // Setting SelectedValue rewrites the text and the caret, and the saved caret lets
                 // typing continue in place.
-                int SelIndex = VariableComboBox.SelectionStart;
+                int posicionCursor = VariableComboBox.SelectionStart;
 
-                VariableComboBox.SelectedValue=((DataRow)VT[VariableComboBox.Text])["id_variable"];
-                VariableComboBox.SelectionStart=SelIndex;
+                VariableComboBox.SelectedValue=((DataRow)variablesPorNombre[VariableComboBox.Text])["id_variable"];
+                VariableComboBox.SelectionStart=posicionCursor;
 
                 AgregarGuardarVariableButton.Text = "G";
                 EliminarVariableButton.Visible = true;
 
-                VariableTextBox.Text = ((DataRow)VT[VariableComboBox.Text])["valor"].ToString();
+                VariableTextBox.Text = ((DataRow)variablesPorNombre[VariableComboBox.Text])["valor"].ToString();
 
                 // is_sql must hold an integer. A DBNull becomes an empty string, and int.Parse
                 // throws on it.
-                if (int.Parse(((DataRow)VT[VariableComboBox.Text])["is_sql"].ToString())==0)
+                if (int.Parse(((DataRow)variablesPorNombre[VariableComboBox.Text])["is_sql"].ToString())==0)
                 {
                     cambiarEdicion(false);
                 }

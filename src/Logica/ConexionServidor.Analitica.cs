@@ -21,18 +21,18 @@ namespace ImportadorBD.Logica
                         : " WHERE a.tipo IN ('STD PERD', 'STD AV')");
         }
 
-        private static string JoinLado(string x, string columna, bool ear)
+        private static string JoinLado(string alias, string columna, bool ear)
         {
-            return " LEFT JOIN intranet.asuntos " + x + " ON " + x + ".id_asunto = a." + columna +
-                   " LEFT JOIN intranet.asuntos " + x + "a ON " + x + "a.asunto = " + x + ".asunto_analitico" +
-                   " LEFT JOIN analitica_equivalencias " + x + "e ON " + x + "e.id_asunto = " + x + "a.id_asunto" + (ear ? " AND " + x + "e.ear = 1" : "") +
-                   " LEFT JOIN intranet.asuntos " + x + "q ON " + x + "q.id_asunto = " + x + "e.id_asunto_equiv";
+            return " LEFT JOIN intranet.asuntos " + alias + " ON " + alias + ".id_asunto = a." + columna +
+                   " LEFT JOIN intranet.asuntos " + alias + "a ON " + alias + "a.asunto = " + alias + ".asunto_analitico" +
+                   " LEFT JOIN analitica_equivalencias " + alias + "e ON " + alias + "e.id_asunto = " + alias + "a.id_asunto" + (ear ? " AND " + alias + "e.ear = 1" : "") +
+                   " LEFT JOIN intranet.asuntos " + alias + "q ON " + alias + "q.id_asunto = " + alias + "e.id_asunto_equiv";
         }
 
         // Analítico resuelto de un lado (o / d).
-        private static string Analitico(string x)
+        private static string Analitico(string alias)
         {
-            return "COALESCE(" + x + "q.asunto, " + x + ".asunto_analitico)";
+            return "COALESCE(" + alias + "q.asunto, " + alias + ".asunto_analitico)";
         }
 
         // Alcance en meses hacia atrás desde el mes en curso; 0 = todo.

@@ -192,20 +192,20 @@ namespace ImportadorBD.Logica
             }
             bool porBak = !completo && incremental == "" && bak != "";
             string origen = TablaOrigen(v);
-            string bakOrigen = origen.Substring(0, origen.LastIndexOf('.') + 1) + Qo(bak);
+            string bakOrigen = origen.Substring(0, origen.LastIndexOf('.') + 1) + CitarOrigen(bak);
             List<string> filtros = new List<string>();
             string condicion = Condicion(v);
             if (condicion != "") filtros.Add(condicion);
             int nDesde = 0;
             if (!completo && desde != null && incremental != "")
             {
-                filtros.Add("t." + Qo(incremental) + " > ?");
+                filtros.Add("t." + CitarOrigen(incremental) + " > ?");
                 nDesde = 1;
             }
             else if (porBak)
             {
                 filtros.Add("EXISTS (SELECT 1 FROM " + bakOrigen + " b WHERE " +
-                    string.Join(" AND ", clave.Select(c => "b." + Qo(c["origen"]) + " = t." + Qo(c["origen"]))) + " AND " + CambiosBak + ")");
+                    string.Join(" AND ", clave.Select(c => "b." + CitarOrigen(c["origen"]) + " = t." + CitarOrigen(c["origen"]))) + " AND " + CambiosBak + ")");
                 nDesde = 3;
             }
 
@@ -216,7 +216,7 @@ namespace ImportadorBD.Logica
                 else if (porBak)
                 {
                     // Las claves cambiadas (también las borradas en el origen) salen del espejo y se releen.
-                    using (OdbcCommand cambios = ComandoOrigenRepetido("SELECT DISTINCT " + string.Join(", ", clave.Select(c => "b." + Qo(c["origen"]))) +
+                    using (OdbcCommand cambios = ComandoOrigenRepetido("SELECT DISTINCT " + string.Join(", ", clave.Select(c => "b." + CitarOrigen(c["origen"]))) +
                         " FROM " + bakOrigen + " b WHERE " + CambiosBak, desde, 3))
                     using (OdbcDataReader r = cambios.ExecuteReader())
                     {
@@ -230,7 +230,7 @@ namespace ImportadorBD.Logica
                     }
                 }
                 long filas;
-                using (OdbcCommand leer = ComandoOrigenRepetido("SELECT " + string.Join(", ", campos.Rows.Cast<DataRow>().Select(c => "t." + Qo(c["origen"]))) +
+                using (OdbcCommand leer = ComandoOrigenRepetido("SELECT " + string.Join(", ", campos.Rows.Cast<DataRow>().Select(c => "t." + CitarOrigen(c["origen"]))) +
                     " FROM " + origen + " t" + (filtros.Count > 0 ? " WHERE " + string.Join(" AND ", filtros) : ""), desde, nDesde))
                 using (OdbcDataReader r = leer.ExecuteReader())
                 {
@@ -328,7 +328,7 @@ namespace ImportadorBD.Logica
         {
             DataRow t = cs.Consultar("SELECT e.nombre AS esquema, t.nombre AS tabla FROM tablas t JOIN esquemas e ON e.id_esquema = t.id_esquema WHERE t.id_tabla = @p0",
                 v["id_tabla"]).Rows[0];
-            return Qo(t["esquema"]) + "." + Qo(t["tabla"]);
+            return CitarOrigen(t["esquema"]) + "." + CitarOrigen(t["tabla"]);
         }
 
         /// <summary>Condición del volcado entre paréntesis, con sus $variables$ sustituidas ("" sin condición).</summary>
@@ -388,7 +388,7 @@ namespace ImportadorBD.Logica
         }
 
         /// <summary>Nombre entrecomillado para el origen, según su motor.</summary>
-        private string Qo(object nombre)
+        private string CitarOrigen(object nombre)
         {
             if (motorOrigen == null) motorOrigen = Motor();
             return Nombre(motorOrigen, Convert.ToString(nombre));

@@ -36,7 +36,7 @@ namespace ImportadorBD.Logica
             DataTable mapeo = MapeoVolcado(id_volcado, v);
 
             bool sqlServer = origen && Driver().IndexOf("SQL Server", StringComparison.OrdinalIgnoreCase) >= 0;
-            Func<string, string> citar = n => origen ? Qo(n) : ConexionServidor.Citar(n);
+            Func<string, string> citar = n => origen ? CitarOrigen(n) : ConexionServidor.Citar(n);
             StringBuilder sql = new StringBuilder("SELECT COUNT(*)");
             foreach (DataRow c in columnas.Rows)
             {

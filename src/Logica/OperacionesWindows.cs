@@ -60,8 +60,7 @@ namespace ImportadorBD.Logica
         /// <summary>Detiene el servicio (si no está parado), espera a que pare y lo vuelve a iniciar.</summary>
         public string reiniciarServicio()
         {
-            string error = DetenerYEsperar();
-            return error ?? iniciarServicio();
+            return DetenerYEsperar() ?? iniciarServicio();
         }
 
         /// <summary>

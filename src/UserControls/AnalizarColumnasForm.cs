@@ -197,7 +197,7 @@ namespace ImportadorBD.Presentacion.UserControls
                     List<ComparacionClave> r = MainF.importaciones.CompararClavesVolcado(idVolcado, out aviso);
                     return new object[] { r, aviso };
                 }
-                catch (Exception e) { return new object[] { (List<ComparacionClave>)null, e.Message }; }
+                catch (Exception e) { return new object[] { null, e.Message }; }
             }, delegate(object[] r)
             {
                 btnCompararClaves.Enabled = true;
@@ -399,11 +399,11 @@ namespace ImportadorBD.Presentacion.UserControls
                 int total = dt.Rows.Count;
                 // If the table has no en_volcado column, every row counts as already in the dump.
                 // So with no en_volcado, nothing is ever counted or painted as new.
-                bool haySoloVolcado = dt.Columns.Contains("en_volcado");
+                bool hayColumnaEnVolcado = dt.Columns.Contains("en_volcado");
                 foreach (System.Data.DataRow r in dt.Rows)
                 {
                     bool vacia = r["Vacia"] != DBNull.Value && (bool)r["Vacia"];
-                    bool enVol = !haySoloVolcado || (r["en_volcado"] != DBNull.Value && (bool)r["en_volcado"]);
+                    bool enVol = !hayColumnaEnVolcado || (r["en_volcado"] != DBNull.Value && (bool)r["en_volcado"]);
                     if (vacia) vacias++;
                     if (!enVol && !vacia) sinVolcadoConDatos++;   // posible nueva columna a INCLUIR
                 }
@@ -466,14 +466,14 @@ namespace ImportadorBD.Presentacion.UserControls
             foreach (DataGridViewColumn col in grid.Columns)
                 col.ReadOnly = (col.Name != "Incluir");
 
-            bool haySoloVolcado = grid.Columns.Contains("en_volcado");
+            bool hayColumnaEnVolcado = grid.Columns.Contains("en_volcado");
             foreach (DataGridViewRow row in grid.Rows)
             {
                 // Cell values are checked for both null and DBNull before the cast to bool, so a
                 // row without a value counts as not empty.
                 bool vacia = row.Cells["Vacia"].Value != null && row.Cells["Vacia"].Value != DBNull.Value
                              && (bool)row.Cells["Vacia"].Value;
-                bool enVol = !haySoloVolcado || (row.Cells["en_volcado"].Value != null
+                bool enVol = !hayColumnaEnVolcado || (row.Cells["en_volcado"].Value != null
                              && row.Cells["en_volcado"].Value != DBNull.Value && (bool)row.Cells["en_volcado"].Value);
                 // Rojo = vacía (excluir). Azul = NUEVA en origen con datos (a INCLUIR).
                 if (vacia) row.DefaultCellStyle.BackColor = Color.FromArgb(255, 235, 235);

@@ -466,31 +466,31 @@ namespace ImportadorBD.Presentacion.UserControls
                 // Rows are coloured by the numeric state id in the hidden id_estado_ column.
                 // Values that are not listed fall to white.
                 int est = (int)ToLong(row.Cells["id_estado_"].Value);
-                Color finFila;
+                Color fondoFila;
                 switch (est)
                 {
                     case 3:
-                        finFila = Color.FromArgb(232, 248, 232);
+                        fondoFila = Color.FromArgb(232, 248, 232);
                         break;
 
                     case 4:
                     case 6:
-                        finFila = Color.FromArgb(255, 226, 226);
+                        fondoFila = Color.FromArgb(255, 226, 226);
                         break;
 
                     case 2:
-                        finFila = Color.FromArgb(224, 238, 255);
+                        fondoFila = Color.FromArgb(224, 238, 255);
                         break;
 
                     case 5:
-                        finFila = Color.FromArgb(238, 238, 238);
+                        fondoFila = Color.FromArgb(238, 238, 238);
                         break;
 
                     default: // cualquier estado no contemplado: blanco
-                        finFila = Color.White;
+                        fondoFila = Color.White;
                         break;
                 }
-                row.DefaultCellStyle.BackColor = finFila;
+                row.DefaultCellStyle.BackColor = fondoFila;
             }
         }
 

@@ -72,14 +72,14 @@ namespace ImportadorBD.Presentacion.UserControls {
 
         /// <summary>Selector de entorno PRO/PRE. Al cambiarlo rellena servidor y puerto con los valores por defecto del entorno.</summary>
         private void AnadirSelectorEntorno() {
-           Panel c = new Panel();
-           c.Dock = DockStyle.Top;
-           c.Height = 30;
-           c.BackColor = Color.FromArgb(238, 238, 238);
-           Label l = new Label();
-           l.Text = "Entorno:";
-           l.AutoSize = true;
-           l.Location = new Point(8, 8);
+           Panel entornoPanel = new Panel();
+           entornoPanel.Dock = DockStyle.Top;
+           entornoPanel.Height = 30;
+           entornoPanel.BackColor = Color.FromArgb(238, 238, 238);
+           Label entornoLabel = new Label();
+           entornoLabel.Text = "Entorno:";
+           entornoLabel.AutoSize = true;
+           entornoLabel.Location = new Point(8, 8);
            EntornoComboBox = new ComboBox();
            EntornoComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
            EntornoComboBox.Location = new Point(64, 5);
@@ -91,10 +91,10 @@ namespace ImportadorBD.Presentacion.UserControls {
            // Subscribed after setting the initial index so that assignment raises no event.
            // AplicarEntorno is called explicitly below instead.
            EntornoComboBox.SelectedIndexChanged += EntornoComboBox_SelectedIndexChanged;
-           c.Controls.Add(EntornoComboBox);
-           c.Controls.Add(l);
-           this.Controls.Add(c);
-           c.BringToFront();
+           entornoPanel.Controls.Add(EntornoComboBox);
+           entornoPanel.Controls.Add(entornoLabel);
+           this.Controls.Add(entornoPanel);
+           entornoPanel.BringToFront();
            /* checkboxes de credenciales en el panel de login */
            ConfigurarChecksCredenciales();
            AplicarEntorno();

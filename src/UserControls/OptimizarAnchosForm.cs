@@ -185,7 +185,7 @@ namespace ImportadorBD.Presentacion.UserControls
         /// <summary>
         /// Safe to call from any thread. The text is dropped if the label has no handle.
         /// </summary>
-        void PonerEstado(string t) { if (lblEstado.IsHandleCreated) lblEstado.BeginInvoke((Action)(() => lblEstado.Text = t)); }
+        void PonerEstado(string texto) { if (lblEstado.IsHandleCreated) lblEstado.BeginInvoke((Action)(() => lblEstado.Text = texto)); }
         void HabilitarAnalizar() { if (btnAnalizar.IsHandleCreated) btnAnalizar.BeginInvoke((Action)(() => btnAnalizar.Enabled = true)); }
     }
 }

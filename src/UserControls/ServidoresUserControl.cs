@@ -56,24 +56,24 @@ namespace ImportadorBD.Presentacion.UserControls
             // With IP at x=120 and width 151, Right is 271, so labels go at 299 and values at 377.
             int left = this.IpTextBox.Right + 28;       // columna derecha
             int valueX = left + 78;                      // columna de valores PRE
-            int tw = this.IpTextBox.Width;
+            int anchoCaja = this.IpTextBox.Width;
 
-            Label lbl = new Label { Text = "Entorno PRE (pruebas)", AutoSize = true,
+            Label lblTituloPre = new Label { Text = "Entorno PRE (pruebas)", AutoSize = true,
                 Location = new Point(left, this.NombreTextBox.Top + 3),
                 Font = new Font(this.Font, FontStyle.Bold) };
             Label lblIpPre = new Label { Text = "IP PRE:", AutoSize = true,
                 Location = new Point(left, this.IpTextBox.Top + 3) };
-            this.IpPreTextBox = new TextBox { Location = new Point(valueX, this.IpTextBox.Top), Width = tw };
+            this.IpPreTextBox = new TextBox { Location = new Point(valueX, this.IpTextBox.Top), Width = anchoCaja };
 
             Label lblPuertoPre = new Label { Text = "Puerto PRE:", AutoSize = true,
                 Location = new Point(left, this.PuertoNumericUpDown.Top + 3) };
-            this.PuertoPreTextBox = new TextBox { Location = new Point(valueX, this.PuertoNumericUpDown.Top), Width = tw };
+            this.PuertoPreTextBox = new TextBox { Location = new Point(valueX, this.PuertoNumericUpDown.Top), Width = anchoCaja };
 
             Control parent = this.IpTextBox.Parent;
             // Without a parent, the PRE boxes exist but are never shown.
             if (parent != null)
             {
-                parent.Controls.Add(lbl);
+                parent.Controls.Add(lblTituloPre);
                 parent.Controls.Add(lblIpPre);
                 parent.Controls.Add(this.IpPreTextBox);
                 parent.Controls.Add(lblPuertoPre);
