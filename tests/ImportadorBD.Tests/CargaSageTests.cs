@@ -93,7 +93,7 @@ namespace ImportadorBD.Tests
         static DataGridView GridCon(Control raiz, string columna) =>
             Todos(raiz).OfType<DataGridView>().First(g => g.Columns.Contains(columna));
 
-        static void Fila(DataGridView g, string columna, string valor)
+        static void ElegirFila(DataGridView g, string columna, string valor)
         {
             var r = g.Rows.Cast<DataGridViewRow>().First(x => Convert.ToString(x.Cells[columna].Value) == valor);
             g.CurrentCell = r.Cells[columna];
@@ -147,14 +147,14 @@ namespace ImportadorBD.Tests
                     Assert.True(Esperar(() => Todos(d).OfType<DataGridView>().Any(x => x.Columns.Contains("ExisteSage"))));
                     var req = GridCon(d, "ExisteSage");
                     Assert.True(Esperar(() => req.Rows.Count == 2), Mensaje(f));
-                    Fila(req, "Analitico", "GE400");
+                    ElegirFila(req, "Analitico", "GE400");
                     Assert.Equal("NO", req.CurrentRow.Cells["ExisteSage"].Value);
                     Todos(d).OfType<ComboBox>().First(x => x.ValueMember == "id_asunto").SelectedValue = 5;   // GE200
                     Si("Mapear a existente");
                     Boton<Button>(d, "Mapear seleccionado").PerformClick();
                     Assert.True(Esperar(() => req.Rows.Count == 1));
 
-                    Fila(req, "Analitico", "GE777");
+                    ElegirFila(req, "Analitico", "GE777");
                     Si("Crear proyecto en Sage");
                     AlAbrir("Confirmar creación REAL", m =>
                     {
@@ -192,7 +192,7 @@ namespace ImportadorBD.Tests
                 {
                     var g = GridCon(d, "proyecto");
                     faltan = (DataTable)g.DataSource;
-                    Fila(g, "proyecto", "GE400");
+                    ElegirFila(g, "proyecto", "GE400");
                     Si("Crear proyecto");
                     Boton<Button>(d, "Crear en SAGE").PerformClick();
                     d.Close();

@@ -48,8 +48,8 @@ namespace ImportadorBD.Tests
         static DataGridView Grid(Control uc) => Control<DataGridView>(uc, "DataGridView");
         static TreeView Arbol(Control uc) => Control<TreeView>(uc, "EsquemasTablasTreeView");
         static TreeNode Nodo(TreeNodeCollection nodos, string texto) =>
-            nodos.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nodo(n.Nodes))).First(n => n.Text == texto);
-        static IEnumerable<TreeNode> Nodo(TreeNodeCollection nodos) => nodos.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nodo(n.Nodes)));
+            nodos.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nodos(n.Nodes))).First(n => n.Text == texto);
+        static IEnumerable<TreeNode> Nodos(TreeNodeCollection nodos) => nodos.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nodos(n.Nodes)));
 
         /// <summary>Lanza un evento protegido del control, como lo haría el ratón.</summary>
         static void Evento(Control c, string metodo, object e) =>
@@ -145,7 +145,7 @@ namespace ImportadorBD.Tests
                 Assert.True(Esperar(() => Listo(uc) && tv.Nodes.Count == 2));
                 foreach (TreeNode n in tv.Nodes) n.Checked = true;
                 Pulsar(uc, "DescubrirTablasButton");
-                Assert.True(Esperar(() => Listo(uc) && Nodo(tv.Nodes).Any(n => n.Text == "pedidos")));
+                Assert.True(Esperar(() => Listo(uc) && Nodos(tv.Nodes).Any(n => n.Text == "pedidos")));
                 var texto = Todos(uc).OfType<TextBox>().Single(t => t.Multiline);
                 var titulo = texto.Parent.Controls.OfType<Label>().First();
                 var fks = Todos(uc).OfType<ListBox>().Single();
@@ -165,7 +165,7 @@ namespace ImportadorBD.Tests
                 clientes.GetType().GetField("EsquemaSql").SetValue(clientes, "dbo");
                 filtro.Text = "x";
                 filtro.Text = "";
-                Assert.True(Esperar(() => Nodo(tv.Nodes).FirstOrDefault(n => n.Text == "clientes")?.Parent.Text == "dbo"));
+                Assert.True(Esperar(() => Nodos(tv.Nodes).FirstOrDefault(n => n.Text == "clientes")?.Parent.Text == "dbo"));
                 fks.SelectedIndex = 0;
                 Evento(fks, "OnDoubleClick", EventArgs.Empty);                 // va a la maestra
                 Assert.True(Esperar(() => titulo.Text == "clientes" && texto.Text.Contains("Índices únicos: ux_clientes_email(email)")));
@@ -178,10 +178,10 @@ namespace ImportadorBD.Tests
                 Assert.Equal("Vista", nivel.Rows.Cast<DataGridViewRow>().Single(r => r.Cells["Nombre"].Value.ToString() == "v_pedidos").Cells["Tipo"].Value);
 
                 filtro.Text = "PED";
-                Assert.True(Esperar(() => Nodo(tv.Nodes).Count(n => n.Nodes.Count == 0) == 2 && Nodo(tv.Nodes).Any(n => n.Text == "[Vista] v_pedidos")));
+                Assert.True(Esperar(() => Nodos(tv.Nodes).Count(n => n.Nodes.Count == 0) == 2 && Nodos(tv.Nodes).Any(n => n.Text == "[Vista] v_pedidos")));
                 filtro.Text = "";
                 Todos(uc).OfType<CheckBox>().Single(c => c.Text == "Ocultar vacías").Checked = true;
-                Assert.True(Esperar(() => !Nodo(tv.Nodes).Any(n => n.Text == "vacia") && Nodo(tv.Nodes).Any(n => n.Text == "clientes")));
+                Assert.True(Esperar(() => !Nodos(tv.Nodes).Any(n => n.Text == "vacia") && Nodos(tv.Nodes).Any(n => n.Text == "clientes")));
                 Pulsar(uc, "AtrasButton");                                     // sale y para el cálculo de metadatos
             }
         }
