@@ -557,9 +557,8 @@ namespace ImportadorBD.Presentacion.UserControls
                 {
                     if (ConectarODBC())
                     {
-                        // lockAllButtons_ assigns its argument to Enabled, so false disables the
-                        // buttons and true enables them. The finally re-enables them even when the
-                        // connection failed or Descubrir threw.
+                        // The finally re-enables the buttons even when the connection failed or
+                        // Descubrir threw.
                         lockAllButtons.Invoke(false);
                         ok = MainF.importaciones.Descubrir(logCb, new Func<bool>(delegate { return this._descubrirTodoCancel; }));
                     }
