@@ -118,6 +118,9 @@ namespace ImportadorBD.Presentacion.UserControls
             ConfigurarTooltips();
 
             ConstruirUIMetadatos();
+            // Utilidades.Vaciar frees this screen when the menu opens another one. The metadata
+            // worker stops then, as it does on Atrás.
+            Disposed += delegate { DetenerMetadatos(); };
         }
 
         /// <summary>
@@ -160,12 +163,16 @@ namespace ImportadorBD.Presentacion.UserControls
         /// </summary>
         private void refreshTable_(int id_conexion)
         {
+            // A discovery thread may still run after the screen was left and freed. Then there is
+            // nothing to update. Its calls go through MainF, which stays, so the check runs again
+            // on the UI thread, where the screen is freed.
+            if (IsDisposed) return;
             // Invoke is synchronous, so a worker thread calling this waits until the grid has been
             // rebound.
             if (DataGridView.InvokeRequired)
             {
                 refreshTableMethod rm = new refreshTableMethod(this.refreshTable_);
-                this.Invoke(rm, new object[] { id_conexion });
+                MainF.Invoke(rm, new object[] { id_conexion });
             }
             else
             {
@@ -323,9 +330,10 @@ namespace ImportadorBD.Presentacion.UserControls
         /// </summary>
         private void PoblarArbol(List<TreeNode> raiz)
         {
+            if (IsDisposed) return;   // pantalla ya dejada (ver refreshTable_)
             if (EsquemasTablasTreeView.InvokeRequired)
             {
-                this.Invoke(new Action<List<TreeNode>>(PoblarArbol), raiz);
+                MainF.Invoke(new Action<List<TreeNode>>(PoblarArbol), raiz);
                 return;
             }
             // Expansion is remembered by node Name, so it survives a rebuild only for nodes whose
@@ -392,10 +400,11 @@ namespace ImportadorBD.Presentacion.UserControls
         //
         private void addNode_(TreeNodeCollection nodoPadre, TreeNode nodoHijo)
         {
+            if (IsDisposed) return;   // pantalla ya dejada (ver refreshTable_)
             if (EsquemasTablasTreeView.InvokeRequired)
             {
                 addNodeMethod a = new addNodeMethod(this.addNode_);
-                this.Invoke(a, new object[] { nodoPadre, nodoHijo });
+                MainF.Invoke(a, new object[] { nodoPadre, nodoHijo });
             }
             else
             {
@@ -408,10 +417,11 @@ namespace ImportadorBD.Presentacion.UserControls
         //
         private void delNodes_(System.Windows.Forms.TreeView tv)
         {
+            if (IsDisposed) return;   // pantalla ya dejada (ver refreshTable_)
             if (tv.InvokeRequired)
             {
                 delNodesMethod d = new delNodesMethod(this.delNodes_);
-                this.Invoke(d, new object[] { tv });
+                MainF.Invoke(d, new object[] { tv });
             }
             else
             {
@@ -780,6 +790,7 @@ namespace ImportadorBD.Presentacion.UserControls
         //
         private void lockAllButtons_(bool habilitar)
         {
+            if (IsDisposed) return;   // pantalla ya dejada (ver refreshTable_)
             bool requiereInvoke = false;
             foreach (Button bt in this.buttons)
             {
@@ -797,7 +808,7 @@ namespace ImportadorBD.Presentacion.UserControls
             if (requiereInvoke)
             {
                 lockAllButtonsMethod l = new lockAllButtonsMethod(this.lockAllButtons_);
-                this.Invoke(l, new object[] { habilitar });
+                MainF.Invoke(l, new object[] { habilitar });
             }
         }
 
@@ -1081,6 +1092,7 @@ namespace ImportadorBD.Presentacion.UserControls
         private void IniciarMetadatos()
         {
             PrecargarCacheMetadatos();
+            if (IsDisposed) return;   // un paso del descubrimiento acabó con la pantalla ya dejada
             // A new worker is started when no previous one is alive or the previous one was told
             // to stop (it may still be inside a query, and leaves its loop once replaced). The run
             // flag is reset before starting so the new loop runs.

@@ -106,6 +106,23 @@ namespace ImportadorBD.Tests
         }
 
         [Fact]
+        public void Salir_por_el_menu_con_el_descubrimiento_en_marcha_no_cierra_el_programa_y_guarda_el_catalogo()
+        {
+            int id = d.Conexion("Origen descubrimiento PG salir", 1, PgHost, 5432, BasePg);
+            using (var f = Conectado())
+            {
+                Pulsar(Abrir(f, id), "DescubrirTodoButton");
+                Control<Button>(f, "NavServidoresButton").PerformClick();   // el hilo aún no ha acabado
+                var prog = Application.OpenForms.Cast<Form>().First(x => x.Text.StartsWith("Descubrir TODO"));
+                Assert.True(Esperar(() => Todos(prog).OfType<Button>().Single().Text == "Cerrar"));
+                Assert.True(Esperar(() => Mensaje(f) == "Descubrimiento realizado correctamente"));
+                Assert.Single(f.MainPanel_.Controls.OfType<ServidoresUserControl>());
+                Assert.Equal(12, Cuenta("campos", id));
+                prog.Close();
+            }
+        }
+
+        [Fact]
         public void Descubrimiento_parcial_por_pasos_y_Cancelar_vuelve_al_grid()
         {
             using (var f = Conectado())
